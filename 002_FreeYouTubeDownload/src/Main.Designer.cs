@@ -1,0 +1,597 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using AlnoZa.Controls;
+using AlnoZa.AppFx;
+using AlnoZa.AppFxApi;
+
+namespace FreeAllDownload
+{
+	public partial class Main : DvsMain
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(Main));
+			System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
+			this.urlColumn2 = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.nameColumn2 = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.nameColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.fileTypeColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.languagesColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.urlColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.pathColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.itemContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+			this.menuStart = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator1 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuProperties = new System.Windows.Forms.ToolStripMenuItem();
+			this.removeMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.downloadMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator2 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuMoveUp = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuRemove = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuPlay = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator3 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuOpenFile = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuSaveAll = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuSavePreset = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator4 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuPresets = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator5 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuShowInFolder = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuStatus = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator6 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuClearAll = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuImport = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator7 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuConvert = new System.Windows.Forms.ToolStripMenuItem();
+			this.separator8 = new System.Windows.Forms.ToolStripSeparator();
+			this.menuOpenFolder = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuStatistics = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuRefresh = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuOpen = new System.Windows.Forms.ToolStripMenuItem();
+			this.extraMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.refreshTimer = new System.Windows.Forms.Timer(this.components);
+			this.saveDialog = new System.Windows.Forms.SaveFileDialog();
+			this.openDialog = new System.Windows.Forms.OpenFileDialog();
+			this.formContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+			this.formBrowseMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.formMenuSeparator = new System.Windows.Forms.ToolStripSeparator();
+			this.formImportMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.toolTip = new System.Windows.Forms.ToolTip(this.components);
+			this.logoPictureBox = new System.Windows.Forms.PictureBox();
+			this.statusLabel = new System.Windows.Forms.Label();
+			this.browseButton = new System.Windows.Forms.Button();
+			this.clearButton = new System.Windows.Forms.Button();
+			this.actionButton = new System.Windows.Forms.Button();
+			this.presetComboBox = new System.Windows.Forms.ComboBox();
+			this.grabButton = new System.Windows.Forms.Button();
+			this.firstColumnLabel = new System.Windows.Forms.Label();
+			this.outputFolderTextBox = new System.Windows.Forms.TextBox();
+			this.captionLabel = new System.Windows.Forms.Label();
+			this.startButton = new System.Windows.Forms.Button();
+			this.stopButton = new System.Windows.Forms.Button();
+			this.categoryComboBox = new System.Windows.Forms.ComboBox();
+			this.autoDownloadCheckBox = new System.Windows.Forms.CheckBox();
+			this.supportLabel = new System.Windows.Forms.Label();
+			this.thirdColumnLabel = new System.Windows.Forms.Label();
+			this.headerLabel = new System.Windows.Forms.Label();
+			this.hintPanel = new AlnoZa.Controls.HintPanel();
+			this.itemView = new AlnoZa.Controls.DliView();
+			this.mainButton = new AlnoZa.Controls.IconButton();
+			this.secondaryButton = new AlnoZa.Controls.IconButton();
+			this.itemContextMenu.SuspendLayout();
+			this.formContextMenu.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
+			this.SuspendLayout();
+			//
+			// urlColumn2
+			//
+			resources.ApplyResources(this.urlColumn2, "URLTextBoxColumn");
+			this.urlColumn2.Name = "URLTextBoxColumn";
+			this.urlColumn2.ReadOnly = true;
+			//
+			// nameColumn2
+			//
+			resources.ApplyResources(this.nameColumn2, "NameTextBoxColumn");
+			this.nameColumn2.Name = "NameTextBoxColumn";
+			this.nameColumn2.ReadOnly = true;
+			//
+			// nameColumn
+			//
+			dataGridViewCellStyle1.Padding = new System.Windows.Forms.Padding(2);
+			this.nameColumn.DefaultCellStyle = dataGridViewCellStyle1;
+			resources.ApplyResources(this.nameColumn, "NameTextBoxColumn");
+			this.nameColumn.Name = "NameTextBoxColumn";
+			this.nameColumn.Resizable = System.Windows.Forms.DataGridViewTriState.True;
+			//
+			// fileTypeColumn
+			//
+			resources.ApplyResources(this.fileTypeColumn, "FileTypeTextBoxColumn");
+			this.fileTypeColumn.Name = "FileTypeTextBoxColumn";
+			this.fileTypeColumn.ReadOnly = true;
+			//
+			// languagesColumn
+			//
+			resources.ApplyResources(this.languagesColumn, "SubtitleLanguagesColumn");
+			this.languagesColumn.Name = "SubtitleLanguagesColumn";
+			this.languagesColumn.ReadOnly = true;
+			//
+			// urlColumn
+			//
+			resources.ApplyResources(this.urlColumn, "URLTextBoxColumn");
+			this.urlColumn.Name = "URLTextBoxColumn";
+			this.urlColumn.ReadOnly = true;
+			//
+			// pathColumn
+			//
+			this.pathColumn.Name = "DownloadPathTextBoxColumn";
+			resources.ApplyResources(this.pathColumn, "DownloadPathTextBoxColumn");
+			//
+			// itemContextMenu
+			//
+			this.itemContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.menuStart,
+			this.separator1,
+			this.menuProperties,
+			this.removeMenuItem,
+			this.downloadMenuItem,
+			this.separator2,
+			this.menuMoveUp,
+			this.menuRemove,
+			this.menuPlay,
+			this.separator3,
+			this.menuOpenFile,
+			this.menuSaveAll,
+			this.menuSavePreset,
+			this.separator4,
+			this.menuPresets,
+			this.separator5,
+			this.menuShowInFolder,
+			this.menuStatus,
+			this.separator6,
+			this.menuClearAll,
+			this.menuImport,
+			this.separator7,
+			this.menuConvert,
+			this.separator8,
+			this.menuOpenFolder,
+			this.menuStatistics,
+			this.menuRefresh,
+			this.menuOpen});
+			this.itemContextMenu.Name = "configureApplicationMenu";
+			resources.ApplyResources(this.itemContextMenu, "configureApplicationMenu");
+			this.itemContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.OnContextMenuOpening);
+			this.itemContextMenu.Opened += new System.EventHandler(this.OnQueueUpdated);
+			//
+			// menuStart
+			//
+			this.menuStart.Name = "SubscriptionsToolStripMenuItem";
+			resources.ApplyResources(this.menuStart, "SubscriptionsToolStripMenuItem");
+			this.menuStart.Click += new System.EventHandler(this.BrowseOutputFolder);
+			//
+			// separator1
+			//
+			this.separator1.Name = "toolStripSeparator8";
+			resources.ApplyResources(this.separator1, "toolStripSeparator8");
+			//
+			// menuProperties
+			//
+			this.menuProperties.Name = "LanguageToolStripMenuItem";
+			resources.ApplyResources(this.menuProperties, "LanguageToolStripMenuItem");
+			this.menuProperties.Click += new System.EventHandler(this.OnCollectUrlsClick);
+			//
+			// removeMenuItem
+			//
+			this.removeMenuItem.Name = "WindowsToolStripMenuItem";
+			resources.ApplyResources(this.removeMenuItem, "WindowsToolStripMenuItem");
+			this.removeMenuItem.Click += new System.EventHandler(this.ResetDownloads);
+			//
+			// downloadMenuItem
+			//
+			this.downloadMenuItem.Name = "SubtitlesToolStripMenu";
+			resources.ApplyResources(this.downloadMenuItem, "SubtitlesToolStripMenu");
+			this.downloadMenuItem.Click += new System.EventHandler(this.ClearCompletedItems);
+			//
+			// separator2
+			//
+			this.separator2.Name = "toolStripSeparator12";
+			resources.ApplyResources(this.separator2, "toolStripSeparator12");
+			//
+			// menuMoveUp
+			//
+			this.menuMoveUp.Name = "CaptureQualitiesToolStripMenu";
+			resources.ApplyResources(this.menuMoveUp, "CaptureQualitiesToolStripMenu");
+			this.menuMoveUp.Click += new System.EventHandler(this.OnCopyTitlesClick);
+			//
+			// menuRemove
+			//
+			this.menuRemove.Name = "EmbedMetadataToolStripMenu";
+			resources.ApplyResources(this.menuRemove, "EmbedMetadataToolStripMenu");
+			this.menuRemove.Click += new System.EventHandler(this.OnCopyUrlsClick);
+			//
+			// menuPlay
+			//
+			this.menuPlay.Name = "ResolutionsToolStripMenu";
+			resources.ApplyResources(this.menuPlay, "ResolutionsToolStripMenu");
+			this.menuPlay.Click += new System.EventHandler(this.OnOpenItemClick);
+			//
+			// separator3
+			//
+			this.separator3.Name = "toolStripSeparator4";
+			resources.ApplyResources(this.separator3, "toolStripSeparator4");
+			//
+			// menuOpenFile
+			//
+			this.menuOpenFile.Name = "SaveToFileToolStripMenu";
+			resources.ApplyResources(this.menuOpenFile, "SaveToFileToolStripMenu");
+			this.menuOpenFile.Click += new System.EventHandler(this.RemoveSelectedItems);
+			//
+			// menuSaveAll
+			//
+			this.menuSaveAll.Name = "RestoreDefaultPresetsToolStripMenu";
+			resources.ApplyResources(this.menuSaveAll, "RestoreDefaultPresetsToolStripMenu");
+			this.menuSaveAll.Click += new System.EventHandler(this.RemoveAllItems);
+			//
+			// menuSavePreset
+			//
+			this.menuSavePreset.Name = "ManageEncodingPresetsToolStripMenu";
+			resources.ApplyResources(this.menuSavePreset, "ManageEncodingPresetsToolStripMenu");
+			this.menuSavePreset.Click += new System.EventHandler(this.OnRemoveMissingClick);
+			//
+			// separator4
+			//
+			this.separator4.Name = "toolStripSeparator13";
+			resources.ApplyResources(this.separator4, "toolStripSeparator13");
+			//
+			// menuPresets
+			//
+			this.menuPresets.Name = "ManageVideoLyricsToolStripMenu";
+			resources.ApplyResources(this.menuPresets, "ManageVideoLyricsToolStripMenu");
+			//
+			// separator5
+			//
+			this.separator5.Name = "toolStripSeparator3";
+			resources.ApplyResources(this.separator5, "toolStripSeparator3");
+			//
+			// menuShowInFolder
+			//
+			this.menuShowInFolder.Name = "ConvertedFileOptionsMenu";
+			resources.ApplyResources(this.menuShowInFolder, "ConvertedFileOptionsMenu");
+			this.menuShowInFolder.Click += new System.EventHandler(this.OnOpenFolderClick);
+			//
+			// menuStatus
+			//
+			this.menuStatus.Name = "SeparateAudioOptionsToolStripMenu";
+			resources.ApplyResources(this.menuStatus, "SeparateAudioOptionsToolStripMenu");
+			this.menuStatus.Click += new System.EventHandler(this.OnOpenOutputClick);
+			//
+			// separator6
+			//
+			this.separator6.Name = "toolStripSeparator6";
+			resources.ApplyResources(this.separator6, "toolStripSeparator6");
+			//
+			// menuClearAll
+			//
+			this.menuClearAll.Name = "StopModeToolStripMenu";
+			resources.ApplyResources(this.menuClearAll, "StopModeToolStripMenu");
+			this.menuClearAll.Click += new System.EventHandler(this.OnClearAllClick);
+			//
+			// menuImport
+			//
+			this.menuImport.Name = "DownloadThreadsToolStripMenu";
+			resources.ApplyResources(this.menuImport, "DownloadThreadsToolStripMenu");
+			this.menuImport.Click += new System.EventHandler(this.ImportFile);
+			//
+			// separator7
+			//
+			this.separator7.Name = "toolStripSeparator1";
+			resources.ApplyResources(this.separator7, "toolStripSeparator1");
+			//
+			// menuConvert
+			//
+			this.menuConvert.Name = "InternetSettingsToolStripMenu";
+			resources.ApplyResources(this.menuConvert, "InternetSettingsToolStripMenu");
+			this.menuConvert.Click += new System.EventHandler(this.QueueConversionItem);
+			//
+			// separator8
+			//
+			this.separator8.Name = "toolStripSeparator9";
+			resources.ApplyResources(this.separator8, "toolStripSeparator9");
+			//
+			// menuOpenFolder
+			//
+			this.menuOpenFolder.Name = "CommandLineSwitchesToolStripMenu";
+			resources.ApplyResources(this.menuOpenFolder, "CommandLineSwitchesToolStripMenu");
+			this.menuOpenFolder.Click += new System.EventHandler(this.OnChooseOutputFolder);
+			//
+			// menuStatistics
+			//
+			this.menuStatistics.Name = "HelpToolStripMenuItem";
+			resources.ApplyResources(this.menuStatistics, "HelpToolStripMenuItem");
+			this.menuStatistics.Click += new System.EventHandler(this.OnShowStatistics);
+			//
+			// menuRefresh
+			//
+			this.menuRefresh.Name = "ReportBugsToolStripMenuItem";
+			resources.ApplyResources(this.menuRefresh, "ReportBugsToolStripMenuItem");
+			this.menuRefresh.Click += new System.EventHandler(this.OnRefreshClick);
+			//
+			// menuOpen
+			//
+			this.menuOpen.Name = "AboutToolStripMenuItem";
+			resources.ApplyResources(this.menuOpen, "AboutToolStripMenuItem");
+			this.menuOpen.Click += new System.EventHandler(this.OnOpenClick);
+			//
+			// extraMenuItem
+			//
+			this.extraMenuItem.Name = "extraToolStripMenuItem";
+			resources.ApplyResources(this.extraMenuItem, "extraToolStripMenuItem");
+			//
+			// refreshTimer
+			//
+			this.refreshTimer.Tick += new System.EventHandler(this.OnFormLoad2);
+			//
+			// saveDialog
+			//
+			this.saveDialog.DefaultExt = "txt";
+			resources.ApplyResources(this.saveDialog, "saveFileDialog");
+			//
+			// openDialog
+			//
+			resources.ApplyResources(this.openDialog, "openFileDialog");
+			//
+			// formContextMenu
+			//
+			this.formContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.formBrowseMenuItem,
+			this.formMenuSeparator,
+			this.formImportMenuItem});
+			this.formContextMenu.Name = "entryMenu";
+			resources.ApplyResources(this.formContextMenu, "entryMenu");
+			//
+			// formBrowseMenuItem
+			//
+			this.formBrowseMenuItem.Name = "DeleteEntryToolStripMenuItem";
+			resources.ApplyResources(this.formBrowseMenuItem, "DeleteEntryToolStripMenuItem");
+			this.formBrowseMenuItem.Click += new System.EventHandler(this.BrowseOutputFolder);
+			//
+			// formMenuSeparator
+			//
+			this.formMenuSeparator.Name = "entryMenuSeparator";
+			resources.ApplyResources(this.formMenuSeparator, "entryMenuSeparator");
+			//
+			// formImportMenuItem
+			//
+			this.formImportMenuItem.Name = "SelectAllEntriesToolStripMenuItem";
+			resources.ApplyResources(this.formImportMenuItem, "SelectAllEntriesToolStripMenuItem");
+			this.formImportMenuItem.Click += new System.EventHandler(this.ImportFile);
+			//
+			// toolTip
+			//
+			this.toolTip.InitialDelay = 0;
+			this.toolTip.IsBalloon = true;
+			//
+			// logoPictureBox
+			//
+			resources.ApplyResources(this.logoPictureBox, "pictureBox3");
+			this.logoPictureBox.Name = "pictureBox3";
+			this.logoPictureBox.TabStop = false;
+			this.toolTip.SetToolTip(this.logoPictureBox, resources.GetString("pictureBox3.ToolTip"));
+			//
+			// statusLabel
+			//
+			resources.ApplyResources(this.statusLabel, "label6");
+			this.statusLabel.Name = "label6";
+			//
+			// browseButton
+			//
+			resources.ApplyResources(this.browseButton, "DownloadButton");
+			this.browseButton.Name = "DownloadButton";
+			this.browseButton.UseVisualStyleBackColor = true;
+			this.browseButton.Click += new System.EventHandler(this.EditTags);
+			//
+			// clearButton
+			//
+			resources.ApplyResources(this.clearButton, "ClearButton");
+			this.clearButton.BackColor = System.Drawing.Color.Transparent;
+			this.clearButton.Name = "ClearButton";
+			this.clearButton.UseVisualStyleBackColor = false;
+			this.clearButton.Click += new System.EventHandler(this.EditPreset);
+			//
+			// actionButton
+			//
+			resources.ApplyResources(this.actionButton, "ResumeDownloadsButton");
+			this.actionButton.BackColor = System.Drawing.Color.Transparent;
+			this.actionButton.Name = "ResumeDownloadsButton";
+			this.actionButton.UseVisualStyleBackColor = false;
+			this.actionButton.Click += new System.EventHandler(this.ResetProgress);
+			//
+			// presetComboBox
+			//
+			resources.ApplyResources(this.presetComboBox, "PresetComboBox");
+			this.presetComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.presetComboBox.FormattingEnabled = true;
+			this.presetComboBox.Name = "PresetComboBox";
+			this.presetComboBox.SelectedIndexChanged += new System.EventHandler(this.OnFormLoad);
+			//
+			// grabButton
+			//
+			resources.ApplyResources(this.grabButton, "GrabButton");
+			this.grabButton.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.grabButton.Name = "GrabButton";
+			this.grabButton.UseVisualStyleBackColor = true;
+			this.grabButton.Click += new System.EventHandler(this.LoadSettings);
+			//
+			// firstColumnLabel
+			//
+			resources.ApplyResources(this.firstColumnLabel, "label5");
+			this.firstColumnLabel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(211)))), ((int)(((byte)(211)))), ((int)(((byte)(212)))));
+			this.firstColumnLabel.Name = "label5";
+			//
+			// outputFolderTextBox
+			//
+			resources.ApplyResources(this.outputFolderTextBox, "URLEDT");
+			this.outputFolderTextBox.Name = "URLEDT";
+			this.outputFolderTextBox.TextChanged += new System.EventHandler(this.OnSearchTextChanged);
+			this.outputFolderTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnSearchKeyPress);
+			//
+			// captionLabel
+			//
+			resources.ApplyResources(this.captionLabel, "label2");
+			this.captionLabel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(211)))), ((int)(((byte)(211)))), ((int)(((byte)(212)))));
+			this.captionLabel.Name = "label2";
+			//
+			// startButton
+			//
+			resources.ApplyResources(this.startButton, "ClearURLButton");
+			this.startButton.BackColor = System.Drawing.SystemColors.Window;
+			this.startButton.Name = "ClearURLButton";
+			this.startButton.UseVisualStyleBackColor = true;
+			this.startButton.Click += new System.EventHandler(this.BrowseOutputFolder);
+			//
+			// stopButton
+			//
+			resources.ApplyResources(this.stopButton, "AddButton");
+			this.stopButton.BackColor = System.Drawing.Color.Transparent;
+			this.stopButton.Name = "AddButton";
+			this.stopButton.UseVisualStyleBackColor = false;
+			this.stopButton.Click += new System.EventHandler(this.CollectFailedDownloads);
+			//
+			// categoryComboBox
+			//
+			resources.ApplyResources(this.categoryComboBox, "FileTypeColumItem");
+			this.categoryComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.categoryComboBox.FormattingEnabled = true;
+			this.categoryComboBox.Name = "FileTypeColumItem";
+			this.categoryComboBox.SelectedIndexChanged += new System.EventHandler(this.OnCategoryChanged);
+			//
+			// autoDownloadCheckBox
+			//
+			resources.ApplyResources(this.autoDownloadCheckBox, "ExternalPlayerCheckBox");
+			this.autoDownloadCheckBox.BackColor = System.Drawing.Color.Transparent;
+			this.autoDownloadCheckBox.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.autoDownloadCheckBox.Name = "ExternalPlayerCheckBox";
+			this.autoDownloadCheckBox.UseCompatibleTextRendering = true;
+			this.autoDownloadCheckBox.UseVisualStyleBackColor = false;
+			this.autoDownloadCheckBox.CheckedChanged += new System.EventHandler(this.OnAutoDownloadChanged);
+			//
+			// supportLabel
+			//
+			resources.ApplyResources(this.supportLabel, "label1");
+			this.supportLabel.BackColor = System.Drawing.Color.Transparent;
+			this.supportLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.supportLabel.Name = "label1";
+			//
+			// thirdColumnLabel
+			//
+			resources.ApplyResources(this.thirdColumnLabel, "label7");
+			this.thirdColumnLabel.BackColor = System.Drawing.Color.Transparent;
+			this.thirdColumnLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.thirdColumnLabel.Name = "label7";
+			//
+			// headerLabel
+			//
+			resources.ApplyResources(this.headerLabel, "label8");
+			this.headerLabel.BackColor = System.Drawing.SystemColors.Control;
+			this.headerLabel.Name = "label8";
+			//
+			// hintPanel
+			//
+			this.hintPanel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(223)))));
+			this.hintPanel.ContextMenuStrip = this.itemContextMenu;
+			resources.ApplyResources(this.hintPanel, "AppMessageLabel");
+			this.hintPanel.HorizontalTextOffset = 12;
+			this.hintPanel.Name = "AppMessageLabel";
+			//
+			// itemView
+			//
+			resources.ApplyResources(this.itemView, "EntryList");
+			this.itemView.BackColor = System.Drawing.Color.White;
+			this.itemView.Blind = false;
+			this.itemView.CheckingMode = false;
+			this.itemView.ContextMenuStrip = this.itemContextMenu;
+			this.itemView.DisplayProgressInStatus = true;
+			this.itemView.ItemBackgroundImage = null;
+			this.itemView.MaximumSize = new System.Drawing.Size(756, 305);
+			this.itemView.MinimumSize = new System.Drawing.Size(0, 230);
+			this.itemView.Name = "EntryList";
+			this.itemView.Position = 0F;
+			this.itemView.RefreshUpdateOnItemCountChanged = true;
+			this.itemView.SelectionChanged += new VoidDelegate(this.RefreshControls);
+			this.itemView.RowAction += new System.EventHandler<DliView.RowActionEventArgs>(this.OnRowAction);
+			//
+			// mainButton
+			//
+			this.mainButton.AlternateState = false;
+			resources.ApplyResources(this.mainButton, "ConfigureMultithreadsButton");
+			this.mainButton.BackColor = System.Drawing.Color.Transparent;
+			this.mainButton.Cursor = System.Windows.Forms.Cursors.Hand;
+			this.mainButton.DrawFocusOnPressed = false;
+			this.mainButton.Highlighted = false;
+			this.mainButton.HoverColor = System.Drawing.Color.Empty;
+			this.mainButton.ImageSize = new System.Drawing.Size(126, 20);
+			this.mainButton.Name = "ConfigureMultithreadsButton";
+			this.mainButton.TextHighlightColor = System.Drawing.Color.Empty;
+			this.mainButton.Click += new System.EventHandler(this.OpenCompanyWebsite);
+			//
+			// secondaryButton
+			//
+			this.secondaryButton.AlternateState = false;
+			resources.ApplyResources(this.secondaryButton, "ClearCashButton");
+			this.secondaryButton.BackColor = System.Drawing.Color.Transparent;
+			this.secondaryButton.Cursor = System.Windows.Forms.Cursors.Hand;
+			this.secondaryButton.DrawFocusOnPressed = false;
+			this.secondaryButton.Highlighted = false;
+			this.secondaryButton.HoverColor = System.Drawing.Color.Empty;
+			this.secondaryButton.ImageSize = new System.Drawing.Size(50, 20);
+			this.secondaryButton.Name = "ClearCashButton";
+			this.secondaryButton.TextHighlightColor = System.Drawing.Color.Empty;
+			this.secondaryButton.Click += new System.EventHandler(this.OnSecondaryButtonClick);
+			//
+			// Main
+			//
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
+			this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(240)))), ((int)(((byte)(240)))), ((int)(((byte)(240)))));
+			resources.ApplyResources(this, "$this");
+			this.ContextMenuStrip = this.formContextMenu;
+			this.Controls.Add(this.statusLabel);
+			this.Controls.Add(this.browseButton);
+			this.Controls.Add(this.clearButton);
+			this.Controls.Add(this.actionButton);
+			this.Controls.Add(this.logoPictureBox);
+			this.Controls.Add(this.hintPanel);
+			this.Controls.Add(this.mainButton);
+			this.Controls.Add(this.presetComboBox);
+			this.Controls.Add(this.secondaryButton);
+			this.Controls.Add(this.grabButton);
+			this.Controls.Add(this.firstColumnLabel);
+			this.Controls.Add(this.outputFolderTextBox);
+			this.Controls.Add(this.captionLabel);
+			this.Controls.Add(this.startButton);
+			this.Controls.Add(this.stopButton);
+			this.Controls.Add(this.categoryComboBox);
+			this.Controls.Add(this.autoDownloadCheckBox);
+			this.Controls.Add(this.supportLabel);
+			this.Controls.Add(this.thirdColumnLabel);
+			this.Controls.Add(this.headerLabel);
+			this.Controls.Add(this.itemView);
+			this.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.Name = "MainForm";
+			this.Activated += new System.EventHandler(this.OnFormActivated);
+			this.Load += new System.EventHandler(this.RestoreWindowLayout);
+			this.Shown += new System.EventHandler(this.OnFormShown);
+			this.Move += new System.EventHandler(this.SaveMaximizedLeft);
+			this.HelpRequested += new System.Windows.Forms.HelpEventHandler(this.ShowHelp);
+			this.Resize += new System.EventHandler(this.OnResizeLayout);
+			this.itemContextMenu.ResumeLayout(false);
+			this.formContextMenu.ResumeLayout(false);
+			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).EndInit();
+			this.ResumeLayout(false);
+			this.PerformLayout();
+		}
+	}
+}

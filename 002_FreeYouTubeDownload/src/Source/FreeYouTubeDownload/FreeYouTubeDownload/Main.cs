@@ -1,0 +1,271 @@
+using App.Presets;
+using AlnoZa.AppFx;
+using AlnoZa.AppFxApi;
+using AlnoZa.AppFxApi.Defs;
+using AlnoZa.Controls;
+using AlnoZa.MediaDownloaderEngine;
+using AlnoZa.RockIdHelper;
+using AlnoZa.SubscriptionMgr;
+using AlnoZa.Utils;
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+
+namespace FreeAllDownload
+{
+    public partial class Main : DvsMain
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void OnPlaylistInfoChanged(ulong taskId, OperationStatusType status, DownloadPlaylistInfoStatus moreInfo)
+		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new DownloadEngine.DownloadPlaylistInfoEventHandler(OnPlaylistInfoChanged), new object[] { taskId, status, moreInfo });
+				return;
+			}
+			BuildProgressMessage(LocalizedText.StringTable.GetString(3070), status.ToString(), "", moreInfo.Progress);
+
+			DliItem dliItemPlaylist;
+			if (!FindItemById(taskId, out dliItemPlaylist))
+			{
+				return;
+			}
+
+			switch (status)
+			{
+				case OperationStatusType.Aborted:
+				case OperationStatusType.Failed:
+					LogDownloadError(moreInfo.OccurredException);
+					DliItemInfo itemInfo;
+					if (DownloadItemHelper.TryGetItemInfo(dliItemPlaylist, out itemInfo))
+					{
+						itemInfo.InfoDetectedSuccessfully = false;
+						if (moreInfo.OccurredException != null)
+						{
+							itemInfo.LastError = moreInfo.OccurredException.CustomError;
+							string text = GetErrorMessage(itemInfo.LastError);
+							if (string.IsNullOrEmpty(text))
+							{
+								text = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DetectionError : moreInfo.OccurredException.ExtendedErrorMessage;
+							}
+							itemInfo.LastErrorMessage = text;
+						}
+						if (moreInfo.OccurredException != null && moreInfo.OccurredException.CustomError == 5027 && MessageBox.Show(this, GetErrorPromptText(), GetErrorPromptCaption(), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
+						{
+							RunErrorAction(LocalizedText.StringTable.GetString(3124));
+							OnErrorActionTaken();
+						}
+					}
+					if (itemInfo != null)
+					{
+						ShowItemError(dliItemPlaylist, itemInfo.LastError, StringResources.DetectionError);
+					}
+					dliItemPlaylist.State = DliItem.ItemState.Failed;
+					break;
+
+				case OperationStatusType.Execution:
+					UpdateProgressBar(dliItemPlaylist, moreInfo.Progress, false);
+					break;
+
+				case OperationStatusType.Paused:
+				case OperationStatusType.Stoped:
+					break;
+
+				case OperationStatusType.Completed:
+					ITask taskById = downloadEngine.Tasks.GetTaskById(taskId);
+					if (taskById == null)
+					{
+						return;
+					}
+					string str = GetProvider().GetString(AlnoZa.AppFxApi.Defs.PN.OutputFolder.ToString());
+					string outputFolderAfterDownload = (taskById.FullVideoPlaylist.ItIsSingleMediaSource ? (str) : Path.Combine(str, FileUtils.MakeSafeName(taskById.FullVideoPlaylist.Title)));
+					string outputFolderAfterConvert = (taskById.FullVideoPlaylist.ItIsSingleMediaSource ? (ResolveConvertedFolder(str)) : Path.Combine(ResolveConvertedFolder(str), FileUtils.MakeSafeName(taskById.FullVideoPlaylist.Title)));
+					taskById.SettingsSetter.SetProperty(PropertyType.OutputDirectoryForDownloadedFiles, outputFolderAfterDownload);
+					taskById.SettingsSetter.SetProperty(PropertyType.OutputDirectoryForConvertedFiles, outputFolderAfterConvert);
+					taskById.SettingsSetter.SetProperty(PropertyType.WaitForConfirmationToDownloadContent, true);
+					DliItemInfo dliItemInfo;
+					if (DownloadItemHelper.TryGetItemInfo(dliItemPlaylist, out dliItemInfo))
+					{
+						dliItemInfo.OutputFolder = outputFolderAfterConvert;
+						dliItemInfo.OutputFullFileName = outputFolderAfterConvert;
+						dliItemInfo.DefaultFormatForPlaylist = GetProvider().GetInt(AlnoZa.AppFxApi.Defs.PN.DefaultFormatIndex.ToString());
+					}
+					UpdateItemFromPlaylist(dliItemPlaylist, taskById.FullVideoPlaylist);
+					ApplyPreset(dliItemPlaylist);
+					if (!taskById.FullVideoPlaylist.ItIsSingleMediaSource && (GetProvider().GetBool(PN.AutoDownload.ToString()) || isBackgroundMode))
+					{
+						AssignEnumeratedIndex(dliItemPlaylist);
+						StartItemDownload2(dliItemPlaylist);
+					}
+					else
+					{
+						UpdateStopButton();
+					}
+					break;
+			}
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void OnPlaylistItemInfoChanged(ulong taskId, ulong playlistItemId, OperationEventType eventType, OperationStatusType status, DownloadPlaylistItemInfoStatus moreInfo)
+		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new DownloadEngine.DownloadPlaylistItemInfoEventHandler(OnPlaylistItemInfoChanged), new object[] { taskId, playlistItemId, eventType, status, moreInfo });
+				return;
+			}
+			BuildProgressMessage(LocalizedText.StringTable.GetString(3210), status.ToString(), eventType.ToString(), moreInfo.Progress);
+
+			DliItem dliItem;
+			DliItem dliItem2;
+			if (!TryFindItemsById(taskId, playlistItemId, out dliItem, out dliItem2))
+			{
+				return;
+			}
+
+			switch (status)
+			{
+				case OperationStatusType.Aborted:
+				case OperationStatusType.Failed:
+					LogDownloadError(moreInfo.OccurredException);
+					DliItemInfo itemInfo;
+					if (DownloadItemHelper.TryGetItemInfo(dliItem2, out itemInfo))
+					{
+						itemInfo.InfoDetectedSuccessfully = false;
+						itemInfo.LastError = moreInfo.OccurredException.CustomError;
+						string a = GetErrorMessage(itemInfo.LastError);
+						if (string.IsNullOrEmpty(a))
+						{
+							a = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DetectionError : moreInfo.OccurredException.ExtendedErrorMessage;
+						}
+						itemInfo.LastErrorMessage = a;
+						dliItem2.Checked = false;
+						if (playlistForm != null)
+						{
+							playlistForm.ChangeItemStateToFailed(dliItem2);
+						}
+					}
+					ShowItemError(dliItem2, itemInfo.LastError, StringResources.DetectionError);
+					dliItem2.State = DliItem.ItemState.Failed;
+					processedItemCount++;
+					break;
+
+				case OperationStatusType.Completed:
+					if (eventType == OperationEventType.DownloadInfoForSinglePlaylistItem)
+					{
+						DownloadVideoPlaylistItem playlistItem = null;
+						foreach (DownloadVideoPlaylistItem item in downloadEngine.Tasks.GetTaskById(taskId).FullVideoPlaylist.Items)
+						{
+							if (item.Id == playlistItemId)
+							{
+								playlistItem = item;
+								break;
+							}
+						}
+						UpdateItemFromPlaylistItem(dliItem2, dliItem, playlistItem);
+						RefreshSelectionState();
+						ConfigureFileDownload(dliItem, playlistItemId);
+						if (!(appExtender is DummyExtender))
+						{
+							appExtender.DoAction(ACT.UpdateSize, this, EstimateFileSizeMb(), null);
+						}
+						UpdateStopButton();
+					}
+					else if (eventType == OperationEventType.DownloadInfoForAllPlaylistItems)
+					{
+						ITask taskById = downloadEngine.Tasks.GetTaskById(taskId);
+						if (taskById == null)
+						{
+							return;
+						}
+						DliItemInfo dliItemInfo;
+						if (DownloadItemHelper.TryGetItemInfo(dliItem, out dliItemInfo))
+						{
+							dliItemInfo.ItemsReadyToDownload = true;
+						}
+						if (playlistForm != null)
+						{
+							playlistForm.OnPlaylistMediaInfoDownloaded();
+						}
+						if (!dliItem.IsMultiItem && (GetProvider().GetBool(PN.AutoDownload.ToString()) || isBackgroundMode))
+						{
+							AssignEnumeratedIndex(dliItem);
+							StartItemDownload2(dliItem);
+						}
+					}
+					DownloadItemHelper.UpdateEstimatedSize(dliItem, !GetProvider().GetBool(PN.GetDetailedInfo.ToString()));
+					if (playlistForm != null)
+					{
+						playlistForm.UpdateVideosInfo();
+					}
+					break;
+			}
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void OnPlaylistItemContentChanged(ulong taskId, ulong playlistItemId, OperationStatusType status, DownloadPlaylistItemContentStatus moreInfo)
+		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new DownloadEngine.DownloadPlaylistItemContentEventHandler(OnPlaylistItemContentChanged), new object[] { taskId, playlistItemId, status, moreInfo });
+				return;
+			}
+			BuildProgressMessage(LocalizedText.StringTable.GetString(3272), status.ToString(), "", moreInfo.Progress);
+
+			DliItem dliItem;
+			DliItem dliItem2;
+			if (!TryFindItemsById(taskId, playlistItemId, out dliItem, out dliItem2))
+			{
+				return;
+			}
+
+			switch (status)
+			{
+				case OperationStatusType.Paused:
+					dliItem2.State = DliItem.ItemState.Paused;
+					break;
+
+				case OperationStatusType.Execution:
+					if (dliItem.IsMultiItem)
+					{
+						dliItem.State = DliItem.ItemState.Processing;
+					}
+					dliItem2.State = DliItem.ItemState.Downloading;
+					UpdateProgressBar(dliItem2, 1f, true);
+					RefreshPlaylistItem(dliItem);
+					UpdateProgress(false);
+					break;
+
+				case OperationStatusType.Aborted:
+				case OperationStatusType.Failed:
+					LogDownloadError(moreInfo.OccurredException);
+					dliItem2.Progress = 0f;
+					dliItem2.Status = StringResources.DownloadingError;
+					dliItem2.State = DliItem.ItemState.Failed;
+					DliItemInfo dliItemInfo;
+					if (DownloadItemHelper.TryGetItemInfo(dliItem2, out dliItemInfo))
+					{
+						dliItemInfo.LastError = moreInfo.OccurredException.CustomError;
+						string a = GetErrorMessage(dliItemInfo.LastError);
+						if (string.IsNullOrEmpty(a))
+						{
+							a = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DownloadingError : moreInfo.OccurredException.ExtendedErrorMessage;
+						}
+						dliItemInfo.LastErrorMessage = a;
+					}
+					if (playlistForm != null)
+					{
+						playlistForm.DisableFormats(taskId, playlistItemId);
+						playlistForm.DisableVideoItem(dliItem2);
+						playlistForm.ChangeItemStateToFailed(dliItem2);
+					}
+					ShowItemError(dliItem2, dliItemInfo.LastError, StringResources.DownloadingError);
+					break;
+
+				case OperationStatusType.Stoped:
+				case OperationStatusType.Completed:
+					break;
+			}
+		}
+    }
+}

@@ -1,0 +1,308 @@
+using System;
+using System.Collections;
+using System.Resources;
+using System.Windows.Forms;
+using App.Presets;
+using AlnoZa.AppFx;
+using AlnoZa.AppFxApi;
+using AlnoZa.Controls;
+using AlnoZa.DialogForms;
+using AlnoZa.Resources;
+using AlnoZa.Utils;
+
+namespace FreeAllDownload
+{
+	/// <summary>
+	/// Main class for FreeYouTubeDownload.
+	/// </summary>
+	public partial class Main : BrareniaMain
+	{
+		private void ApplyLocalizedTexts()
+		{
+			if (Log.IsDebugEnabled)
+				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(8876));
+
+			this.InitializeTexts();
+
+			ResourceManager resources = new ResourceManager(LocalizedText.StringTable.toUhsjPxkY(8908), typeof(CommonData).Assembly);
+			this.mulYyK03Zd.Text = resources.GetString(this.hintTextKey);
+			this.supportLabel.Text = resources.GetString(this.supportTextKey);
+		}
+
+		private void PauseProgress()
+		{
+			this.ChangeProgressState(UIProgressState.Paused);
+		}
+
+		private void RefreshSelectionState()
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(8978));
+
+			if (!this.browseButton.Visible)
+				return;
+
+            if (ContainsText(ToLowerText(this.categoryComboBox.SelectedItem as string), LocalizedText.StringTable.toUhsjPxkY(9026)))
+            {
+                this.browseButton.Enabled = false;
+                return;
+            }
+
+            foreach (DliItem item in this.itemView.SelectedItems)
+            {
+                if (item.State == DliItem.ItemState.Completed || item.State == DliItem.ItemState.Failed)
+                    continue;
+
+                DliItemInfo itemInfo = item.UserData as DliItemInfo;
+                if (itemInfo.ConvItem != null)
+                {
+                    this.browseButton.Enabled = true;
+                    return;
+                }
+            }
+
+            this.browseButton.Enabled = false;
+		}
+
+		//
+		// global search in all items
+		//
+		private bool ConfirmCloseWhileDownloading()
+		{
+			String msg = String.Empty;
+			bool foundDownloadInProgress = false;
+
+            IEnumerator e = this.itemView.Items.GetEnumerator();
+
+            try
+            {
+                while (e.MoveNext())
+                {
+                    DliItem item = (DliItem)e.Current;
+
+                    if (this.IsDownloadInProgress(item))
+                    {
+                        foundDownloadInProgress = true;
+                        break;
+                    }
+                }
+            }
+            finally
+            {
+                IDisposable disposable = e as IDisposable;
+                if (disposable != null)
+                    disposable.Dispose();
+            }
+
+			if (foundDownloadInProgress)
+			{
+				msg = (string)FormatText(LocalizedText.StringTable.toUhsjPxkY(9036), StringResources.DownloadInProgress, StringResources.StopDownloadQuestion);
+			}
+
+			if (foundDownloadInProgress)
+			{
+                if (MessageBoxEx.Show(this, msg, (string)GetConfirmText(), MessageBoxButtons.YesNo,
+									  MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+				{
+					this.CollectActiveItems();
+				}
+				else
+				{
+					return false;
+				}
+			}
+
+			return true;
+		}
+
+		private void ShowItemError(DliItem item)
+		{
+			string LastErrorMessage = string.Empty;
+			bool NeedContactToSupport = true;
+			DliItemInfo itemInfo;
+
+			if (DownloadItemHelper.TryGetItemInfo(item, out itemInfo))
+			{
+				LastErrorMessage = itemInfo.LastErrorMessage;
+
+				if (itemInfo.LastError == 5021 ||
+					itemInfo.LastError == 5024 ||
+					itemInfo.LastError == 5028)
+				{
+					NeedContactToSupport = false;
+				}
+				else
+				{
+					NeedContactToSupport = true;
+				}
+			}
+
+			LinkedMessageBox infoMsg = new LinkedMessageBox(this);
+
+			if (itemInfo.LastError == 5025)
+			{
+				MessageBox.Show(this, StringResources.PleaseLoginToYouTube, (string)Y7NlbWHKVqlgHpHsyrO(),
+								MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				return;
+			}
+
+			String YouTubeDownloadFAQLink = LocaleUtils.FormatBrareniaStringWithCultureName(Programs.SupportUrlTemplate, true, -1);
+			string support = StringResources.ContactToSupport;
+			string message = string.IsNullOrEmpty(LastErrorMessage) ? item.Status : LastErrorMessage;
+
+			if (NeedContactToSupport)
+			{
+				infoMsg.Show((string)Y7NlbWHKVqlgHpHsyrO(), message, support, YouTubeDownloadFAQLink);
+			}
+			else
+			{
+				infoMsg.Show((string)Y7NlbWHKVqlgHpHsyrO(), message, true);
+			}
+		}
+
+		private void InitializePlaylistForm()
+		{
+			this.playlistForm = new PlaylistForm(GetProvider());
+			this.playlistForm.Blind = (bool)GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
+			GIkCoqHy1oZPPe5Dsp2(this.playlistForm, DemUiyHXH9lKeo9LvnN(this));
+			this.playlistForm.ReloadActionClick += new PlaylistForm.TaskActionClickDelegate(this.ProcessItem);
+			this.playlistForm.RedownloadActionClick += new VoidStringDelegate(this.OnRedownloadClick);
+			this.playlistForm.PauseActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnPauseClick);
+			this.playlistForm.ResumeActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnResumeClick);
+			this.playlistForm.StopActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnStopClick);
+			this.playlistForm.CancelActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnCancelClick);
+			this.playlistForm.LearnMoreActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnLearnMoreClick);
+			this.playlistForm.ChangeFilesToDownloadSettings += new PlaylistForm.TaskActionClickDelegate(this.OnChangeFilesToDownloadClick);
+			this.playlistForm.DownloadRulesChanged += new PlaylistForm.TaskActionClickDelegate(this.OnDownloadRulesChanged);
+		}
+
+		private void UpdateItemSummary(DliItem parentItem)
+		{
+			this.InitializePlaylistForm();
+
+			if (this.playlistForm.ShowDialog(parentItem,
+											 GetProvider().GetString(Defs.PN.OutputFolder.ToString()),
+											 this.presetCollection.Presets) == DialogResult.OK)
+			{
+				int checkedVideos = 0;
+				DliItemInfo itemInfo = null;
+
+				if (!DownloadItemHelper.TryGetItemInfo(parentItem, out itemInfo))
+				{
+					return;
+				}
+
+				TimeSpan ts = TimeSpanFromSeconds(itemInfo.SelectedVideosDuration);
+				String Label1Text = null;
+
+				Label1Text = ts.ToString();
+
+				parentItem.Duration = Label1Text;
+
+				if (itemInfo.SubItems == null)
+				{
+					return;
+				}
+
+				if (itemInfo.CheckedSubItems != null)
+				{
+					checkedVideos = itemInfo.CheckedSubItems.Count;
+				}
+
+				parentItem.VideoCount = itemInfo.SubItems.Count;
+				parentItem.CheckedVideoCount = checkedVideos;
+
+				this.ApplyDownloadState();
+			}
+
+			DisposeComponent(this.playlistForm);
+			this.playlistForm = null;
+		}
+
+        private void ShowFormatsDialog(DliItem item)
+        {
+            DliItemInfo itemInfo;
+
+            if (DownloadItemHelper.TryGetItemInfo(item, out itemInfo) == false)
+            {
+                return;
+            }
+
+            if (itemInfo.ItemFiles == null)
+                return;
+
+            if (GetVideoFileInfoCount(itemInfo.ItemFiles) == 0)
+                return;
+
+            this.formatsForm = new FormatsForm();
+            this.formatsForm.SelectedFormatChanged += new FormatsForm.SelectedFormatChangedHandler(this.ApplyItemInfo);
+
+            this.formatsForm.ShowDialog(itemInfo,
+                                        this.itemView.GetRowSpecialPoint(item),
+                                        !(item.State == DliItem.ItemState.Completed));
+        }
+
+		private void OnLearnMoreClick(DliItem item, ulong columnId)
+		{
+			this.ShowItemError(item);
+		}
+
+		private void OnCancelClick(DliItem item, ulong columnId)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9056) + columnId);
+
+			this.CancelItem(item, false);
+		}
+
+		private void OnDownloadRulesChanged(DliItem item, ulong newRuleIndex)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9168) + newRuleIndex);
+            this.ApplyPreset(item);
+		}
+
+		private void OnChangeFilesToDownloadClick(DliItem item, ulong columnId)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9292) + columnId);
+
+			if (columnId > 0)
+				this.ConfigureFileDownload(item, columnId);
+			else
+				this.QueueSelectedFiles(item);
+		}
+
+		private void OnStopClick(DliItem item, ulong columnId)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9434) + columnId);
+            this.StopItemAfter(item, columnId, true);
+		}
+
+		private void OnResumeClick(DliItem item, ulong columnId)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9548) + columnId);
+
+            this.ResumeItemAfter(item, columnId);
+            this.UpdateMenuItems();
+		}
+
+		private void OnPauseClick(DliItem item, ulong columnId)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9666) + columnId);
+
+            this.PauseItemAfter(item, columnId);
+            this.UpdateMenuItems();
+		}
+
+		private void OnRedownloadClick(String url)
+		{
+            if (Log.IsDebugEnabled)
+                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9782));
+            this.AddUrls(url, false, true, false);
+		}
+	}
+}
