@@ -30,7 +30,7 @@ namespace FreeAllDownload
 
             if ( Log.IsDebugEnabled )
             {
-                Log.Debug( LocalizedText.StringTable.toUhsjPxkY(6944) );
+                Log.Debug( LocalizedText.StringTable.GetString(6944) );
             }
 
             if ( !DownloadItemHelper.TryGetItemInfo( e, out ii ) )
@@ -96,7 +96,7 @@ namespace FreeAllDownload
 
             if ( Log.IsDebugEnabled == true )
             {
-                Log.Debug( LocalizedText.StringTable.toUhsjPxkY(7004) );
+                Log.Debug( LocalizedText.StringTable.GetString(7004) );
             }
         }
 
@@ -140,7 +140,7 @@ namespace FreeAllDownload
             float m = ReadFloatValue( e, IsSupportedProgram() );
 
             e.Progress = ( m > 0f ) ? m : 0f;
-            e.Status = string.Format( LocalizedText.StringTable.toUhsjPxkY(7064), m );
+            e.Status = string.Format( LocalizedText.StringTable.GetString(7064), m );
         }
 
 
@@ -319,12 +319,12 @@ namespace FreeAllDownload
         {
             string m = ( e as Preset ).Name;
 
-            if ( ContainsText( ToLowerText(( e as Preset ).Extension), LocalizedText.StringTable.toUhsjPxkY(7082)) )
+            if ( ContainsText( ToLowerText(( e as Preset ).Extension), LocalizedText.StringTable.GetString(7082)) )
             {
-                m += LocalizedText.StringTable.toUhsjPxkY(7092);
+                m += LocalizedText.StringTable.GetString(7092);
             }
 
-            return (string) FormatText( LocalizedText.StringTable.toUhsjPxkY(7100), m, ((Preset) e).Description );
+            return (string) FormatText( LocalizedText.StringTable.GetString(7100), m, ((Preset) e).Description );
         }
 
         //===================================================================

@@ -64,7 +64,7 @@ switch(errorCode)
 case 111ul:
 case 112ul:
 case 113ul:
-return string.Format(LocalizedText.StringTable.toUhsjPxkY(30390),FreeAllDownload.StringResources.CantDetectVideo,FreeAllDownload.StringResources.SendThisLinkToSupport);
+return string.Format(LocalizedText.StringTable.GetString(30390),FreeAllDownload.StringResources.CantDetectVideo,FreeAllDownload.StringResources.SendThisLinkToSupport);
 case 119ul:
 return FreeAllDownload.StringResources.URLNotSupported;
 case 400ul:
@@ -73,9 +73,9 @@ return FreeAllDownload.StringResources.CheckProxySettings;
 case 1101ul:
 return FreeAllDownload.StringResources.RTMPNotSupported;
 case 5021ul:
-return string.Format(LocalizedText.StringTable.toUhsjPxkY(30408),FreeAllDownload.StringResources.VideoRequiresVerification,FreeAllDownload.StringResources.SignInTouTubeAndPasteLinkAgain);
+return string.Format(LocalizedText.StringTable.GetString(30408),FreeAllDownload.StringResources.VideoRequiresVerification,FreeAllDownload.StringResources.SignInTouTubeAndPasteLinkAgain);
 case 5024ul:
-return string.Format(LocalizedText.StringTable.toUhsjPxkY(30426),FreeAllDownload.StringResources.TryProxyFromOtherCountries,FreeAllDownload.StringResources.ConfigureProxyServer);
+return string.Format(LocalizedText.StringTable.GetString(30426),FreeAllDownload.StringResources.TryProxyFromOtherCountries,FreeAllDownload.StringResources.ConfigureProxyServer);
 case 5025ul:
 return FreeAllDownload.StringResources.PleaseLoginToYouTube;
 case 5027ul:
@@ -123,8 +123,8 @@ internal static string FormatFileSize(ulong size,bool isApproximate)
 double megabytes=System.Math.Round(size / 1.048576e+06,1);
 double gigabytes=megabytes / 1024.0;
 bool useGigabytes=gigabytes >= 1.0;
-string format=string.Format(LocalizedText.StringTable.toUhsjPxkY(30444),isApproximate && size > 0ul?LocalizedText.StringTable.toUhsjPxkY(30486):"",megabytes - (int)megabytes == 0.0?0:1);
-return string.Format(format,useGigabytes?gigabytes:megabytes,useGigabytes?LocalizedText.StringTable.toUhsjPxkY(30502):LocalizedText.StringTable.toUhsjPxkY(30494));
+string format=string.Format(LocalizedText.StringTable.GetString(30444),isApproximate && size > 0ul?LocalizedText.StringTable.GetString(30486):"",megabytes - (int)megabytes == 0.0?0:1);
+return string.Format(format,useGigabytes?gigabytes:megabytes,useGigabytes?LocalizedText.StringTable.GetString(30502):LocalizedText.StringTable.GetString(30494));
 }
 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 internal static void UpdateEstimatedSize(object item,bool skipWhenEmpty=false)
@@ -147,14 +147,14 @@ return;
 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 internal static void OpenSupportPage(object text)
 {
-string url=string.Concat(AlnoZa.Utils.Programs.CompanyRootUrl,AlnoZa.Utils.Programs.ForumsUrlPart,LocalizedText.StringTable.toUhsjPxkY(30510));
+string url=string.Concat(AlnoZa.Utils.Programs.CompanyRootUrl,AlnoZa.Utils.Programs.ForumsUrlPart,LocalizedText.StringTable.GetString(30510));
 System.Collections.Generic.List<string> words=SplitWords(text);
 foreach(string word in words)
 {
 url=string.Concat(url,word);
 if(words.IndexOf(word) < words.Count - 1)
 {
-url=string.Concat(url,LocalizedText.StringTable.toUhsjPxkY(30540));
+url=string.Concat(url,LocalizedText.StringTable.GetString(30540));
 }
 }
 OpenUrl(url);
@@ -162,7 +162,7 @@ OpenUrl(url);
 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 private static System.Collections.Generic.List<string> SplitWords(object text)
 {
-string separators=LocalizedText.StringTable.toUhsjPxkY(30546);
+string separators=LocalizedText.StringTable.GetString(30546);
 System.Collections.Generic.List<string> words=new System.Collections.Generic.List<string>((System.Collections.Generic.IEnumerable<string>)((string)text).Split(separators.ToCharArray(),System.StringSplitOptions.RemoveEmptyEntries));
 return words;
 }
@@ -329,7 +329,7 @@ return 2;
 internal static bool HasKnownMarker(object text)
 {
 string lowerText=((string)text).ToLower();
-return lowerText.Contains(LocalizedText.StringTable.toUhsjPxkY(30578)) || lowerText.Contains(LocalizedText.StringTable.toUhsjPxkY(30606));
+return lowerText.Contains(LocalizedText.StringTable.GetString(30578)) || lowerText.Contains(LocalizedText.StringTable.GetString(30606));
 }
 }
 }

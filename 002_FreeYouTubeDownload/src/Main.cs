@@ -114,7 +114,7 @@ namespace FreeAllDownload
 		{
 			if (Log.IsInfoEnabled)
 			{
-				Log.Info(LocalizedText.StringTable.toUhsjPxkY(7124));
+				Log.Info(LocalizedText.StringTable.GetString(7124));
 			}
 			nD2NVNzyuor9VyhN7t(this.statusLabel, true);
 			CloseQueue(this.itemList);
@@ -126,7 +126,7 @@ namespace FreeAllDownload
 			this.itemView.Refresh(true);
 			if (Log.IsInfoEnabled)
 			{
-				Log.Info(LocalizedText.StringTable.toUhsjPxkY(7142));
+				Log.Info(LocalizedText.StringTable.GetString(7142));
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace FreeAllDownload
 			{
 				if (!string.IsNullOrEmpty(str))
 				{
-					str += LocalizedText.StringTable.toUhsjPxkY(7160);
+					str += LocalizedText.StringTable.GetString(7160);
 				}
 				str += current.Url;
 			}
@@ -198,7 +198,7 @@ namespace FreeAllDownload
 				{
 					if (!string.IsNullOrEmpty(text))
 					{
-						text += LocalizedText.StringTable.toUhsjPxkY(7168);
+						text += LocalizedText.StringTable.GetString(7168);
 					}
 					text += current.Title;
 				}
@@ -223,7 +223,7 @@ namespace FreeAllDownload
 				{
 					if (!string.IsNullOrEmpty(text))
 					{
-						text += LocalizedText.StringTable.toUhsjPxkY(7176);
+						text += LocalizedText.StringTable.GetString(7176);
 					}
 					text += current.Url;
 				}
@@ -243,15 +243,15 @@ namespace FreeAllDownload
 				return url;
 			case 1:
 			{
-				int startIndex = url.IndexOf('/', LocalizedText.StringTable.toUhsjPxkY(7184).Length);
+				int startIndex = url.IndexOf('/', LocalizedText.StringTable.GetString(7184).Length);
 				if (url.IndexOfAny(new char[] { '/', '?' }, startIndex + 1) == -1)
 				{
 					return url;
 				}
-				return url.Replace(LocalizedText.StringTable.toUhsjPxkY(7202), "").Replace(LocalizedText.StringTable.toUhsjPxkY(7216), "") + LocalizedText.StringTable.toUhsjPxkY(7230);
+				return url.Replace(LocalizedText.StringTable.GetString(7202), "").Replace(LocalizedText.StringTable.GetString(7216), "") + LocalizedText.StringTable.GetString(7230);
 			}
 			case 2:
-				return url.Replace(LocalizedText.StringTable.toUhsjPxkY(7244), LocalizedText.StringTable.toUhsjPxkY(7266));
+				return url.Replace(LocalizedText.StringTable.GetString(7244), LocalizedText.StringTable.GetString(7266));
 			default:
 				return url;
 			}

@@ -25,7 +25,7 @@ namespace FreeAllDownload
 		void CollectFailedDownloads(object e, EventArgs m)
 		{
 			bool cancel;
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7590));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7590));
 			QueryCancel(out cancel);
 			if (cancel) return;
 
@@ -48,7 +48,7 @@ namespace FreeAllDownload
 			Preset t;
 			Preset s;
 			int r;
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7646));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7646));
 
 			p = GetPresetEditor();
 			if (p == null) return;
@@ -69,14 +69,14 @@ namespace FreeAllDownload
 					presetComboBox.SelectedIndex = presetComboBox.Items.Count > 0 ? 0 : -1;
 			}
 			if (s != null && SelectedPreset() != null) wHdDuocJtN(s);
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7690));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7690));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)] 
 		void BrowseOutputFolder(object e, EventArgs m)
 		{
 			string url;
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7734));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7734));
 			if (!ClipboardHasText()) return;
 
 			url = (string)GetClipboardText();
@@ -94,7 +94,7 @@ namespace FreeAllDownload
 		[MethodImpl(MethodImplOptions.NoInlining)] 
 		void ResetProgress(object e, EventArgs m)
 		{
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7784));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7784));
 			isBackgroundMode=false;
 			ChangeProgressState(UIProgressState.NoProgress);
 			StopDownloads(null);
@@ -106,14 +106,14 @@ namespace FreeAllDownload
 			DliItem item ;
 			string s;
 
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7832));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7832));
 			if (!FindItemById(e.Id, out item)) return;
 
 			if (lqAS38kcWGHmCPV9So(item))
 			{
 				if (item.State != DliItem.ItemState.Paused) PauseItem(item);
 
-				s = (string)FormatText(LocalizedText.StringTable.toUhsjPxkY(7910), StringResources.UrlIsProcessing, StringResources.RedownloadQuestion);
+				s = (string)FormatText(LocalizedText.StringTable.GetString(7910), StringResources.UrlIsProcessing, StringResources.RedownloadQuestion);
 				if (CheckValuesMatch(this, s))
 				{
 					if (m > 0) e.SelectedItemFileId = m;
@@ -136,7 +136,7 @@ namespace FreeAllDownload
 				ConfigureFileDownload(item, 1);
 			}
 
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(7928));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7928));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -148,7 +148,7 @@ namespace FreeAllDownload
 
 			bool v;
 			bool b;
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(8006));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(8006));
 			b = GetProvider().GetBool(Defs.PN.AutoPasteUrl.ToString());
 			v = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
 			w = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
@@ -214,7 +214,7 @@ namespace FreeAllDownload
 					this.itemView.Blind = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
 				}
 
-				if (string.Equals(propman.GetObject(LocalizedText.StringTable.toUhsjPxkY(8050)) as string, presets.Categories[categoryComboBox.SelectedIndex]))
+				if (string.Equals(propman.GetObject(LocalizedText.StringTable.GetString(8050)) as string, presets.Categories[categoryComboBox.SelectedIndex]))
 				{
 					presetComboBox.SelectedIndex = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
 				}
@@ -228,7 +228,7 @@ namespace FreeAllDownload
 				ApplyOutputSettings();
 				ApplyTagOptions();
 			}
-			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.toUhsjPxkY(8104));
+			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(8104));
 		}
 		#endregion
 

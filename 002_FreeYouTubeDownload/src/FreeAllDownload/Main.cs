@@ -14,8 +14,8 @@ namespace FreeAllDownload
   {
     private void StartItemDownload2(DliItem dliItem)
     {
-      Log.Info(LocalizedText.StringTable.toUhsjPxkY(5150));
-      LogItemInfo(LocalizedText.StringTable.toUhsjPxkY(5196), dliItem);
+      Log.Info(LocalizedText.StringTable.GetString(5150));
+      LogItemInfo(LocalizedText.StringTable.GetString(5196), dliItem);
       LogPreset();
       ResolveOutputPath(dliItem);
 
@@ -44,7 +44,7 @@ namespace FreeAllDownload
         {
           if (!HasEnoughDiskSpace(null))
           {
-            ShowMessage(LocalizedText.StringTable.toUhsjPxkY(5216));
+            ShowMessage(LocalizedText.StringTable.GetString(5216));
             StopDownloads(null);
             return;
           }
@@ -61,7 +61,7 @@ namespace FreeAllDownload
       ApplyDownloadState();
 
       if (Log.IsDebugEnabled)
-        Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5256));
+        Log.Debug(LocalizedText.StringTable.GetString(5256));
     }
 
     private void ResolveOutputPath(DliItem dliItem)
@@ -180,9 +180,9 @@ namespace FreeAllDownload
     private void StopDownloads(DliItem dliNext)
     {
       if (Log.IsDebugEnabled)
-        Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5294));
+        Log.Debug(LocalizedText.StringTable.GetString(5294));
 
-      LogItemInfo(LocalizedText.StringTable.toUhsjPxkY(5324), dliNext);
+      LogItemInfo(LocalizedText.StringTable.GetString(5324), dliNext);
 
       if (dliNext == null)
       {
@@ -203,13 +203,13 @@ namespace FreeAllDownload
       cLqeZoVIUR = L5QJSJJRfrNKV5qHt1(actionButton);
 
       if (Log.IsDebugEnabled)
-        Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5336));
+        Log.Debug(LocalizedText.StringTable.GetString(5336));
     }
 
     private void CollectActiveItems()
     {
       if (Log.IsDebugEnabled)
-        Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5366));
+        Log.Debug(LocalizedText.StringTable.GetString(5366));
 
       IList<DliItem> activeDownloads = new List<DliItem>();
       foreach (DliItem i in itemView.Items)
@@ -231,7 +231,7 @@ namespace FreeAllDownload
       downloadEngine.StopAll();
 
       if (Log.IsDebugEnabled)
-        Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5400));
+        Log.Debug(LocalizedText.StringTable.GetString(5400));
     }
   }
 }

@@ -12,9 +12,9 @@ namespace FreeAllDownload {
 
 		private void ResumeItem2(DliItem item) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5434));
+				Log.Debug(LocalizedText.StringTable.GetString(5434));
 			}
-			LogItemInfo(LocalizedText.StringTable.toUhsjPxkY(5468), item);
+			LogItemInfo(LocalizedText.StringTable.GetString(5468), item);
 			if (item != null) {
 				ResumeItem3(item);
 			} else {
@@ -27,15 +27,15 @@ namespace FreeAllDownload {
 			}
 			UpdateMenuItems();
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5484));
+				Log.Debug(LocalizedText.StringTable.GetString(5484));
 			}
 		}
 
 		private void CancelItem(DliItem item) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5518));
+				Log.Debug(LocalizedText.StringTable.GetString(5518));
 			}
-			LogItemInfo(LocalizedText.StringTable.toUhsjPxkY(5550), item);
+			LogItemInfo(LocalizedText.StringTable.GetString(5550), item);
 			if (item != null) {
 				PauseItem(item);
 			} else {
@@ -48,16 +48,16 @@ namespace FreeAllDownload {
 			UpdateMenuItems();
 			ApplyDownloadState();
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5564));
+				Log.Debug(LocalizedText.StringTable.GetString(5564));
 			}
 		}
 
 		private void RemoveItems(IList<DliItem> itemsToRemove) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5596));
+				Log.Debug(LocalizedText.StringTable.GetString(5596));
 			}
 			if (itemsToRemove == null) {
-				LogItemInfo(LocalizedText.StringTable.toUhsjPxkY(5630), null);
+				LogItemInfo(LocalizedText.StringTable.GetString(5630), null);
 				itemsToRemove = new List<DliItem>();
 				foreach (DliItem dliItem in itemView.Items) {
 					if (!itemList.Items.Contains(dliItem)) {
@@ -71,7 +71,7 @@ namespace FreeAllDownload {
 			}
 			itemView.ShowItems(false);
 			foreach (DliItem dliItem in itemsToRemove) {
-				LogItemInfo(LocalizedText.StringTable.toUhsjPxkY(5646), dliItem);
+				LogItemInfo(LocalizedText.StringTable.GetString(5646), dliItem);
 				itemView.Items.Remove(dliItem, true);
 				itemList.Items.Remove(dliItem);
 				queuedItems.Remove(dliItem);
@@ -96,13 +96,13 @@ namespace FreeAllDownload {
 			cLqeZoVIUR = actionButton.Visible;
 			UpdateHintAndUrlState();
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5662));
+				Log.Debug(LocalizedText.StringTable.GetString(5662));
 			}
 		}
 
 		private void SetOutputFileName(DliItem item, string newName) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5696));
+				Log.Debug(LocalizedText.StringTable.GetString(5696));
 			}
 			if (!DownloadItemHelper.TryGetItemInfo(item, out DliItemInfo meta)) {
 				return;
@@ -115,7 +115,7 @@ namespace FreeAllDownload {
 
 		private void ConfigureFileDownload(DliItem item, ulong key) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5758));
+				Log.Debug(LocalizedText.StringTable.GetString(5758));
 			}
 			ITask task;
 			DliItemInfo meta;
@@ -147,12 +147,12 @@ namespace FreeAllDownload {
 				MediaFileOptions file = new MediaFileOptions(key, srcInfo.SelectedItemFileId, str);
 				task.AddFileToDownload(file);
 				if (Log.IsDebugEnabled) {
-					Log.Debug(string.Format(LocalizedText.StringTable.toUhsjPxkY(5820), key, file.FileId, file.FileName));
+					Log.Debug(string.Format(LocalizedText.StringTable.GetString(5820), key, file.FileId, file.FileName));
 				}
 				task.SettingsGetter.GetProperty(PropertyType.FilesForContentDownloading);
 			}
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(5960));
+				Log.Debug(LocalizedText.StringTable.GetString(5960));
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace FreeAllDownload {
 
 		private void ApplyPreset(DliItem item) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(6022));
+				Log.Debug(LocalizedText.StringTable.GetString(6022));
 			}
 			ITask task;
 			DliItemInfo meta;
@@ -180,14 +180,14 @@ namespace FreeAllDownload {
 			Preset preset = presetCollection.Presets[(item.UserData as DliItemInfo).DefaultFormatForPlaylist];
 			task.ClearDownloadRules();
 			if (Log.IsDebugEnabled) {
-				Log.Debug(string.Format(LocalizedText.StringTable.toUhsjPxkY(6076), task.Id, preset.AsString()));
+				Log.Debug(string.Format(LocalizedText.StringTable.GetString(6076), task.Id, preset.AsString()));
 			}
 			task.AddDownloadRule(new DownloadVideoFileRule(YoutubeRelatedTypes.GetFormatByExt(preset.Extension), preset.VideoWidth, preset.VideoHeight));
 		}
 
 		private void QueueSelectedFiles(DliItem item) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(6160));
+				Log.Debug(LocalizedText.StringTable.GetString(6160));
 			}
 			ITask meta;
 			if (!TryGetTaskForItem(item, out meta, out DliItemInfo info)) {
@@ -217,13 +217,13 @@ namespace FreeAllDownload {
 				meta.AddFileToDownload(file);
 			}
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(6214));
+				Log.Debug(LocalizedText.StringTable.GetString(6214));
 			}
 		}
 
 		private void DeleteTaskById(ulong taskId) {
 			if (Log.IsDebugEnabled) {
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(6268));
+				Log.Debug(LocalizedText.StringTable.GetString(6268));
 			}
 			if (!TryFindItemById(taskId, out DliItem dliItem)) {
 				return;

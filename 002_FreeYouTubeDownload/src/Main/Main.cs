@@ -31,7 +31,7 @@ namespace FreeAllDownload
             }
             if (num2 - PpHeraDQ98[num] > 10)
             {
-                BuildProgressMessage(LocalizedText.StringTable.toUhsjPxkY(3340) + aTaskObjIndex + LocalizedText.StringTable.toUhsjPxkY(3420) + aTaskIndex.ToString() + LocalizedText.StringTable.toUhsjPxkY(3426), anStatus.ToString(), "", aStatus.Progress);
+                BuildProgressMessage(LocalizedText.StringTable.GetString(3340) + aTaskObjIndex + LocalizedText.StringTable.GetString(3420) + aTaskIndex.ToString() + LocalizedText.StringTable.GetString(3426), anStatus.ToString(), "", aStatus.Progress);
                 PpHeraDQ98[num] = num2;
             }
             if (anStatus == OperationStatusType.Aborted || anStatus == OperationStatusType.Failed || anStatus == OperationStatusType.Completed)
@@ -105,7 +105,7 @@ namespace FreeAllDownload
                 return;
             }
 
-            BuildProgressMessage(LocalizedText.StringTable.toUhsjPxkY(3434), anStatus.ToString(), "", aStatus.Progress);
+            BuildProgressMessage(LocalizedText.StringTable.GetString(3434), anStatus.ToString(), "", aStatus.Progress);
 
             DliItem Item;
             DliItem FormatItem;
@@ -183,7 +183,7 @@ namespace FreeAllDownload
                 return;
             }
 
-            BuildProgressMessage(LocalizedText.StringTable.toUhsjPxkY(3496), anStatus.ToString(), "", aStatus.Progress);
+            BuildProgressMessage(LocalizedText.StringTable.GetString(3496), anStatus.ToString(), "", aStatus.Progress);
 
             DliItem TaskItem;
             DliItem FormatItem;
@@ -259,7 +259,7 @@ namespace FreeAllDownload
                 sFileNameIndex = "0" + FileNameIndex;
 
             outputFileName = Path.Combine(Path.GetDirectoryName(filename),
-                sFileNameIndex + LocalizedText.StringTable.toUhsjPxkY(3544) + Path.GetFileName(filename));
+                sFileNameIndex + LocalizedText.StringTable.GetString(3544) + Path.GetFileName(filename));
 
             if (File.Exists(outputFileName))
             {

@@ -22,13 +22,13 @@ namespace FreeAllDownload {
 			var idx = cbxSeparator.SelectedIndex;
 			cbxSeparator.Items.Clear();
 			foreach (KeyValuePair<string, string> pair in separators)
-				cbxSeparator.Items.Add(new NamedStr(pair.Key, pair.Key + LocalizedText.StringTable.Get(21496) + pair.Value + LocalizedText.StringTable.Get(21504)));
+				cbxSeparator.Items.Add(new NamedStr(pair.Key, pair.Key + LocalizedText.StringTable.GetString(21496) + pair.Value + LocalizedText.StringTable.GetString(21504)));
 			cbxSeparator.SelectedIndex = idx > 0 && cbxSeparator.Items.Count > idx ? idx : (cbxSeparator.Items.Count > 0 ? 0 : -1);
 		}
 
 		private string BuildPresetLabel(Preset preset) {
 			string name = preset.Name;
-			return string.Format(LocalizedText.StringTable.Get(21510), name, preset.Description);
+			return string.Format(LocalizedText.StringTable.GetString(21510), name, preset.Description);
 		}
 
 		public void FillVideoPresets(IList<Preset> presets) {
@@ -51,7 +51,7 @@ namespace FreeAllDownload {
 			UpdateDependentControls();
 			lblCaption.Text = parent.Text;
 			label1.AdjustSize();
-			lblHint.Text = lblHint.Text.Replace(LocalizedText.StringTable.Get(21534), LocalizedText.StringTable.Get(21542));
+			lblHint.Text = lblHint.Text.Replace(LocalizedText.StringTable.GetString(21534), LocalizedText.StringTable.GetString(21542));
 			UpdatePresetControls();
 		}
 		
@@ -132,13 +132,13 @@ namespace FreeAllDownload {
 
 			var isActivated = provider.GetBool(AppFxApi.Defs.PN.IsActivated.ToString());
 			pbActivationState.SizeMode = PictureBoxSizeMode.AutoSize;
-			pbActivationState.Image = new Bitmap(typeof(CommonData).Assembly.GetManifestResourceStream(LocalizedText.StringTable.Get(21660) + (isActivated ? "" : LocalizedText.StringTable.Get(21772)) + LocalizedText.StringTable.Get(21786)));
-			pbIsActivated.Image = new Bitmap(typeof(CommonData).Assembly.GetManifestResourceStream(LocalizedText.StringTable.Get(21798)));
+			pbActivationState.Image = new Bitmap(typeof(CommonData).Assembly.GetManifestResourceStream(LocalizedText.StringTable.GetString(21660) + (isActivated ? "" : LocalizedText.StringTable.GetString(21772)) + LocalizedText.StringTable.GetString(21786)));
+			pbIsActivated.Image = new Bitmap(typeof(CommonData).Assembly.GetManifestResourceStream(LocalizedText.StringTable.GetString(21798)));
 			pbIsActivated.Visible = isActivated;
 
 			pbCudaAvailable.SizeMode = PictureBoxSizeMode.AutoSize;
 			var cudaState = (SystemHelper.ENvResult)provider.Get<int>(AppFxApi.Defs.PN.CudaAvailableInByHardwareAndDrivers.ToString(), 2);
-			pbCudaAvailable.Image = new Bitmap(typeof(CommonData).Assembly.GetManifestResourceStream(LocalizedText.StringTable.Get(21914) + (cudaState == 0 ? "" : LocalizedText.StringTable.Get(22000)) + LocalizedText.StringTable.Get(22014)));
+			pbCudaAvailable.Image = new Bitmap(typeof(CommonData).Assembly.GetManifestResourceStream(LocalizedText.StringTable.GetString(21914) + (cudaState == 0 ? "" : LocalizedText.StringTable.GetString(22000)) + LocalizedText.StringTable.GetString(22014)));
 			chkUseCuda.Enabled = cudaState == SystemHelper.ENvResult.kNv_Ready;
 			chkUseCuda.Checked = chkUseCuda.Enabled && provider.Get<bool>(AppFxApi.Defs.PN.UseCuda.ToString(), false);
 			if (!isActivated) SetNotActivatedState(true);

@@ -17,7 +17,7 @@ namespace FreeAllDownload {
       }
       if (hasActive) {
         OnItemStart.Invoke(currentItem, 0ul);
-        string question = string.Format(LocalizedText.StringTable.toUhsjPxkY(18116), StringResources.UrlsAreProcessing, StringResources.StopProcessQuestion);
+        string question = string.Format(LocalizedText.StringTable.GetString(18116), StringResources.UrlsAreProcessing, StringResources.StopProcessQuestion);
         if (!ConfirmQuestion(this, question)) {
           OnItemRemove.Invoke(currentItem, 0ul);
           return;
@@ -64,7 +64,7 @@ namespace FreeAllDownload {
         }
         if (hasActive) {
           OnItemStart.Invoke(currentItem, 0ul);
-          string question = string.Format(LocalizedText.StringTable.toUhsjPxkY(18134), StringResources.UrlsAreProcessing, StringResources.StopProcessQuestion);
+          string question = string.Format(LocalizedText.StringTable.GetString(18134), StringResources.UrlsAreProcessing, StringResources.StopProcessQuestion);
           if (!ConfirmQuestion(this, question)) {
             OnItemRemove.Invoke(currentItem, 0ul);
             return;
@@ -138,7 +138,7 @@ namespace FreeAllDownload {
       if (!paused) {
         OnItemStart.Invoke(currentItem, info.Id);
       }
-      string question = string.Format(LocalizedText.StringTable.toUhsjPxkY(18152), StringResources.UrlIsProcessing, StringResources.StopProcessQuestion);
+      string question = string.Format(LocalizedText.StringTable.GetString(18152), StringResources.UrlIsProcessing, StringResources.StopProcessQuestion);
       if (ConfirmQuestion(this, question)) {
         item.Checked = false;
         tsgnR5Fwed.Invoke(currentItem, info.Id);

@@ -20,7 +20,7 @@ namespace FreeAllDownload
 
 			if (DvsMain.Log.IsDebugEnabled)
 			{
-				DvsMain.Log.Debug(LocalizedText.StringTable.Get(10928));
+				DvsMain.Log.Debug(LocalizedText.StringTable.GetString(10928));
 			}
 
 			if (!DownloadItemHelper.TryGetItemInfo(objItem, out oInfo))
@@ -66,7 +66,7 @@ namespace FreeAllDownload
 
 			if (DvsMain.Log.IsDebugEnabled)
 			{
-				DvsMain.Log.Debug(LocalizedText.StringTable.Get(10980));
+				DvsMain.Log.Debug(LocalizedText.StringTable.GetString(10980));
 			}
 
 			if (!TryGetTask(objItem, out objTask))
@@ -99,7 +99,7 @@ namespace FreeAllDownload
 
 			if (DvsMain.Log.IsDebugEnabled)
 			{
-				DvsMain.Log.Debug(LocalizedText.StringTable.Get(11036));
+				DvsMain.Log.Debug(LocalizedText.StringTable.GetString(11036));
 			}
 
 			if (!TryGetTask(objItem, out objTask))
@@ -213,7 +213,7 @@ namespace FreeAllDownload
 		{
 			if (Log.IsDebugEnabled)
 			{
-				Log.Debug(LocalizedText.StringTable.Get(11152));
+				Log.Debug(LocalizedText.StringTable.GetString(11152));
 			}
 
 			string[] arrArgs = (string[])GetCommandLineArgs();
@@ -232,7 +232,7 @@ namespace FreeAllDownload
 					continue;
 				}
 
-				if (CompareTextIgnoreCase(strExtension, LocalizedText.StringTable.Get(11196), true) != 0)
+				if (CompareTextIgnoreCase(strExtension, LocalizedText.StringTable.GetString(11196), true) != 0)
 				{
 					AddUrls(arrArgs[nIdx], true, false, true);
 				}

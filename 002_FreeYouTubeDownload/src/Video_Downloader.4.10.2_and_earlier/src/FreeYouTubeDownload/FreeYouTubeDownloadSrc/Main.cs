@@ -20,11 +20,11 @@ namespace FreeAllDownload
 		private void ApplyLocalizedTexts()
 		{
 			if (Log.IsDebugEnabled)
-				Log.Debug(LocalizedText.StringTable.toUhsjPxkY(8876));
+				Log.Debug(LocalizedText.StringTable.GetString(8876));
 
 			this.InitializeTexts();
 
-			ResourceManager resources = new ResourceManager(LocalizedText.StringTable.toUhsjPxkY(8908), typeof(CommonData).Assembly);
+			ResourceManager resources = new ResourceManager(LocalizedText.StringTable.GetString(8908), typeof(CommonData).Assembly);
 			this.mulYyK03Zd.Text = resources.GetString(this.hintTextKey);
 			this.supportLabel.Text = resources.GetString(this.supportTextKey);
 		}
@@ -37,12 +37,12 @@ namespace FreeAllDownload
 		private void RefreshSelectionState()
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(8978));
+                Log.Debug(LocalizedText.StringTable.GetString(8978));
 
 			if (!this.browseButton.Visible)
 				return;
 
-            if (ContainsText(ToLowerText(this.categoryComboBox.SelectedItem as string), LocalizedText.StringTable.toUhsjPxkY(9026)))
+            if (ContainsText(ToLowerText(this.categoryComboBox.SelectedItem as string), LocalizedText.StringTable.GetString(9026)))
             {
                 this.browseButton.Enabled = false;
                 return;
@@ -96,7 +96,7 @@ namespace FreeAllDownload
 
 			if (foundDownloadInProgress)
 			{
-				msg = (string)FormatText(LocalizedText.StringTable.toUhsjPxkY(9036), StringResources.DownloadInProgress, StringResources.StopDownloadQuestion);
+				msg = (string)FormatText(LocalizedText.StringTable.GetString(9036), StringResources.DownloadInProgress, StringResources.StopDownloadQuestion);
 			}
 
 			if (foundDownloadInProgress)
@@ -250,7 +250,7 @@ namespace FreeAllDownload
 		private void OnCancelClick(DliItem item, ulong columnId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9056) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9056) + columnId);
 
 			this.CancelItem(item, false);
 		}
@@ -258,14 +258,14 @@ namespace FreeAllDownload
 		private void OnDownloadRulesChanged(DliItem item, ulong newRuleIndex)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9168) + newRuleIndex);
+                Log.Debug(LocalizedText.StringTable.GetString(9168) + newRuleIndex);
             this.ApplyPreset(item);
 		}
 
 		private void OnChangeFilesToDownloadClick(DliItem item, ulong columnId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9292) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9292) + columnId);
 
 			if (columnId > 0)
 				this.ConfigureFileDownload(item, columnId);
@@ -276,14 +276,14 @@ namespace FreeAllDownload
 		private void OnStopClick(DliItem item, ulong columnId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9434) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9434) + columnId);
             this.StopItemAfter(item, columnId, true);
 		}
 
 		private void OnResumeClick(DliItem item, ulong columnId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9548) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9548) + columnId);
 
             this.ResumeItemAfter(item, columnId);
             this.UpdateMenuItems();
@@ -292,7 +292,7 @@ namespace FreeAllDownload
 		private void OnPauseClick(DliItem item, ulong columnId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9666) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9666) + columnId);
 
             this.PauseItemAfter(item, columnId);
             this.UpdateMenuItems();
@@ -301,7 +301,7 @@ namespace FreeAllDownload
 		private void OnRedownloadClick(String url)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.toUhsjPxkY(9782));
+                Log.Debug(LocalizedText.StringTable.GetString(9782));
             this.AddUrls(url, false, true, false);
 		}
 	}
