@@ -1,3 +1,4 @@
+using AlnoZa.DialogForms;
 namespace App.Presets
 {
 internal class DownloadItemHelper

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using AlnoZa.Utils.YoutubeRelatedTypes;
+using static AlnoZa.Utils.YoutubeRelatedTypes;
 
 namespace VideoFileSorting
 {
