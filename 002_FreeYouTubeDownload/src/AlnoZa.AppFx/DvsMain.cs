@@ -19,7 +19,7 @@ namespace AlnoZa.AppFx
 		public const string PresetEditor_PN = "PresetEditor";
 
 		/// <summary>The registry key (under HKEY_CURRENT_USER) of the program's settings.</summary>
-		public static readonly string appRegKey = Programs.DVS_REG_KEY;
+		public static readonly string appRegKey = Programs.DVS_REG_ROOT + typeof(DvsMain).Assembly.GetName().Name;
 
 		private static readonly ILogWriter log = Logger.GetLogger("Main");
 
