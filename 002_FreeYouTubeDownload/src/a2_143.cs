@@ -147,22 +147,6 @@ namespace FreeAllDownload
             completeForm.ShowModal(GetOutputFolder());
         }
 
-        private bool HasPendingItems()
-        {
-            foreach (DliItem item in itemView.Items)
-            {
-                if (item.State == DliItem.ItemState.Completed)
-                {
-                    continue;
-                }
-                if (item.State == DliItem.ItemState.Failed)
-                {
-                    continue;
-                }
-                return true;
-            }
-            return false;
-        }
         #endregion
 
 

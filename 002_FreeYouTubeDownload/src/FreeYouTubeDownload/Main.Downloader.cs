@@ -8,10 +8,9 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using AlnoZa.AppFx;
 using AlnoZa.AppFxApi;
-using AlnoZa.AppFxApi.DialogForms;
 using AlnoZa.Controls;
 using AlnoZa.Utils;
-using AlnoZa.Utils.YoutubeRelatedTypes;
+using static AlnoZa.Utils.YoutubeRelatedTypes;
 
 using AlnoZa.AVConverter;
 using AlnoZa.MediaDownloaderEngine;

@@ -2,7 +2,6 @@ namespace FreeAllDownload
 {
 	using AlnoZa.AppFx;
 	using AlnoZa.AppFxApi;
-	using AlnoZa.AppFxApi.Dialogs;
 	using AlnoZa.Controls;
 	using AlnoZa.MediaDownloaderEngine;
 	using AlnoZa.Utils;
@@ -11,7 +10,6 @@ namespace FreeAllDownload
 	using System.Windows.Forms;
 	using mwPKimKcMWom1U1ABt;
 	using AlnoZa.GarreVik;
-	using AlnoZa.MediaDownloaderEngine.Api.Dialogs;
 	using AlnoZa.DialogForms;
 	using AlnoZa.Resources;
 

@@ -10,7 +10,7 @@ using AlnoZa.Controls;
 using AlnoZa.DialogForms;
 using AlnoZa.GarreVik;
 using AlnoZa.GarreVik.Properties;
-using AlnoZa.GarreVik_TYPES;
+using AlnoZa.GarreVik;
 using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.Utils;
 

@@ -8,23 +8,19 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 
 using AlnoZa.AppFx;
-using AlnoZa.AppFx.PkgSrc.Common;
 
 using AlnoZa.Utils;
 using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.AppFxApi;
-using AlnoZa.AppFxApi.DvsContext;
 using AlnoZa.Controls;
 using AlnoZa.GarreVik;
 using DialogFormsApi = AlnoZa.DialogForms.DialogFormsApi;
 using AlnoZa.RockIdHelper;
-using VDConst = AlnoZa.GarreVik.Const;
 using PN = AlnoZa.AppFxApi.Defs.PN;
 using App.Presets;
 
 namespace FreeAllDownload
 {
-    using InfoTag = AlnoZa.Utils.MediaInfo.InfoTag;
 
     public partial class Main : DvsMain
     {

@@ -9,13 +9,13 @@ using System.Windows.Forms;
 using App.Presets;
 using AlnoZa.AppFx;
 using AlnoZa.AppFxApi;
-using AlnoZa.AppFxApi.Defs;
+using static AlnoZa.AppFxApi.Defs;
 using AlnoZa.Controls;
 using AlnoZa.DialogForms;
-using AlnoZa.GarreVik_TYPES;
+using AlnoZa.GarreVik;
 using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.Utils;
-using AlnoZa.Utils.YoutubeRelatedTypes;
+using static AlnoZa.Utils.YoutubeRelatedTypes;
 
 namespace FreeAllDownload
 {

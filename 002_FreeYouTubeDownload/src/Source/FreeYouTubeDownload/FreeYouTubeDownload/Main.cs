@@ -1,7 +1,7 @@
 using App.Presets;
 using AlnoZa.AppFx;
 using AlnoZa.AppFxApi;
-using AlnoZa.AppFxApi.Defs;
+using static AlnoZa.AppFxApi.Defs;
 using AlnoZa.Controls;
 using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.RockIdHelper;

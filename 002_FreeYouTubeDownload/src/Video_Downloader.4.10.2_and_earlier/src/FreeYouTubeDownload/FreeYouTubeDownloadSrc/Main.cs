@@ -15,7 +15,7 @@ namespace FreeAllDownload
 	/// <summary>
 	/// Main class for FreeYouTubeDownload.
 	/// </summary>
-	public partial class Main : BrareniaMain
+	public partial class Main : DvsMain
 	{
 		private void ApplyLocalizedTexts()
 		{
@@ -146,7 +146,7 @@ namespace FreeAllDownload
 				return;
 			}
 
-			String YouTubeDownloadFAQLink = LocaleUtils.FormatBrareniaStringWithCultureName(Programs.SupportUrlTemplate, true, -1);
+			String YouTubeDownloadFAQLink = LocaleUtils.FormatDvsStringWithCultureName(Programs.SupportUrlTemplate, true, -1);
 			string support = StringResources.ContactToSupport;
 			string message = string.IsNullOrEmpty(LastErrorMessage) ? item.Status : LastErrorMessage;
 
