@@ -18,7 +18,7 @@ namespace FreeYouTubeDownload.Tests
 		[Fact]
 		public void SavesFinishedItemsAndPlaylistsAndReadsThemBackWithTheLinksStillToOpen()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "DliControllerTests." + Path.GetRandomFileName());
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			DliView view = new DliView();
 			DliController store = new DliController(view.Items, folder);
 
@@ -45,9 +45,7 @@ namespace FreeYouTubeDownload.Tests
 				new object[] { item.Url, item.Title, item.Duration, item.SelectedFormat, item.EstimatedSize, item.State, item.Status, ((DliItemInfo)item.UserData).OutputFullFileName });
 			Assert.Equal(new Size(32, 18), item.Image.Size);
 			DliItemInfo info = (DliItemInfo)loaded.Items[1].UserData;
-			Assert.Equal(DliItem.ItemState.Failed, loaded.Items[1].State);
-			Assert.Equal(404ul, info.LastError);
-			Assert.Equal("The video is not available", info.LastErrorMessage);
+			Assert.Equal(new object[] { DliItem.ItemState.Failed, 404ul, "The video is not available" }, new object[] { loaded.Items[1].State, info.LastError, info.LastErrorMessage });
 
 			DliItem list = loaded.Items[2];
 			info = (DliItemInfo)list.UserData;

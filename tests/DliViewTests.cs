@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using AlnoZa.Controls;
+using AlnoZa.Utils;
+using Xunit;
+
+namespace FreeYouTubeDownload.Tests
+{
+	public class DliViewTests
+	{
+		private class TestView : DliView
+		{
+			public readonly List<DliView.RowActionEventArgs> Actions = new List<DliView.RowActionEventArgs>();
+			public int SelectionChanges;
+
+			public TestView()
+			{
+				this.Size = new Size(700, 300);
+				this.RowAction += (sender, e) => this.Actions.Add(e);
+				this.SelectionChanged += () => this.SelectionChanges++;
+				foreach (DliItem.ItemState state in new[] { DliItem.ItemState.Downloading, DliItem.ItemState.Completed, DliItem.ItemState.Failed, DliItem.ItemState.Ready })
+				{
+					this.Items.Add(new DliItem("http://127.0.0.1/watch?v=" + state) { Title = state.ToString(), Duration = "0:01:00", SelectedFormat = "MP4 640x360", State = state, Progress = 30f });
+				}
+				this.Items[3].Kind = DliItem.ItemKind.Playlist;
+			}
+
+			public void ClickAt(Point point)
+			{
+				MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
+				this.OnMouseDown(e);
+				this.OnMouseUp(e);
+			}
+
+			public void DoubleClickAt(Point point)
+			{
+				this.OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, point.X, point.Y, 0));
+			}
+
+			public ListItemActionType? ClickAction(int row, ListItemActionType action)
+			{
+				Rectangle bounds = this.GetActionBounds(row, action);
+				this.Actions.Clear();
+				this.ClickAt(new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
+				Assert.True(this.Actions.TrueForAll(e => e.Item == this.Items[row]));
+				return this.Actions.Count == 1 ? this.Actions[0].ActionType : (ListItemActionType?)null;
+			}
+		}
+
+		[Fact]
+		public void RowButtonsFollowTheStateAndRaiseTheirAction()
+		{
+			TestView view = new TestView();
+			Assert.Equal(ListItemActionType.PauseButtonClicked, view.ClickAction(0, ListItemActionType.PauseButtonClicked));
+			Assert.Equal(ListItemActionType.OutputFolderButtonClicked, view.ClickAction(1, ListItemActionType.OutputFolderButtonClicked));
+			Assert.Equal(ListItemActionType.LearnMoreButtonClicked, view.ClickAction(2, ListItemActionType.LearnMoreButtonClicked));
+			Assert.Equal(ListItemActionType.StartButtonClicked, view.ClickAction(3, ListItemActionType.StartButtonClicked));
+			Assert.Equal(ListItemActionType.RemoveButtonClicked, view.ClickAction(2, ListItemActionType.RemoveButtonClicked));
+			Assert.Equal(Rectangle.Empty, view.GetActionBounds(0, ListItemActionType.StartButtonClicked));
+			Assert.Equal(Rectangle.Empty, view.GetActionBounds(1, ListItemActionType.StopButtonClicked));
+
+			// The format link lies just above the point that a formats dialog opens at.
+			Point special = view.PointToClient(view.GetRowSpecialPoint(view.Items[3]));
+			view.Actions.Clear();
+			view.ClickAt(new Point(special.X + 3, special.Y - 3));
+			Assert.Equal(ListItemActionType.FormatButtonClicked, view.Actions[0].ActionType);
+
+			view.CheckingMode = true;
+			Assert.Null(view.ClickAction(0, ListItemActionType.RemoveButtonClicked));
+			Assert.Equal(ListItemActionType.CheckClicked, view.ClickAction(1, ListItemActionType.CheckClicked));
+			Assert.Equal(true, view.Actions[0].Param);
+			view.SetChecksEnabled(false);
+			Assert.Null(view.ClickAction(1, ListItemActionType.CheckClicked));
+		}
+
+		[Fact]
+		public void ClicksSelectRowsWithCtrlAndShiftAndRemovalDropsThem()
+		{
+			TestView view = new TestView();
+			view.ClickAt(new Point(300, 64 * 1 + 20));
+			Assert.Equal(new[] { view.Items[1] }, view.SelectedItems);
+			view.SelectRow(3, Keys.Control);
+			Assert.Equal(new[] { view.Items[1], view.Items[3] }, view.SelectedItems);
+			view.SelectRow(2, Keys.Shift);
+			Assert.Equal(new[] { view.Items[2], view.Items[3] }, view.SelectedItems);
+			Assert.Equal(2, view.FocusedIndex);
+			Assert.Equal(3, view.SelectionChanges);
+
+			view.DoubleClickAt(new Point(300, 20));
+			Assert.Equal(ListItemActionType.DoubleClick, view.Actions[0].ActionType);
+			Assert.Equal(view.Items[0], view.Actions[0].Item);
+
+			view.Items.Remove(view.Items[2], false);
+			Assert.Equal(new[] { view.Items[2] }, view.SelectedItems);
+			Assert.Equal(2, view.FocusedIndex);
+			view.ClickAt(new Point(300, 290));
+			Assert.Empty(view.SelectedItems);
+		}
+	}
+}
