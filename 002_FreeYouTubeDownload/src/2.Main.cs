@@ -137,7 +137,7 @@ namespace FreeAllDownload
                 return;
             }
 
-            float m = ReadFloatValue( e, IsSupportedProgram() );
+            float m = DownloadItemHelper.GetWeightedProgress( e, IsSupportedProgram() );
 
             e.Progress = ( m > 0f ) ? m : 0f;
             e.Status = string.Format( LocalizedText.StringTable.GetString(7064), m );
@@ -221,7 +221,7 @@ namespace FreeAllDownload
 
             foreach ( DliItem item in itemView.SelectedItems )
             {
-                if ( IsItemBusy( item ) )
+                if ( DownloadItemHelper.IsItemActive( item ) )
                 {
                     return false;
                 }

@@ -23,7 +23,7 @@ namespace FreeAllDownload
             }
             if (categoryIndex == -1)
             {
-                this.SetPresetComboItems(GuiLib.CreateCustomItemsList(this.presets.Presets));
+                this.SetPresetComboItems(GuiLib.CreateCustomItemsList(this.presetCollection.Presets));
                 if (this.presetComboBox.Items.Count > 0)
                 {
                     this.presetComboBox.SelectedIndex = 0;
@@ -31,7 +31,7 @@ namespace FreeAllDownload
                 this.presetComboBox.Enabled = true;
                 return;
             }
-            if (categoryIndex >= this.presets.Categories.Length)
+            if (categoryIndex >= this.presetCollection.Categories.Length)
             {
                 categoryIndex = 0;
             }
@@ -80,8 +80,8 @@ namespace FreeAllDownload
                 curInd = 0;
             }
             IList<Preset> list = new List<Preset>();
-            string str = this.presets.Categories[curInd];
-            foreach (Preset preset in this.presets.Presets)
+            string str = this.presetCollection.Categories[curInd];
+            foreach (Preset preset in this.presetCollection.Presets)
             {
                 if (preset.Category == str)
                 {
@@ -110,7 +110,7 @@ namespace FreeAllDownload
                     {
                         canDownload = true;
                     }
-                    if (this.IsItemReady(item))
+                    if (App.Presets.DownloadItemHelper.IsItemActive(item))
                     {
                         hasReadyItem = true;
                     }

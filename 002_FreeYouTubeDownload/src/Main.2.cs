@@ -70,7 +70,7 @@ namespace FreeAllDownload
 			if (subItemId > 0ul && DownloadItemHelper.TryGetItemInfo(dliItem, out dliItemInfo) && dliItem.IsMultiItem)
 			{
 				DliItem dliSubItem;
-				if (!DownloadItemHelper.TryFindSubItem(subItemId, dliItemInfo.SubItems, out dliSubItem))
+				if (!DownloadItemHelper.TryFindItem(subItemId, dliItemInfo.SubItems, out dliSubItem))
 				{
 					return;
 				}
@@ -140,7 +140,7 @@ namespace FreeAllDownload
 			if (subItemId > 0ul && DownloadItemHelper.TryGetItemInfo(dliItem, out dliItemInfo) && dliItem.IsMultiItem)
 			{
 				DliItem dliSubItem;
-				if (!DownloadItemHelper.TryFindSubItem(subItemId, dliItemInfo.SubItems, out dliSubItem))
+				if (!DownloadItemHelper.TryFindItem(subItemId, dliItemInfo.SubItems, out dliSubItem))
 				{
 					return;
 				}

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using App.Presets;
 using AlnoZa.AppFx;
+using AlnoZa.Controls;
 using AlnoZa.Utils;
 
 namespace FreeAllDownload
@@ -116,9 +117,9 @@ namespace FreeAllDownload
 			{
 				Log.Info(LocalizedText.StringTable.GetString(7124));
 			}
-			nD2NVNzyuor9VyhN7t(this.statusLabel, true);
-			CloseQueue(this.itemList);
-			nD2NVNzyuor9VyhN7t(this.statusLabel, false);
+			this.statusLabel.Visible = true;
+			this.itemList.LoadWithLogging();
+			this.statusLabel.Visible = false;
 			this.itemView.RefreshUpdateOnItemCountChanged = false;
 			DqXDHlu1M9();
 			KL4D2vbiEK();
@@ -148,7 +149,7 @@ namespace FreeAllDownload
 				this.downloadEngine.Tasks.Remove((current.UserData as DliItemInfo).Id);
 			}
 			this.itemView.Refresh();
-			ResetQueue(this.itemList);
+			this.itemList.ClearItems();
 			UpdateHintAndUrlState();
 		}
 
@@ -156,7 +157,7 @@ namespace FreeAllDownload
 		private void OnContextMenuOpening(object obj, CancelEventArgs e)
 		{
 			this.itemView.SelectItemAtPoint(WinApi.GetCursorPos());
-			xwTpfU7H8h();
+			RestoreDownloadMode();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -271,7 +272,7 @@ namespace FreeAllDownload
 				{
 					return;
 				}
-				if (EVEquySa3K6KavAMMdk(text))
+				if (DownloadItemHelper.HasKnownMarker(text))
 				{
 					text = TrimUrlSegments(text, 1);
 				}

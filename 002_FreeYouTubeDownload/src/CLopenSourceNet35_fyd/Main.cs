@@ -55,12 +55,12 @@ namespace FreeAllDownload
 
 			r = presetComboBox.SelectedIndex;
 			hUJeorBI3b.Set((string)GetCapabilityPN(p), GetAVConverter().GetCapability());
-			InitPresetEditor(p, presets);
+			InitPresetEditor(p, presetCollection);
 			t = presetComboBox.SelectedItem != null ? SelectedPreset() : new Preset();
 			if (p.ShowModal(this, hUJeorBI3b, t, out s))
 			{
-				presets = (PresetCollection)FetchPresetCollection(p);
-				presets.Save();
+				presetCollection = (PresetCollection)FetchPresetCollection(p);
+				presetCollection.Save();
 				vgoMAhte2();
 				LoadPresetSelection(categoryComboBox.SelectedIndex);
 				if (r < presetComboBox.Items.Count && r > 0)
@@ -109,12 +109,12 @@ namespace FreeAllDownload
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7832));
 			if (!FindItemById(e.Id, out item)) return;
 
-			if (lqAS38kcWGHmCPV9So(item))
+			if (App.Presets.DownloadItemHelper.IsItemActive(item))
 			{
 				if (item.State != DliItem.ItemState.Paused) PauseItem(item);
 
 				s = (string)FormatText(LocalizedText.StringTable.GetString(7910), StringResources.UrlIsProcessing, StringResources.RedownloadQuestion);
-				if (CheckValuesMatch(this, s))
+				if (App.Presets.DownloadItemHelper.AskYesNo(this, s))
 				{
 					if (m > 0) e.SelectedItemFileId = m;
 					item.SelectedFormat = e.GetSelectedFormat().ToString();
@@ -194,13 +194,13 @@ namespace FreeAllDownload
 				}
 				WriteProviderValues();
 				ProcessReadyItems();
-				Y7N4VTkedO();
-				c843I1RPw();
+				UpdateAutoDownloadCheckState();
+				ApplyProxySettings();
 
 				n = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
 				if (CompareTextIgnoreCase(p, n, true) != 0)
 				{
-					n = SnQDS6VbA(n);
+					n = ResolveConvertedFolder(n);
 					ApplyOutputFolder(null, n);
 				}
 
@@ -214,7 +214,7 @@ namespace FreeAllDownload
 					this.itemView.Blind = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
 				}
 
-				if (string.Equals(propman.GetObject(LocalizedText.StringTable.GetString(8050)) as string, presets.Categories[categoryComboBox.SelectedIndex]))
+				if (string.Equals(propman.GetObject(LocalizedText.StringTable.GetString(8050)) as string, presetCollection.Categories[categoryComboBox.SelectedIndex]))
 				{
 					presetComboBox.SelectedIndex = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
 				}
@@ -224,7 +224,7 @@ namespace FreeAllDownload
 				}
 
 				ApplyDownloadSettings();
-				ymigMGfOR();
+				UpdateFullDownloadMode();
 				ApplyOutputSettings();
 				ApplyTagOptions();
 			}

@@ -71,7 +71,7 @@ namespace FreeAllDownload
         string strOutputFileName = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
         if (dliItem != null)
         {
-          string fileName = Path.Combine(strOutputFileName, TNUDTRlM8V(dliItem));
+          string fileName = Path.Combine(strOutputFileName, FormatFilesForContentDownloading(dliItem));
           if (File.Exists(fileName))
             FinishItem(dliItem, fileName);
         }
@@ -82,7 +82,7 @@ namespace FreeAllDownload
             if (i.State == DliItem.ItemState.Completed || i.State == DliItem.ItemState.Failed || i.State == DliItem.ItemState.Cancelled)
               continue;
 
-            string fileName = Path.Combine(strOutputFileName, TNUDTRlM8V(i));
+            string fileName = Path.Combine(strOutputFileName, FormatFilesForContentDownloading(i));
             if (File.Exists(fileName))
               FinishItem(i, fileName);
           }
@@ -95,7 +95,7 @@ namespace FreeAllDownload
       downloadEngine.Tasks.Remove((dliItem.UserData as DliItemInfo).Id);
       dliItem.State = DliItem.ItemState.Completed;
       (dliItem.UserData as DliItemInfo).OutputFullFileName = fileName;
-      Bgep4fGUk4(dliItem, GetFileCreationTime(fileName));
+      SetStatusToTime(dliItem, GetFileCreationTime(fileName));
       GLrDOFXoAe(dliItem);
     }
 
@@ -189,7 +189,7 @@ namespace FreeAllDownload
         downloadEngine.StopDownloadContent();
         foreach (DliItem i in itemView.Items)
         {
-          if (lqAS38kcWGHmCPV9So(i))
+          if (App.Presets.DownloadItemHelper.IsItemActive(i))
             UpdateItemState(i, 0UL);
         }
       }
@@ -200,7 +200,7 @@ namespace FreeAllDownload
 
       UpdateMenuItems();
       ApplyDownloadState();
-      cLqeZoVIUR = L5QJSJJRfrNKV5qHt1(actionButton);
+      cLqeZoVIUR = actionButton.Visible;
 
       if (Log.IsDebugEnabled)
         Log.Debug(LocalizedText.StringTable.GetString(5336));

@@ -125,7 +125,7 @@ namespace FreeAllDownload {
 			DliItem srcItem = item;
 			DliItemInfo srcInfo = meta;
 			if (item.IsMultiItem) {
-				if (!DownloadItemHelper.Aq3dJubbSK(key, meta.SubItems, out srcItem)) {
+				if (!DownloadItemHelper.TryFindItem(key, meta.SubItems, out srcItem)) {
 					return;
 				}
 				if (!DownloadItemHelper.TryGetItemInfo(srcItem, out srcInfo)) {

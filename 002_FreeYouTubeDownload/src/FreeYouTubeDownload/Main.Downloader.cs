@@ -284,7 +284,7 @@ namespace FreeAllDownload
             }
             else if (DownloadItemHelper.TryGetItemInfo(item, out itemInfo))
             {
-                DownloadItemHelper.FindSubItemById(subItemId, itemInfo.SubItems, out subItem);
+                DownloadItemHelper.TryFindItem(subItemId, itemInfo.SubItems, out subItem);
             }
 
             if (item == null)

@@ -81,14 +81,14 @@ namespace FreeAllDownload
                         if (DownloadItemHelper.TryGetItemInfo(FormatItem, out dliItemInfo))
                         {
                             dliItemInfo.LastError = aStatus.OccurredException.CustomError;
-                            string errorMessage = CustomError.GetErrorMessage(dliItemInfo.LastError);
+                            string errorMessage = DownloadItemHelper.GetErrorMessage(dliItemInfo.LastError);
                             if (string.IsNullOrEmpty(errorMessage))
                             {
                                 errorMessage = StringResources.DownloadingError;
                             }
                             dliItemInfo.LastErrorMessage = errorMessage;
                         }
-                        SetItemError(FormatItem, dliItemInfo.LastError, StringResources.DownloadingError);
+                        DownloadItemHelper.SetErrorStatus(FormatItem, dliItemInfo.LastError, StringResources.DownloadingError);
                     }
                     return;
                 default:

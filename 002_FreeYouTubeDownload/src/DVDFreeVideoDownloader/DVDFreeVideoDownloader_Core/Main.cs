@@ -38,7 +38,7 @@ namespace FreeAllDownload
 			if (nDownloadSpeed > 0)
 			{
 				DliItem objChangedItem;
-				if (DownloadItemHelper.TryFindSubItem(nDownloadSpeed, oInfo.SubItems, out objChangedItem))
+				if (DownloadItemHelper.TryFindItem(nDownloadSpeed, oInfo.SubItems, out objChangedItem))
 				{
 					objChangedItem.State = DliItem.ItemState.Ready;
 					objChangedItem.Progress = 0;
@@ -51,7 +51,7 @@ namespace FreeAllDownload
 
 			foreach (DliItem oSubItem in oInfo.CheckedSubItems)
 			{
-				if (!CanResetSubItem(oSubItem))
+				if (!DownloadItemHelper.IsItemActive(oSubItem))
 					continue;
 
 				oSubItem.State = DliItem.ItemState.Ready;
@@ -112,7 +112,7 @@ namespace FreeAllDownload
 
 			if (DownloadItemHelper.TryGetItemInfo(objItem, out objInfo) && objItem.IsMultiItem)
 			{
-				if (DownloadItemHelper.TryFindSubItem(nDownloadSpeed, objInfo.SubItems, out oChangedItem))
+				if (DownloadItemHelper.TryFindItem(nDownloadSpeed, objInfo.SubItems, out oChangedItem))
 				{
 					objTargetItem = oChangedItem;
 

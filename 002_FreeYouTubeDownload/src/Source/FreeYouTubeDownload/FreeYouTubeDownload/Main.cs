@@ -44,7 +44,7 @@ namespace FreeAllDownload
 						if (moreInfo.OccurredException != null)
 						{
 							itemInfo.LastError = moreInfo.OccurredException.CustomError;
-							string text = GetErrorMessage(itemInfo.LastError);
+							string text = DownloadItemHelper.GetErrorMessage(itemInfo.LastError);
 							if (string.IsNullOrEmpty(text))
 							{
 								text = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DetectionError : moreInfo.OccurredException.ExtendedErrorMessage;
@@ -133,7 +133,7 @@ namespace FreeAllDownload
 					{
 						itemInfo.InfoDetectedSuccessfully = false;
 						itemInfo.LastError = moreInfo.OccurredException.CustomError;
-						string a = GetErrorMessage(itemInfo.LastError);
+						string a = DownloadItemHelper.GetErrorMessage(itemInfo.LastError);
 						if (string.IsNullOrEmpty(a))
 						{
 							a = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DetectionError : moreInfo.OccurredException.ExtendedErrorMessage;
@@ -246,7 +246,7 @@ namespace FreeAllDownload
 					if (DownloadItemHelper.TryGetItemInfo(dliItem2, out dliItemInfo))
 					{
 						dliItemInfo.LastError = moreInfo.OccurredException.CustomError;
-						string a = GetErrorMessage(dliItemInfo.LastError);
+						string a = DownloadItemHelper.GetErrorMessage(dliItemInfo.LastError);
 						if (string.IsNullOrEmpty(a))
 						{
 							a = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DownloadingError : moreInfo.OccurredException.ExtendedErrorMessage;

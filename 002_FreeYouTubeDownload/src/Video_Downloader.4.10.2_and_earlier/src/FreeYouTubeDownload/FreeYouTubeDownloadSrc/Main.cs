@@ -25,7 +25,7 @@ namespace FreeAllDownload
 			this.InitializeTexts();
 
 			ResourceManager resources = new ResourceManager(LocalizedText.StringTable.GetString(8908), typeof(CommonData).Assembly);
-			this.mulYyK03Zd.Text = resources.GetString(this.hintTextKey);
+			this.hintPanel.Text = resources.GetString(this.hintTextKey);
 			this.supportLabel.Text = resources.GetString(this.supportTextKey);
 		}
 
@@ -80,7 +80,7 @@ namespace FreeAllDownload
                 {
                     DliItem item = (DliItem)e.Current;
 
-                    if (this.IsDownloadInProgress(item))
+                    if (DownloadItemHelper.IsItemActive(item))
                     {
                         foundDownloadInProgress = true;
                         break;
@@ -164,7 +164,7 @@ namespace FreeAllDownload
 		{
 			this.playlistForm = new PlaylistForm(GetProvider());
 			this.playlistForm.Blind = (bool)GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
-			GIkCoqHy1oZPPe5Dsp2(this.playlistForm, DemUiyHXH9lKeo9LvnN(this));
+			WindowUtils.CenterToParent(this.playlistForm, this);
 			this.playlistForm.ReloadActionClick += new PlaylistForm.TaskActionClickDelegate(this.ProcessItem);
 			this.playlistForm.RedownloadActionClick += new VoidStringDelegate(this.OnRedownloadClick);
 			this.playlistForm.PauseActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnPauseClick);
