@@ -135,7 +135,7 @@ namespace FreeAllDownload
                 {
                     this.queuedItems.Clear();
                 }
-                this.RefreshControlStates();
+                this.RefreshSelectionState();
                 this.appExtender.DoAction(Defs.ACT.UpdateSize, this, this.EstimateFileSizeMb(), null);
                 this.UpdateProgress(actionWasVisible);
             }

@@ -278,7 +278,7 @@ namespace FreeAllDownload
 			//
 			this.menuClearAll.Name = "StopModeToolStripMenu";
 			resources.ApplyResources(this.menuClearAll, "StopModeToolStripMenu");
-			this.menuClearAll.Click += new System.EventHandler(this.OnClearAllClick);
+			this.menuClearAll.Click += new System.EventHandler(this.SaveLinks);
 			//
 			// menuImport
 			//
@@ -581,7 +581,7 @@ namespace FreeAllDownload
 			this.Controls.Add(this.itemView);
 			this.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.Name = "MainForm";
-			this.Activated += new System.EventHandler(this.OnFormActivated);
+			this.Activated += new System.EventHandler(this.Main_Activated);
 			this.Load += new System.EventHandler(this.RestoreWindowLayout);
 			this.Shown += new System.EventHandler(this.OnFormShown);
 			this.Move += new System.EventHandler(this.SaveMaximizedLeft);

@@ -122,7 +122,7 @@ namespace FreeAllDownload
 			this.statusLabel.Visible = false;
 			this.itemView.RefreshUpdateOnItemCountChanged = false;
 			DqXDHlu1M9();
-			KL4D2vbiEK();
+			AddUrls(this.itemList.JoinItemUrls(), true, false, true);
 			this.itemView.RefreshUpdateOnItemCountChanged = true;
 			this.itemView.Refresh(true);
 			if (Log.IsInfoEnabled)

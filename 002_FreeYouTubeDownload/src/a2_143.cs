@@ -33,7 +33,7 @@ namespace FreeAllDownload
             if (!FindItemById(itemId, out item))
                 return;
 
-            ProcessCompletedItem(item);
+            ApplyChangedItemState(item);
             ApplyDownloadState();
 
             if (playlistForm != null)

@@ -68,7 +68,7 @@ namespace FreeAllDownload
 				else
 					presetComboBox.SelectedIndex = presetComboBox.Items.Count > 0 ? 0 : -1;
 			}
-			if (s != null && SelectedPreset() != null) wHdDuocJtN(s);
+			if (s != null && SelectedPreset() != null) SelectPresetIndex(presetComboBox.Items.IndexOf(s));
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7690));
 		}
 

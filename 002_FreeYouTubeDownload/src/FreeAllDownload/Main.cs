@@ -71,7 +71,7 @@ namespace FreeAllDownload
         string strOutputFileName = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
         if (dliItem != null)
         {
-          string fileName = Path.Combine(strOutputFileName, FormatFilesForContentDownloading(dliItem));
+          string fileName = Path.Combine(strOutputFileName, TNUDTRlM8V(dliItem));
           if (File.Exists(fileName))
             FinishItem(dliItem, fileName);
         }
@@ -82,7 +82,7 @@ namespace FreeAllDownload
             if (i.State == DliItem.ItemState.Completed || i.State == DliItem.ItemState.Failed || i.State == DliItem.ItemState.Cancelled)
               continue;
 
-            string fileName = Path.Combine(strOutputFileName, FormatFilesForContentDownloading(i));
+            string fileName = Path.Combine(strOutputFileName, TNUDTRlM8V(i));
             if (File.Exists(fileName))
               FinishItem(i, fileName);
           }
@@ -96,7 +96,7 @@ namespace FreeAllDownload
       dliItem.State = DliItem.ItemState.Completed;
       (dliItem.UserData as DliItemInfo).OutputFullFileName = fileName;
       SetStatusToTime(dliItem, GetFileCreationTime(fileName));
-      GLrDOFXoAe(dliItem);
+      ApplyChangedItemState(dliItem);
     }
 
     private void EnumerateItemIndexes()

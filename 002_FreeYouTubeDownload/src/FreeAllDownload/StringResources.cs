@@ -66,5 +66,23 @@ namespace FreeAllDownload
 		internal static string VideoRequiresVerification { get; } = "The video requires age verification.";
 
 		internal static string YouTubeLoginIsRequired { get; } = "YouTube sign-in is required";
+
+		internal static string Confirm { get; } = "Confirm";
+
+		internal static string DisabledCookies { get; } = "Cookies are disabled in these browsers, so some videos cannot be downloaded:\n";
+
+		internal static string DontAskAgain { get; } = "Don't ask me again";
+
+		internal static string ErrorPromptText { get; } = "YouTube asks for a verification code. Open the page to enter it now?";
+
+		internal static string PlayDownloadedAudio { get; } = "Play audio";
+
+		internal static string PlayDownloadedVideo { get; } = "Play video";
+
+		internal static string Video { get; } = "Video";
+
+		internal static string VideoAlreadyInList { get; } = "is already in the list.";
+
+		internal static string Warning { get; } = "Warning";
 	}
 }

@@ -99,7 +99,7 @@ namespace FreeAllDownload
             {
                 Preset preset = presetCollection.Presets[defaultFormat];
                 VideoFileInfo f = new VideoFileInfo((uint)preset.VideoWidth, (uint)preset.VideoHeight, 0, 0,
-            VideoTypes.GetFormatByExt(preset.Extension));
+            YoutubeRelatedTypes.GetFormatByExt(preset.Extension));
 
                 downloadingItem.SelectedFormat = f.ToString();
             }

@@ -55,7 +55,7 @@ namespace FreeAllDownload
                         return;
                     }
                     FormatItem.State = DliItem.ItemState.Downloading;
-                    SetItemProgress(FormatItem, aStatus.Progress, true);
+                    ChangedProgress(FormatItem, aStatus.Progress, true);
                     RefreshTaskItem(Item);
                     UpdateProgress(false);
                     return;
@@ -123,7 +123,7 @@ namespace FreeAllDownload
                             return;
                         }
                         FormatItem.State = DliItem.ItemState.Converting;
-                        SetItemProgress(FormatItem, 1f, true);
+                        ChangedProgress(FormatItem, 1f, true);
                         RefreshTaskItem(Item);
                         UpdateProgress(false);
                         task = downloadEngine.Tasks.GetTaskById(aTaskIndex);
@@ -195,7 +195,7 @@ namespace FreeAllDownload
             switch (anStatus)
             {
                 case OperationStatusType.Execution:
-                    SetItemProgress(FormatItem, aStatus.Progress, true);
+                    ChangedProgress(FormatItem, aStatus.Progress, true);
                     RefreshTaskItem(TaskItem);
                     UpdateProgress(false);
                     return;

@@ -32,10 +32,10 @@ namespace FreeAllDownload
 
         private WebMediaFormatType GetFormatType(DownloadVideoFile dvf)
         {
-            if (dvf.FormatType != WebMediaFormatType.Unknown)
+            if (dvf.FormatType != WebMediaFormatType.MEDIA_FORMAT_TYPE_UNKNOWN)
                 return dvf.FormatType;
             else
-                return YoutubeRelatedTypes.GuessFormatByExt(string.Concat(Resources.MP4_FORMAT, dvf.Extension));
+                return YoutubeRelatedTypes.GetFormatByExt(string.Concat(Resources.MP4_FORMAT, dvf.Extension));
         }
 
         private double GetTotalDuration()
@@ -234,7 +234,7 @@ namespace FreeAllDownload
             this.downloadEngine.OutputDirectoryForDownloadedFiles = this.GetProvider().GetString(Defs.PN.OutputFolder.ToString());
             this.downloadEngine.OutputDirectoryForConvertedFiles = this.ResolveConvertedFolder(this.GetProvider().GetString(Defs.PN.OutputFolder.ToString()));
             this.downloadEngine.DownloadAlgorithm = this.GetProvider().GetBool(PN.GetDetailedInfo.ToString()) ? DownloadAlgorithmType.SetBySize : DownloadAlgorithmType.EqualFileDivision;
-            this.ApplyEngineSettings();
+            this.ApplyProxySettings();
         }
 
         private string ResolveConvertedFolder(string folder)

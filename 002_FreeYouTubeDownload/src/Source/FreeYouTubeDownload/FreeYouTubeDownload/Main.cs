@@ -53,19 +53,19 @@ namespace FreeAllDownload
 						}
 						if (moreInfo.OccurredException != null && moreInfo.OccurredException.CustomError == 5027 && MessageBox.Show(this, GetErrorPromptText(), GetErrorPromptCaption(), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
 						{
-							RunErrorAction(LocalizedText.StringTable.GetString(3124));
+							DownloadItemHelper.OpenUrl(LocalizedText.StringTable.GetString(3124));
 							OnErrorActionTaken();
 						}
 					}
 					if (itemInfo != null)
 					{
-						ShowItemError(dliItemPlaylist, itemInfo.LastError, StringResources.DetectionError);
+						DownloadItemHelper.SetErrorStatus(dliItemPlaylist, itemInfo.LastError, StringResources.DetectionError);
 					}
 					dliItemPlaylist.State = DliItem.ItemState.Failed;
 					break;
 
 				case OperationStatusType.Execution:
-					UpdateProgressBar(dliItemPlaylist, moreInfo.Progress, false);
+					ChangedProgress(dliItemPlaylist, moreInfo.Progress, false);
 					break;
 
 				case OperationStatusType.Paused:
@@ -145,7 +145,7 @@ namespace FreeAllDownload
 							playlistForm.ChangeItemStateToFailed(dliItem2);
 						}
 					}
-					ShowItemError(dliItem2, itemInfo.LastError, StringResources.DetectionError);
+					DownloadItemHelper.SetErrorStatus(dliItem2, itemInfo.LastError, StringResources.DetectionError);
 					dliItem2.State = DliItem.ItemState.Failed;
 					processedItemCount++;
 					break;
@@ -231,8 +231,8 @@ namespace FreeAllDownload
 						dliItem.State = DliItem.ItemState.Processing;
 					}
 					dliItem2.State = DliItem.ItemState.Downloading;
-					UpdateProgressBar(dliItem2, 1f, true);
-					RefreshPlaylistItem(dliItem);
+					ChangedProgress(dliItem2, 1f, true);
+					RefreshTaskItem(dliItem);
 					UpdateProgress(false);
 					break;
 
@@ -259,7 +259,7 @@ namespace FreeAllDownload
 						playlistForm.DisableVideoItem(dliItem2);
 						playlistForm.ChangeItemStateToFailed(dliItem2);
 					}
-					ShowItemError(dliItem2, dliItemInfo.LastError, StringResources.DownloadingError);
+					DownloadItemHelper.SetErrorStatus(dliItem2, dliItemInfo.LastError, StringResources.DownloadingError);
 					break;
 
 				case OperationStatusType.Stoped:

@@ -141,7 +141,7 @@ namespace FreeAllDownload
 
 			if (itemInfo.LastError == 5025)
 			{
-				MessageBox.Show(this, StringResources.PleaseLoginToYouTube, (string)Y7NlbWHKVqlgHpHsyrO(),
+				MessageBox.Show(this, StringResources.PleaseLoginToYouTube, CommonData.Information,
 								MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				return;
 			}
@@ -152,11 +152,11 @@ namespace FreeAllDownload
 
 			if (NeedContactToSupport)
 			{
-				infoMsg.Show((string)Y7NlbWHKVqlgHpHsyrO(), message, support, YouTubeDownloadFAQLink);
+				infoMsg.Show(CommonData.Information, message, support, YouTubeDownloadFAQLink);
 			}
 			else
 			{
-				infoMsg.Show((string)Y7NlbWHKVqlgHpHsyrO(), message, true);
+				infoMsg.Show(CommonData.Information, message, true);
 			}
 		}
 
