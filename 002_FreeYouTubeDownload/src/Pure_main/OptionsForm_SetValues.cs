@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Reflection;
 using AlnoZa.DialogForms;
 using AlnoZa.Utils;
-using AlnoZa.Utils.Programs;
+using static AlnoZa.Utils.Programs;
 using AlnoZa.GarreVik;
 using AlnoZa.Resources;
 using AlnoZa.AppFxApi;
