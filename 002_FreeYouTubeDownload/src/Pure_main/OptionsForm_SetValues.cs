@@ -34,7 +34,7 @@ namespace FreeAllDownload {
 		public void FillVideoPresets(IList<Preset> presets) {
 			if (presets == null) return;
 			ctrlDefaultVideoFormatCombo.Items.Clear();
-			foreach (Preset code in presets) ctrlDefaultVideoFormatCombo.Items.Add(code.AdditionalParams);
+			foreach (Preset code in presets) ctrlDefaultVideoFormatCombo.Items.Add(BuildPresetLabel(code));
 			var idx = DownloadItemHelper.CompareWithDefault(presetMode);
 			ctrlDefaultVideoFormatCombo.SelectedIndex = ctrlDefaultVideoFormatCombo.Items.Count > idx ? idx : -1;
 		}
