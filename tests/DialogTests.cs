@@ -78,14 +78,15 @@ namespace FreeYouTubeDownload.Tests
 		public void PresetEditorReturnsTheEditedPreset()
 		{
 			PresetCollection presets = new PresetCollection();
-			presets.Categories = new string[] { "Original", "MP3" };
+			presets.Presets.Add(new Preset { Name = "MP4", Category = "Original" });
+			presets.Presets.Add(new Preset { Name = "MP3", Category = "MP3" });
 			Preset preset = new Preset();
 			Preset edited;
 			bool accepted;
 			using (AlnoZa.PresetEditor.PresetEditor editor = new AlnoZa.PresetEditor.PresetEditor())
 			{
 				editor.Presets = presets;
-				PropsProvider props = new PropsProvider();
+				PropsProvider props = new PropsProvider(new RegistryPropsReader(@"Software\FreeYouTubeDownload.Tests.None"));
 				props.Set(editor.CapabilityPN, "mp3;mp4");
 				WhenShown(editor, f =>
 				{

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using AlnoZa.AppFx;
-using AlnoZa.AppFxApi;
 using AlnoZa.Utils;
 
 namespace AlnoZa.PresetEditor
@@ -12,7 +11,7 @@ namespace AlnoZa.PresetEditor
 	/// Edits one preset of <see cref="Presets"/>; a preset not yet in the collection is added to it on OK.
 	/// The caller saves the collection.
 	/// </summary>
-	public class PresetEditor : Form
+	public class PresetEditor : LocalizableForm
 	{
 		public PresetEditor()
 		{
@@ -34,7 +33,7 @@ namespace AlnoZa.PresetEditor
 		}
 
 		/// <summary>
-		/// Takes the program's settings.
+		/// Takes the program's settings, read for the capability when <see cref="ShowModal"/> is given no provider.
 		/// </summary>
 		public void Init(PropsProvider provider)
 		{
@@ -142,16 +141,16 @@ namespace AlnoZa.PresetEditor
 			this.categoryCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 			this.widthNumeric.Maximum = 7680;
 			this.heightNumeric.Maximum = 4320;
-			this.videoBitrateNumeric.Maximum = 100000000;
-			this.audioBitrateNumeric.Maximum = 10000000;
+			this.videoBitrateNumeric.Maximum = 100000;
+			this.audioBitrateNumeric.Maximum = 1000;
 			this.AddRow("nameTextBox", "Name", this.nameTextBox, 0);
 			this.AddRow("descriptionTextBox", "Description", this.descriptionTextBox, 1);
 			this.AddRow("categoryCombo", "Category", this.categoryCombo, 2);
 			this.AddRow("extensionCombo", "File extension", this.extensionCombo, 3);
 			this.AddRow("widthNumeric", "Video width", this.widthNumeric, 4);
 			this.AddRow("heightNumeric", "Video height", this.heightNumeric, 5);
-			this.AddRow("videoBitrateNumeric", "Video bitrate", this.videoBitrateNumeric, 6);
-			this.AddRow("audioBitrateNumeric", "Audio bitrate", this.audioBitrateNumeric, 7);
+			this.AddRow("videoBitrateNumeric", "Video bitrate, kbit/s", this.videoBitrateNumeric, 6);
+			this.AddRow("audioBitrateNumeric", "Audio bitrate, kbit/s", this.audioBitrateNumeric, 7);
 			this.okButton.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.okButton.DialogResult = DialogResult.OK;
 			this.okButton.Location = new Point(192, 240);
