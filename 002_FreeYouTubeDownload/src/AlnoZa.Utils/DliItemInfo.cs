@@ -40,6 +40,11 @@ namespace AlnoZa.Utils
 
 		public int EnumeratedIndex;
 
+		/// <summary>
+		/// The tags to write into the item's output file.
+		/// </summary>
+		public ConversionItem ConvItem;
+
 		public DliItemInfo()
 		{
 		}
