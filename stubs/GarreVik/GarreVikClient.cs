@@ -1,0 +1,42 @@
+// Stand-in for the parts of the GarreVik client library that Client/GarreVikWin/Main.cs, OldSource/.../Main.cs and
+// FreeYouTubeDownload/Main.4.cs name: its resource strings, its constants and its update check (which finds no update).
+namespace AlnoZa.GarreVik.Properties
+{
+	public static class Resources
+	{
+		/// <summary>Put before a file extension to make a file name that YoutubeRelatedTypes.GuessFormatByExt reads.</summary>
+		public const string MP4_FORMAT = "video";
+		public const string GarreVik_ItemDisabled_Time_Format = "yyyy-MM-dd HH:mm";
+		public const string AUDIO_FOLDER_NAME = "Audio";
+	}
+
+	public static class AutoLocalizationHelper
+	{
+		public const string Client_GarreVikWin_Main__Cannot_find__0__task = "Looking up the task of an item";
+		public const string Client_GarreVikWin_Main_ErrorCalcPercentProgress = "Cannot compute the overall progress: ";
+		public const string Client_GarreVikWin_Main_PartialDownload_Item_starts_removing_downloaded_files = "Applying the default preset to an item";
+		public const string Client_GarreVikWin_Main_Main_Open_folder_is_LinkItemClick = "Opening the output folder";
+		public const string Client_GarreVikWin_Main_Main_Set_properties_of_engine_at_Start = "Setting the engine's output properties";
+	}
+}
+
+namespace AlnoZa.GarreVik
+{
+	// Named by an alias (VDConst) in OldSource/FreeVideoDownload.old/Main.cs; none of its members is called.
+	public static class Const
+	{
+	}
+}
+
+namespace AlnoZa.GarreVik.Update
+{
+	/// <summary>The update check: there is no update server here, so it never finds an update.</summary>
+	public class UpdateChecker
+	{
+		/// <summary>0: no update.</summary>
+		public int Result
+		{
+			get { return 0; }
+		}
+	}
+}
