@@ -159,7 +159,7 @@ namespace FreeYouTubeDownload.Tests
 		{
 			ITask task = AddAndDetect("watch?v=citywalk02", "ItemInfo 1 DownloadInfoForAllPlaylistItems");
 			task.SettingsSetter.SetProperty(PropertyType.NoMediaConvert, false);
-			task.SettingsSetter.SetProperty(PropertyType.ConversionAudioPreset, new AudioPreset("mp3", 128, 44100, 2));
+			task.SettingsSetter.SetProperty(PropertyType.ConversionAudioPreset, new AudioPreset("libmp3lame", 128, 44100, 2));
 			task.SettingsSetter.SetProperty(PropertyType.ExtensionForConvertedFile, "mp3");
 			task.SettingsSetter.SetProperty(PropertyType.DeleteDownloadedFiles, true);
 			task.StartDownload();

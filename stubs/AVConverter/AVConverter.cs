@@ -23,14 +23,6 @@ namespace AlnoZa.AVConverter
 
 	public class AVConverter : IAVConverter
 	{
-		static readonly Dictionary<string, string> Encoders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-		{
-			{ "mp3", "libmp3lame" }, { "aac", "aac" }, { "vorbis", "libvorbis" }, { "opus", "libopus" }, { "wma", "wmav2" },
-			{ "wmav2", "wmav2" }, { "flac", "flac" }, { "wav", "pcm_s16le" }, { "pcm", "pcm_s16le" }, { "ac3", "ac3" },
-			{ "h264", "libx264" }, { "x264", "libx264" }, { "avc", "libx264" }, { "mpeg4", "mpeg4" }, { "xvid", "mpeg4" },
-			{ "divx", "mpeg4" }, { "vp8", "libvpx" }, { "vp9", "libvpx-vp9" }, { "flv", "flv" }, { "h263", "h263" },
-			{ "wmv", "wmv2" }, { "wmv2", "wmv2" }, { "mpeg2", "mpeg2video" }, { "mpeg1", "mpeg1video" }
-		};
 		static readonly string[] AudioExtensions = { "mp3", "m4a", "aac", "ogg", "oga", "wav", "wma", "flac", "ac3", "opus" };
 		static readonly Regex Time = new Regex(@"(?:Duration: |time=)(\d+):(\d+):(\d+(?:\.\d+)?)");
 
@@ -67,8 +59,8 @@ namespace AlnoZa.AVConverter
 		}
 
 		/// <summary>
-		/// Converts with ffmpeg: the preset's codecs (unknown names: ffmpeg's choice for the extension), bitrates in kbit/s,
-		/// no video for an empty video format or an audio extension. Progress in percent.
+		/// Converts with ffmpeg: the presets' formats are ffmpeg encoder names (empty: ffmpeg's choice for the extension),
+		/// bitrates in kbit/s; no video for an empty video format or an audio extension. Progress in percent.
 		/// </summary>
 		public void Convert(string inputFile, string outputFile, AudioPreset audio, VideoPreset video, Action<float> progress, CancellationToken token)
 		{
@@ -142,10 +134,9 @@ namespace AlnoZa.AVConverter
 
 		static void AppendCodec(StringBuilder args, string stream, string format, int bitrate)
 		{
-			string encoder;
-			if (format != null && Encoders.TryGetValue(format.Trim(), out encoder))
+			if (!string.IsNullOrEmpty(format))
 			{
-				args.Append(" -c:" + stream + " " + encoder);
+				args.Append(" -c:" + stream + " " + format.Trim());
 			}
 			if (bitrate > 0)
 			{

@@ -1,5 +1,5 @@
-// Stand-in for the parts of the GarreVik client library that Client/GarreVikWin/Main.cs, OldSource/.../Main.cs and
-// FreeYouTubeDownload/Main.4.cs name: its resource strings, its constants and its update check (which finds no update).
+// Stand-in for the parts of the GarreVik client library that Client/GarreVikWin/Main.cs and OldSource/.../Main.cs
+// name: its resource strings and its constants.
 namespace AlnoZa.GarreVik.Properties
 {
 	public static class Resources
@@ -25,18 +25,5 @@ namespace AlnoZa.GarreVik
 	// Named by an alias (VDConst) in OldSource/FreeVideoDownload.old/Main.cs; none of its members is called.
 	public static class Const
 	{
-	}
-}
-
-namespace AlnoZa.GarreVik.Update
-{
-	/// <summary>The update check: there is no update server here, so it never finds an update.</summary>
-	public class UpdateChecker
-	{
-		/// <summary>0: no update.</summary>
-		public int Result
-		{
-			get { return 0; }
-		}
 	}
 }
