@@ -4,8 +4,8 @@ namespace AlnoZa.GarreVik.Properties
 {
 	public static class Resources
 	{
-		/// <summary>Put before a file extension to make a file name that YoutubeRelatedTypes.GuessFormatByExt reads.</summary>
-		public const string MP4_FORMAT = "video";
+		/// <summary>Put before DownloadVideoFile.Extension (".mp4") for YoutubeRelatedTypes.GuessFormatByExt: the extension as it is.</summary>
+		public const string MP4_FORMAT = "";
 		public const string GarreVik_ItemDisabled_Time_Format = "yyyy-MM-dd HH:mm";
 		public const string AUDIO_FOLDER_NAME = "Audio";
 	}

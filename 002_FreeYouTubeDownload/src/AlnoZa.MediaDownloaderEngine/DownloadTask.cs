@@ -910,19 +910,19 @@ namespace AlnoZa.MediaDownloaderEngine
 			return name.Length == 0 ? "video" : name.Length > 120 ? name.Substring(0, 120) : name;
 		}
 
-		// The name itself when free (or when the file there may be replaced: it is deleted), else "name (n).ext".
+		// Makes an empty file of the name, or (when the file there may not be replaced) of "name (n).ext".
 		static string FreeFileName(string path, bool overrideExisting)
 		{
-			if (File.Exists(path) && overrideExisting)
+			lock (typeof(DownloadTask))
 			{
-				File.Delete(path);
+				string candidate = path;
+				for (int n = 1; File.Exists(candidate) && !(overrideExisting && n == 1); n++)
+				{
+					candidate = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + " (" + n + ")" + Path.GetExtension(path));
+				}
+				File.Create(candidate).Dispose();
+				return candidate;
 			}
-			string candidate = path;
-			for (int n = 1; File.Exists(candidate); n++)
-			{
-				candidate = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + " (" + n + ")" + Path.GetExtension(path));
-			}
-			return candidate;
 		}
 	}
 }
