@@ -9,6 +9,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using AlnoZa.MediaDownloaderEngine;
+using AlnoZa.Utils;
 
 namespace AlnoZa.AVConverter
 {
@@ -27,13 +28,15 @@ namespace AlnoZa.AVConverter
 		static readonly Regex Time = new Regex(@"(?:Duration: |time=)(\d+):(\d+):(\d+(?:\.\d+)?)");
 
 		readonly Dictionary<int, int> properties = new Dictionary<int, int>();
+		readonly ILogWriter log;
 		object licenseKey;
 
 		/// <summary>The files of the last CreateITunesPlaylist call.</summary>
 		public IList<string> ITunesPlaylist { get; private set; }
 
-		public AVConverter(object log)
+		public AVConverter(ILogWriter log)
 		{
+			this.log = log;
 		}
 
 		public void Init(object licenseKey, bool trial)
@@ -55,7 +58,7 @@ namespace AlnoZa.AVConverter
 		public void CreateITunesPlaylist(IList<string> fileNames)
 		{
 			ITunesPlaylist = new List<string>(fileNames);
-			Trace.WriteLine("iTunes playlist: " + string.Join(", ", fileNames));
+			log.Info("iTunes playlist: " + string.Join(", ", fileNames));
 		}
 
 		/// <summary>
@@ -96,6 +99,7 @@ namespace AlnoZa.AVConverter
 			}
 			args.Append(" \"" + outputFile + "\"");
 
+			log.Debug("ffmpeg " + args);
 			ProcessStartInfo start = new ProcessStartInfo("ffmpeg", args.ToString());
 			start.UseShellExecute = false;
 			start.RedirectStandardError = true;
@@ -127,6 +131,7 @@ namespace AlnoZa.AVConverter
 				{
 					File.Delete(outputFile);
 					token.ThrowIfCancellationRequested();
+					log.Error("ffmpeg failed: " + last);
 					throw new DownloadException(0, ffmpeg.ExitCode, "The conversion failed", last);
 				}
 			}

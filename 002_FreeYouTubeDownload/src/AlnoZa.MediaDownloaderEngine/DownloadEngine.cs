@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using AlnoZa.AppFx;
 using AlnoZa.AVConverter;
 using AlnoZa.GarreVik;
+using AlnoZa.Utils;
 
 namespace AlnoZa.MediaDownloaderEngine
 {
@@ -54,7 +56,8 @@ namespace AlnoZa.MediaDownloaderEngine
 		public readonly TaskCollection Tasks = new TaskCollection();
 		internal readonly Dictionary<PropertyType, object> Defaults = new Dictionary<PropertyType, object>();
 		internal readonly EngineStatistics Statistics = new EngineStatistics();
-		internal readonly IAVConverter Converter = new AVConverter.AVConverter(null);
+		internal readonly IAVConverter Converter = new AVConverter.AVConverter(Logger.GetLogger("AVConverter"));
+		readonly ILogWriter log = Logger.GetLogger("DownloadEngine");
 		long lastTaskId;
 		long lastSessionId;
 		bool disposed;
@@ -258,7 +261,7 @@ namespace AlnoZa.MediaDownloaderEngine
 			}
 			catch (Exception ex)
 			{
-				Trace.WriteLine("Download engine event handler failed: " + ex);
+				log.Error("An event handler failed: " + ex);
 			}
 		}
 
