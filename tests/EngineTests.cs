@@ -58,6 +58,14 @@ namespace FreeYouTubeDownload.Tests
 			}
 		}
 
+		string[] Logged()
+		{
+			lock (log)
+			{
+				return log.ToArray();
+			}
+		}
+
 		string WaitFor(string start)
 		{
 			Stopwatch clock = Stopwatch.StartNew();
@@ -108,7 +116,7 @@ namespace FreeYouTubeDownload.Tests
 				"ItemInfo 1 DownloadInfoForSinglePlaylistItem Completed", "ItemInfo 1 DownloadInfoForAllPlaylistItems Completed",
 				"ItemContent 1 Execution", "FileContent 1 Completed " + file, "ItemContent 1 Completed",
 				"ConvertItemFiles 1 Completed", "CompleteTask", "FullComplete"
-			}, log.Where(l => !l.StartsWith("Progress")));
+			}, Logged().Where(l => !l.StartsWith("Progress")));
 			Assert.Equal(OperationStatusType.Completed, task.GetDownloadContentStatus());
 			Assert.True(engine.GetDownloadStatistics().nDownloadedBytesCount >= webm.Size);
 		}
@@ -122,7 +130,7 @@ namespace FreeYouTubeDownload.Tests
 			Assert.Equal(new[] { "Sunrise over the Hills", "A Walk in the City", "[Deleted video]" }, task.FullVideoPlaylist.Items.Select(i => i.Title));
 			Assert.Equal(new ulong[] { 1, 2, 3 }, task.FullVideoPlaylist.Items.Select(i => i.Id));
 			Assert.Equal(2, task.FullVideoPlaylist.Items[1].Files.Count);
-			Assert.Contains("ItemInfo 3 DownloadInfoForSinglePlaylistItem Failed 5022", log);
+			Assert.Contains("ItemInfo 3 DownloadInfoForSinglePlaylistItem Failed 5022", Logged());
 		}
 
 		[Fact]
@@ -146,7 +154,7 @@ namespace FreeYouTubeDownload.Tests
 			task.Pause();
 			WaitFor("ItemContent 1 Paused");
 			Assert.Equal(OperationStatusType.Paused, task.GetDownloadContentStatus());
-			Assert.DoesNotContain(log, l => l.StartsWith("FileContent"));
+			Assert.DoesNotContain(Logged(), l => l.StartsWith("FileContent"));
 
 			task.Resume();
 			WaitFor("CompleteTask");
@@ -166,7 +174,7 @@ namespace FreeYouTubeDownload.Tests
 			WaitFor("CompleteTask");
 
 			string mp3 = Path.Combine(folder, "Audio", "A Walk in the City.mp3");
-			Assert.Contains("ConvertFile 1 Completed " + mp3, log);
+			Assert.Contains("ConvertFile 1 Completed " + mp3, Logged());
 			Assert.False(File.Exists(Path.Combine(folder, "A Walk in the City.mp4")));
 			ProcessStartInfo probe = new ProcessStartInfo("ffprobe", "-v error -show_entries stream=codec_name -of csv=p=0 \"" + mp3 + "\"");
 			probe.UseShellExecute = false;

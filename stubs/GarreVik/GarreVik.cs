@@ -68,7 +68,7 @@ namespace AlnoZa.GarreVik
 	}
 
 	/// <summary>Proxy settings and the HTTP requests that honour them.</summary>
-	public class GarreVikConnection
+	internal class GarreVikConnection
 	{
 		string proxyHost = "";
 		int proxyPort;
@@ -186,11 +186,11 @@ namespace AlnoZa.GarreVik
 	public class CVideoDownloaderClass
 	{
 		static readonly Regex LinkPattern = new Regex(@"https?://[^\s""'<>]+", RegexOptions.IgnoreCase);
-		public readonly GarreVikConnection Connection = new GarreVikConnection();
+		readonly GarreVikConnection connection = new GarreVikConnection();
 
 		public void SetProxy(string host, int port, string user, string password)
 		{
-			Connection.SetProxy(host, port, user, password);
+			connection.SetProxy(host, port, user, password);
 		}
 
 		/// <summary>The first http(s) link in the text, or null.</summary>
@@ -243,7 +243,7 @@ namespace AlnoZa.GarreVik
 				throw new GarreVikException(119, 0, "Not a video link: " + url);
 			}
 			VideoInfo info = new VideoInfo();
-			foreach (KeyValuePair<string, string> entry in ReadDescription(Connection.GetText(SiteRoot(url) + "get_video_info?video_id=" + Uri.EscapeDataString(id))))
+			foreach (KeyValuePair<string, string> entry in ReadDescription(connection.GetText(SiteRoot(url) + "get_video_info?video_id=" + Uri.EscapeDataString(id))))
 			{
 				switch (entry.Key)
 				{
@@ -280,12 +280,12 @@ namespace AlnoZa.GarreVik
 
 		public Stream OpenStream(string url, long from, long to, out long length)
 		{
-			return Connection.OpenStream(url, from, to, out length);
+			return connection.OpenStream(url, from, to, out length);
 		}
 
 		public void DownloadFile(string url, string fileName)
 		{
-			Connection.SaveFile(url, fileName);
+			connection.SaveFile(url, fileName);
 		}
 
 		internal static WebMediaFormatType FormatFromExtension(string extension)
