@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Reflection;
 using AlnoZa.DialogForms;
 using AlnoZa.Utils;
-using AlnoZa.Utils.Programs;
+using static AlnoZa.Utils.Programs;
 using AlnoZa.GarreVik;
 using AlnoZa.Resources;
 using AlnoZa.AppFxApi;
@@ -34,7 +34,7 @@ namespace FreeAllDownload {
 		public void FillVideoPresets(IList<Preset> presets) {
 			if (presets == null) return;
 			ctrlDefaultVideoFormatCombo.Items.Clear();
-			foreach (Preset code in presets) ctrlDefaultVideoFormatCombo.Items.Add(code.AdditionalParams);
+			foreach (Preset code in presets) ctrlDefaultVideoFormatCombo.Items.Add(BuildPresetLabel(code));
 			var idx = DownloadItemHelper.CompareWithDefault(presetMode);
 			ctrlDefaultVideoFormatCombo.SelectedIndex = ctrlDefaultVideoFormatCombo.Items.Count > idx ? idx : -1;
 		}
