@@ -55,6 +55,14 @@ namespace AlnoZa.Utils
 		}
 	}
 
+	public static class StringFunctions
+	{
+		public static bool IsEmpty(string text)
+		{
+			return string.IsNullOrEmpty(text);
+		}
+	}
+
 	public static class StringUtils
 	{
 		public static bool IsStringNullOrWhiteSpace(string text)

@@ -22,8 +22,8 @@ namespace FreeAllDownload
 		private const int contentDownloadSlots = 5;
 		private const int threadsForContentDownload = 10;
 		private const string numberedNameFormat = "presetMenuItem{0}";
-		private const string hintTextKey = "HintText";
-		private const string supportTextKey = "SupportText";
+		private readonly string hintTextKey = "HintText";
+		private readonly string supportTextKey = "SupportText";
 		private const WebMediaFormatType downloadMode = WebMediaFormatType.MEDIA_FORMAT_TYPE_MP4;
 
 		private DownloadEngine downloadEngine;

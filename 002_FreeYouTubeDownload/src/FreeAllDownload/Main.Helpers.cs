@@ -12,6 +12,8 @@ using AlnoZa.AppFx;
 using AlnoZa.AppFxApi;
 using AlnoZa.DialogForms;
 using AlnoZa.GarreVik;
+using AlnoZa.MediaDownloaderEngine;
+using AlnoZa.PresetEditor;
 using AlnoZa.Resources;
 using AlnoZa.RockIdHelper;
 using AlnoZa.Utils;
@@ -25,57 +27,57 @@ namespace FreeAllDownload
 	{
 		#region Menus
 
-		private static ToolStripItemCollection GetDropDownItems(ToolStripMenuItem menuItem)
+		private ToolStripItemCollection GetDropDownItems(ToolStripMenuItem menuItem)
 		{
 			return menuItem.DropDownItems;
 		}
 
-		private static void ClearToolStripItems(ToolStripItemCollection items)
+		private void ClearToolStripItems(ToolStripItemCollection items)
 		{
 			items.Clear();
 		}
 
-		private static void AddToolStripItem(ToolStripItemCollection items, ToolStripItem item)
+		private void AddToolStripItem(ToolStripItemCollection items, ToolStripItem item)
 		{
 			items.Add(item);
 		}
 
-		private static int GetArrangedCount(ToolStripItemCollection items)
+		private int GetArrangedCount(ToolStripItemCollection items)
 		{
 			return items.Count;
 		}
 
-		private static void AddToolStripClick(ToolStripItem item, EventHandler handler)
+		private void AddToolStripClick(ToolStripItem item, EventHandler handler)
 		{
 			item.Click += handler;
 		}
 
-		private static void SetToolStripEnabled(ToolStripItem item, bool enabled)
+		private void SetToolStripEnabled(ToolStripItem item, bool enabled)
 		{
 			item.Enabled = enabled;
 		}
 
-		private static bool IsToolStripEnabled(ToolStripItem item)
+		private bool IsToolStripEnabled(ToolStripItem item)
 		{
 			return item.Enabled;
 		}
 
-		private static void SetToolStripVisible(ToolStripItem item, bool visible)
+		private void SetToolStripVisible(ToolStripItem item, bool visible)
 		{
 			item.Visible = visible;
 		}
 
-		private static void SetToolStripText(ToolStripItem item, string text)
+		private void SetToolStripText(ToolStripItem item, string text)
 		{
 			item.Text = text;
 		}
 
-		private static void SetToolStripTag(ToolStripItem item, object tag)
+		private void SetToolStripTag(ToolStripItem item, object tag)
 		{
 			item.Tag = tag;
 		}
 
-		private static object GetToolStripTag(ToolStripItem item)
+		private object GetToolStripTag(ToolStripItem item)
 		{
 			return item == null ? null : item.Tag;
 		}
@@ -84,57 +86,57 @@ namespace FreeAllDownload
 
 		#region Texts
 
-		private static string GetConfirmText()
+		private string GetConfirmText()
 		{
 			return StringResources.Confirm;
 		}
 
-		private static string GetDontAskAgainText()
+		private string GetDontAskAgainText()
 		{
 			return StringResources.DontAskAgain;
 		}
 
-		private static string GetVideoText()
+		private string GetVideoText()
 		{
 			return StringResources.Video;
 		}
 
-		private static string GetVideoAlreadyInListText()
+		private string GetVideoAlreadyInListText()
 		{
 			return StringResources.VideoAlreadyInList;
 		}
 
-		private static string GetWarningText()
+		private string GetWarningText()
 		{
 			return StringResources.Warning;
 		}
 
-		private static string GetDisabledCookiesText()
+		private string GetDisabledCookiesText()
 		{
 			return StringResources.DisabledCookies;
 		}
 
-		private static string GetPlayDownloadedVideoText()
+		private string GetPlayDownloadedVideoText()
 		{
 			return StringResources.PlayDownloadedVideo;
 		}
 
-		private static string GetPlayDownloadedAudioText()
+		private string GetPlayDownloadedAudioText()
 		{
 			return StringResources.PlayDownloadedAudio;
 		}
 
-		private static string GetErrorPromptText()
+		private string GetErrorPromptText()
 		{
 			return StringResources.ErrorPromptText;
 		}
 
-		private static string GetErrorPromptCaption()
+		private string GetErrorPromptCaption()
 		{
 			return CommonData.Information;
 		}
 
-		private static string GetExceptionMessage(Exception ex)
+		private string GetExceptionMessage(Exception ex)
 		{
 			return ex.Message;
 		}
@@ -144,12 +146,12 @@ namespace FreeAllDownload
 			return string.Format(format, args);
 		}
 
-		private static object FormatArray(string format, object[] args)
+		private object FormatArray(string format, object[] args)
 		{
 			return string.Format(format, args);
 		}
 
-		private static object ConcatText(string text, string tail)
+		private object ConcatText(string text, string tail)
 		{
 			return text + tail;
 		}
@@ -164,37 +166,37 @@ namespace FreeAllDownload
 			return text == null ? null : text.ToLower();
 		}
 
-		private static int IndexOfText(string text, string part)
+		private int IndexOfText(string text, string part)
 		{
 			return text.IndexOf(part, StringComparison.OrdinalIgnoreCase);
 		}
 
-		private static int LastIndexOfChar(string text, char c)
+		private int LastIndexOfChar(string text, char c)
 		{
 			return text.LastIndexOf(c);
 		}
 
-		private static string SubstringFrom(string text, int index)
+		private string SubstringFrom(string text, int index)
 		{
 			return text.Substring(index);
 		}
 
-		private static int GetStringLength(string text)
+		private int GetStringLength(string text)
 		{
 			return text.Length;
 		}
 
-		private static bool TextEquals(string text, string other)
+		private bool TextEquals(string text, string other)
 		{
 			return string.Equals(text, other);
 		}
 
-		private static bool IsEmptyText(string text)
+		private bool IsEmptyText(string text)
 		{
 			return string.IsNullOrEmpty(text);
 		}
 
-		private static int CompareTextIgnoreCase(string text, string other, bool ignoreCase)
+		private int CompareTextIgnoreCase(string text, string other, bool ignoreCase)
 		{
 			return string.Compare(text, other, ignoreCase);
 		}
@@ -203,52 +205,52 @@ namespace FreeAllDownload
 
 		#region Clipboard, files and time
 
-		private static bool ClipboardHasText()
+		private bool ClipboardHasText()
 		{
 			return Clipboard.ContainsText();
 		}
 
-		private static object GetClipboardText()
+		private object GetClipboardText()
 		{
 			return Clipboard.GetText();
 		}
 
-		private static void SetClipboardData(string text)
+		private void SetClipboardData(string text)
 		{
 			Clipboard.SetText(text);
 		}
 
-		private static string GetPathPart(string path)
+		private string GetPathPart(string path)
 		{
 			return Path.GetFileName(path);
 		}
 
-		private static object GetFileExtension(string path)
+		private object GetFileExtension(string path)
 		{
 			return Path.GetExtension(path);
 		}
 
-		private static DateTime GetFileCreationTime(string path)
+		private DateTime GetFileCreationTime(string path)
 		{
 			return File.GetCreationTime(path);
 		}
 
-		private static DateTime GetNow()
+		private DateTime GetNow()
 		{
 			return DateTime.Now;
 		}
 
-		private static TimeSpan TimeSpanFromSeconds(double seconds)
+		private TimeSpan TimeSpanFromSeconds(double seconds)
 		{
 			return TimeSpan.FromSeconds(Math.Round(seconds));
 		}
 
-		private static object GetCommandLineArgs()
+		private object GetCommandLineArgs()
 		{
 			return Program.CommandLine ?? Environment.GetCommandLineArgs();
 		}
 
-		private static void StartProcess(ProcessStartInfo startInfo)
+		private void StartProcess(ProcessStartInfo startInfo)
 		{
 			try
 			{
@@ -269,77 +271,77 @@ namespace FreeAllDownload
 
 		#region Controls and forms
 
-		private static int GetComboBoxValue(ComboBox comboBox)
+		private int GetComboBoxValue(ComboBox comboBox)
 		{
 			return comboBox.SelectedIndex;
 		}
 
-		private static void SetControlCursor(Control control, Cursor cursor)
+		private void SetControlCursor(Control control, Cursor cursor)
 		{
 			control.Cursor = cursor;
 		}
 
-		private static Cursor GetWaitCursor()
+		private Cursor GetWaitCursor()
 		{
 			return Cursors.WaitCursor;
 		}
 
-		private static Cursor GetDefaultCursor()
+		private Cursor GetDefaultCursor()
 		{
 			return Cursors.Default;
 		}
 
-		private static bool IsControlFocused(Control control)
+		private bool IsControlFocused(Control control)
 		{
 			return control.Focused;
 		}
 
-		private static bool IsControlEnabled(Control control)
+		private bool IsControlEnabled(Control control)
 		{
 			return control.Enabled;
 		}
 
-		private static bool IsFormActive(Form form)
+		private bool IsFormActive(Form form)
 		{
 			return Form.ActiveForm == form;
 		}
 
-		private static bool IsFormAvailable(Form form)
+		private bool IsFormAvailable(Form form)
 		{
 			return form != null && !form.IsDisposed;
 		}
 
-		private static bool IsFormOpen(Form form)
+		private bool IsFormOpen(Form form)
 		{
 			return IsFormAvailable(form) && form.Visible;
 		}
 
-		private static void UpdateControl(Control control)
+		private void UpdateControl(Control control)
 		{
 			control.Refresh();
 		}
 
-		private static void DisposeComponent(IDisposable component)
+		private void DisposeComponent(IDisposable component)
 		{
 			component.Dispose();
 		}
 
-		private static void SetTimerEnabled(System.Windows.Forms.Timer timer, bool enabled)
+		private void SetTimerEnabled(System.Windows.Forms.Timer timer, bool enabled)
 		{
 			timer.Enabled = enabled;
 		}
 
-		private static void ProcessPendingEvents()
+		private void ProcessPendingEvents()
 		{
 			Application.DoEvents();
 		}
 
-		private static Rectangle GetScreenBounds(Point location)
+		private Rectangle GetScreenBounds(Point location)
 		{
 			return Screen.FromPoint(location).WorkingArea;
 		}
 
-		private static void LoadPicture(PictureBox pictureBox, string url)
+		private void LoadPicture(PictureBox pictureBox, string url)
 		{
 			try
 			{
@@ -350,12 +352,12 @@ namespace FreeAllDownload
 			}
 		}
 
-		private static object GetPictureImage(PictureBox pictureBox)
+		private object GetPictureImage(PictureBox pictureBox)
 		{
 			return pictureBox.Image;
 		}
 
-		private static void SignalEventHandle(EventWaitHandle handle)
+		private void SignalEventHandle(EventWaitHandle handle)
 		{
 			handle.Set();
 		}
@@ -378,22 +380,22 @@ namespace FreeAllDownload
 
 		#region Items
 
-		private static int GetDliCount(IList<DliItem> items)
+		private int GetDliCount(IList<DliItem> items)
 		{
 			return items.Count;
 		}
 
-		private static int GetItemCount(IList<DliItem> items)
+		private int GetItemCount(IList<DliItem> items)
 		{
 			return items.Count;
 		}
 
-		private static int GetVideoFileInfoCount(IList<YoutubeRelatedTypes.VideoFileInfo> files)
+		private int GetVideoFileInfoCount(IList<YoutubeRelatedTypes.VideoFileInfo> files)
 		{
 			return files.Count;
 		}
 
-		private static void ClearDliItems(IList<DliItem> items)
+		private void ClearDliItems(IList<DliItem> items)
 		{
 			items.Clear();
 		}
@@ -410,6 +412,7 @@ namespace FreeAllDownload
 
 		private void SetPresetComboItems(object[] items)
 		{
+			presetComboBox.DisplayMember = "Name";
 			presetComboBox.Items.Clear();
 			presetComboBox.Items.AddRange(items);
 		}
@@ -508,6 +511,123 @@ namespace FreeAllDownload
 
 		#endregion
 
+		#region Dialogs
+
+		private OptionsForm VJY7SwjW3()
+		{
+			OptionsForm form = new OptionsForm(this);
+			form.FillVideoPresets(GetPresetsForCategory(0));
+			return form;
+		}
+
+		private TagsForm GetTagsForm()
+		{
+			if (!IsFormAvailable(tagsForm))
+			{
+				tagsForm = new TagsForm();
+			}
+			return tagsForm;
+		}
+
+		private TDownloadStatistics GetDownloadStatistics()
+		{
+			return downloadEngine.GetDownloadStatistics();
+		}
+
+		private object GetCapabilityPN(PresetEditor editor)
+		{
+			return editor.CapabilityPN;
+		}
+
+		private void InitPresetEditor(PresetEditor editor, PresetCollection presets)
+		{
+			editor.Presets = presets;
+		}
+
+		private object FetchPresetCollection(PresetEditor editor)
+		{
+			return editor.Presets;
+		}
+
+		private void InitializeTexts()
+		{
+			Text = GetProvider().GetString(Defs.PN.AppTitle.ToString());
+		}
+
+		#endregion
+
+		#region Output files
+
+		/// <summary>
+		/// The name of an item's output file without folder and extension, by the naming options: prefix, title,
+		/// upload and download dates and postfix, joined by the separator; empty gives the title.
+		/// </summary>
+		private string FormatFilesForContentDownloading(DliItem item)
+		{
+			PropsProvider provider = GetProvider();
+			DliItemInfo info = item.UserData as DliItemInfo;
+			List<string> parts = new List<string>();
+			parts.Add(provider.GetString(Defs.PN.NamePrefix.ToString()));
+			if (provider.GetBool(Defs.PN.IncludeOriginalFileName.ToString()))
+			{
+				parts.Add(item.Title);
+			}
+			if (provider.GetBool(Defs.PN.IncludeUploadDate.ToString()) && info != null && info.UploadDate != DateTime.MinValue)
+			{
+				parts.Add(info.UploadDate.ToString("yyyy-MM-dd"));
+			}
+			if (provider.GetBool(Defs.PN.IncludeDownloadDate.ToString()))
+			{
+				parts.Add(GetNow().ToString("yyyy-MM-dd"));
+			}
+			parts.Add(provider.GetString(Defs.PN.NamePostfix.ToString()));
+			parts.RemoveAll(IsEmptyText);
+			int separator = provider.GetInt(Defs.PN.SeparatorIndex.ToString());
+			string name = string.Join(" _-.".Substring(separator >= 0 && separator < 4 ? separator : 0, 1), parts);
+			return IsEmptyText(name) ? string.Empty : FileUtils.MakeSafeName(name);
+		}
+
+		/// <summary>
+		/// The name of the file an item gives in the output folder: converted, the preset's extension, else its file's.
+		/// </summary>
+		private string TNUDTRlM8V(DliItem item)
+		{
+			DliItemInfo info = item.UserData as DliItemInfo;
+			string name = FormatFilesForContentDownloading(item);
+			if (IsEmptyText(name))
+			{
+				name = FileUtils.MakeSafeName(item.Title ?? string.Empty);
+			}
+			if (IsSupportedProgram() && SelectedPreset() != null)
+			{
+				return name + "." + SelectedPreset().Extension;
+			}
+			YoutubeRelatedTypes.VideoFileInfo file = info == null ? null : info.GetSelectedFormat();
+			return file == null ? name : name + "." + file.ToString().Split(' ')[0].ToLowerInvariant();
+		}
+
+		/// <summary>
+		/// Sets the folder of an item not downloaded yet; a playlist's videos go into a folder of its name there.
+		/// </summary>
+		private void DV_SetDirectoryForSelectedItems(DliItem item, string folder)
+		{
+			ITask task;
+			DliItemInfo info;
+			if (item.State == DliItem.ItemState.Completed || !TryGetTaskForItem(item, out task, out info))
+			{
+				return;
+			}
+			if (item.IsMultiItem)
+			{
+				folder = Path.Combine(folder, FileUtils.MakeSafeName(item.Title ?? string.Empty));
+			}
+			info.OutputFolder = folder;
+			task.SettingsSetter.SetProperty(PropertyType.OutputDirectoryForDownloadedFiles, folder);
+			task.SettingsSetter.SetProperty(PropertyType.OutputDirectoryForConvertedFiles, folder);
+		}
+
+		#endregion
+
 		#region Links
 
 		private bool CheckHttpUrl(CVideoDownloaderClass downloader, string url)
@@ -516,7 +636,7 @@ namespace FreeAllDownload
 			return type == URLType.VideoInPlaylist || IsSupportedUrlType(type);
 		}
 
-		private static URLType GetUrlType(CVideoDownloaderClass downloader, string url)
+		private URLType GetUrlType(CVideoDownloaderClass downloader, string url)
 		{
 			return downloader.ParseUrlType(url);
 		}
@@ -530,27 +650,27 @@ namespace FreeAllDownload
 
 		#region Music recognition
 
-		private static RockIdCallbackHelper CreateRockIdCallback(RockIdCallbackHelper.ErrorDelegate onError, RockIdCallbackHelper.FinishDelegate onFinish)
+		private RockIdCallbackHelper CreateRockIdCallback(RockIdCallbackHelper.ErrorDelegate onError, RockIdCallbackHelper.FinishDelegate onFinish)
 		{
 			return new RockIdCallbackHelper(onError, onFinish);
 		}
 
-		private static void AnalyzeWithRockId(RockIdHelper helper, string fileName, RockIdCallbackHelper callback, DictHelper result)
+		private void AnalyzeWithRockId(RockIdHelper helper, string fileName, RockIdCallbackHelper callback, DictHelper result)
 		{
 			helper.Analyze(fileName, callback, result);
 		}
 
-		private static void ClearDictHelper(DictHelper dict)
+		private void ClearDictHelper(DictHelper dict)
 		{
 			dict.Clear();
 		}
 
-		private static string FindDictEntry(DictHelper dict, string name)
+		private string FindDictEntry(DictHelper dict, string name)
 		{
 			return dict.Find(name);
 		}
 
-		private static object GetEntryValue(string value)
+		private object GetEntryValue(string value)
 		{
 			return value;
 		}

@@ -37,7 +37,7 @@ namespace FreeAllDownload
           EnqueueItem(i);
           bQueued = true;
           queuedItems.Add(i);
-          y39plB350M(i);
+          AssignEnumeratedIndex(i);
         }
 
         if (bQueued)

@@ -11,6 +11,7 @@ using AlnoZa.AppFx;
 using AlnoZa.AppFxApi;
 using AlnoZa.Controls;
 using AlnoZa.DialogForms;
+using AlnoZa.DownloadStatistics;
 using AlnoZa.GarreVik.Update;
 using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.SubscriptionMgr;
