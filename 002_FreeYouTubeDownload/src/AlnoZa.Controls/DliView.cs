@@ -168,6 +168,7 @@ namespace AlnoZa.Controls
 		private readonly DliItemCollection items;
 		private readonly List<DliItem> selected = new List<DliItem>();
 		private readonly VScrollBar scrollBar = new VScrollBar();
+		private readonly Timer repaintTimer = new Timer();
 		private DliItem focusedItem;
 		private DliItem anchorItem;
 		private int offset;
@@ -191,6 +192,19 @@ namespace AlnoZa.Controls
 			this.Controls.Add(this.scrollBar);
 			this.DisplayProgressInStatus = true;
 			this.RefreshUpdateOnItemCountChanged = true;
+			// The items tell nobody when they change: the rows are drawn again a few times a second.
+			this.repaintTimer.Interval = 300;
+			this.repaintTimer.Tick += (sender, e) => this.Invalidate();
+			this.repaintTimer.Start();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				this.repaintTimer.Dispose();
+			}
+			base.Dispose(disposing);
 		}
 
 		public event VoidDelegate SelectionChanged;
