@@ -16,28 +16,28 @@ namespace FreeAllDownload {
         }
       }
       if (hasActive) {
-        OnItemStart.Invoke(currentItem, 0ul);
+        PauseActionClick.Invoke(currentItem, 0ul);
         string question = string.Format(LocalizedText.StringTable.GetString(18116), StringResources.UrlsAreProcessing, StringResources.StopProcessQuestion);
         if (!ConfirmQuestion(this, question)) {
-          OnItemRemove.Invoke(currentItem, 0ul);
+          ResumeActionClick.Invoke(currentItem, 0ul);
           return;
         }
         if (hasCompleted) {
-          OnItemPause.Invoke(currentItem, 0ul);
+          CancelActionClick.Invoke(currentItem, 0ul);
           SetControlsEnabled(false);
         }
         else {
-          OnItemCancel.Invoke(currentItem, 0ul);
+          StopActionClick.Invoke(currentItem, 0ul);
         }
       }
       else if (currentItem.State == AlnoZa.Utils.DliItem.ItemState.Enqueued) {
-        OnItemCancel.Invoke(currentItem, 0ul);
+        StopActionClick.Invoke(currentItem, 0ul);
       }
       foreach (AlnoZa.Utils.DliItem item in itemView.Items) {
         item.Checked = !item.Checked;
       }
       itemView.Refresh();
-      tsgnR5Fwed.Invoke(currentItem, 0ul);
+      ChangeFilesToDownloadSettings.Invoke(currentItem, 0ul);
       UpdateVideosInfo();
     }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -63,22 +63,22 @@ namespace FreeAllDownload {
           }
         }
         if (hasActive) {
-          OnItemStart.Invoke(currentItem, 0ul);
+          PauseActionClick.Invoke(currentItem, 0ul);
           string question = string.Format(LocalizedText.StringTable.GetString(18134), StringResources.UrlsAreProcessing, StringResources.StopProcessQuestion);
           if (!ConfirmQuestion(this, question)) {
-            OnItemRemove.Invoke(currentItem, 0ul);
+            ResumeActionClick.Invoke(currentItem, 0ul);
             return;
           }
           if (hasCompleted) {
-            OnItemPause.Invoke(currentItem, 0ul);
+            CancelActionClick.Invoke(currentItem, 0ul);
             SetControlsEnabled(false);
           }
           else {
-            OnItemCancel.Invoke(currentItem, 0ul);
+            StopActionClick.Invoke(currentItem, 0ul);
           }
         }
         else if (currentItem.State == AlnoZa.Utils.DliItem.ItemState.Enqueued) {
-          OnItemCancel.Invoke(currentItem, 0ul);
+          StopActionClick.Invoke(currentItem, 0ul);
         }
       }
       foreach (AlnoZa.Utils.DliItem item in items) {
@@ -86,7 +86,7 @@ namespace FreeAllDownload {
       }
       itemView.Refresh();
       if (!selectedOnly) {
-        tsgnR5Fwed.Invoke(currentItem, 0ul);
+        ChangeFilesToDownloadSettings.Invoke(currentItem, 0ul);
       }
       UpdateVideosInfo();
     }
@@ -107,18 +107,18 @@ namespace FreeAllDownload {
           break;
         }
         case AlnoZa.Controls.ListItemActionType.LearnMoreButtonClicked: {
-          OnItemLearnMore.Invoke(e.Item, 0ul);
+          LearnMoreActionClick.Invoke(e.Item, 0ul);
           break;
         }
         case AlnoZa.Controls.ListItemActionType.StartButtonClicked: {
           if (App.Presets.DownloadItemHelper.TryGetItemInfo(e.Item, out info)) {
-            OnItemRemove.Invoke(currentItem, info.Id);
+            ResumeActionClick.Invoke(currentItem, info.Id);
           }
           break;
         }
         case AlnoZa.Controls.ListItemActionType.PauseButtonClicked: {
           if (App.Presets.DownloadItemHelper.TryGetItemInfo(e.Item, out info)) {
-            OnItemStart.Invoke(currentItem, info.Id);
+            PauseActionClick.Invoke(currentItem, info.Id);
           }
           break;
         }
@@ -136,17 +136,17 @@ namespace FreeAllDownload {
       }
       bool paused = item.State == AlnoZa.Utils.DliItem.ItemState.Paused;
       if (!paused) {
-        OnItemStart.Invoke(currentItem, info.Id);
+        PauseActionClick.Invoke(currentItem, info.Id);
       }
       string question = string.Format(LocalizedText.StringTable.GetString(18152), StringResources.UrlIsProcessing, StringResources.StopProcessQuestion);
       if (ConfirmQuestion(this, question)) {
         item.Checked = false;
-        tsgnR5Fwed.Invoke(currentItem, info.Id);
-        OnItemCancel.Invoke(currentItem, info.Id);
+        ChangeFilesToDownloadSettings.Invoke(currentItem, info.Id);
+        StopActionClick.Invoke(currentItem, info.Id);
       }
       else {
         if (!paused) {
-          OnItemRemove.Invoke(currentItem, info.Id);
+          ResumeActionClick.Invoke(currentItem, info.Id);
         }
         item.Checked = true;
       }
@@ -158,14 +158,14 @@ namespace FreeAllDownload {
       if (TryPrepareItem(item, out info)) {
         item.Checked = isChecked;
         if (item.State == AlnoZa.Utils.DliItem.ItemState.Enqueued) {
-          OnItemCancel.Invoke(currentItem, info.Id);
+          StopActionClick.Invoke(currentItem, info.Id);
         }
         if (item.State == AlnoZa.Utils.DliItem.ItemState.Ready && item.Checked && IsItemActive(currentItem)) {
           item.State = currentItem.State == AlnoZa.Utils.DliItem.ItemState.Paused
             ? AlnoZa.Utils.DliItem.ItemState.Paused
             : AlnoZa.Utils.DliItem.ItemState.Enqueued;
         }
-        tsgnR5Fwed.Invoke(currentItem, info.Id);
+        ChangeFilesToDownloadSettings.Invoke(currentItem, info.Id);
       }
       RefreshSelectedDuration(isChecked);
     }
@@ -188,11 +188,11 @@ namespace FreeAllDownload {
       }
       if (!hasActive && !isChecked) {
         if (hasCompleted) {
-          OnItemPause.Invoke(currentItem, 0ul);
+          CancelActionClick.Invoke(currentItem, 0ul);
           SetControlsEnabled(false);
         }
         else {
-          OnItemCancel.Invoke(currentItem, 0ul);
+          StopActionClick.Invoke(currentItem, 0ul);
         }
       }
       UpdateVideosInfo();

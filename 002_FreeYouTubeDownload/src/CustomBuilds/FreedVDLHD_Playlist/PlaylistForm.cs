@@ -226,7 +226,7 @@ namespace FreeAllDownload
 
 			if ( !bFileWasPaused )
 			{
-				OnItemStart.Invoke( currentItem, info.Id );
+				PauseActionClick.Invoke( currentItem, info.Id );
 			}
 
 			reloadMessage = string.Format( LocalizedText.StringTable.GetString( 18240 ),
@@ -236,7 +236,7 @@ namespace FreeAllDownload
 			{
 				if ( !bFileWasPaused )
 				{
-					OnItemRemove.Invoke( currentItem, info.Id );
+					ResumeActionClick.Invoke( currentItem, info.Id );
 				}
 
 				return false;
@@ -250,13 +250,13 @@ namespace FreeAllDownload
 			item.SelectedFormat = info.GetSelectedFormat().ToString();
 			item.EstimatedSize = info.GetSelectedFormat().GetSizeStr();
 
-			if ( AddItemDownloadActionEx != null )
+			if ( ChangeFilesToDownloadSettings != null )
 			{
-				AddItemDownloadActionEx.Invoke( currentItem, info.Id );
+				ChangeFilesToDownloadSettings.Invoke( currentItem, info.Id );
 			}
 
-			OnItemCancel.Invoke( currentItem, info.Id );
-			resumeAction.Invoke( currentItem, info.Id );
+			StopActionClick.Invoke( currentItem, info.Id );
+			ReloadActionClick.Invoke( currentItem, info.Id );
 
 			return false;
 		}
@@ -276,9 +276,9 @@ namespace FreeAllDownload
 				item.SelectedFormat = info.GetSelectedFormat().ToString();
 				item.EstimatedSize = info.GetSelectedFormat().GetSizeStr();
 
-				if ( AddItemDownloadActionEx != null )
+				if ( ChangeFilesToDownloadSettings != null )
 				{
-					AddItemDownloadActionEx.Invoke( currentItem, info.Id );
+					ChangeFilesToDownloadSettings.Invoke( currentItem, info.Id );
 				}
 			}
 

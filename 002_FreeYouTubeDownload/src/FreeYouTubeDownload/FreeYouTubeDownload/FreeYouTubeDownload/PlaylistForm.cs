@@ -18,14 +18,14 @@ namespace FreeAllDownload
   {
     private void DownloadSelected(object e, EventArgs m)
     {
-      Preset sel = sSinmF3V57[formatBox.SelectedIndex];
+      Preset sel = PlaylistFormatsArr[formatBox.SelectedIndex];
       if (SelectedInfo.ItemsReadyToDownload)
         SelectedInfo.DefaultFormatForPlaylist = presetList.IndexOf(sel);
       else
         SelectedInfo.DefaultFormatForPlaylist = formatBox.SelectedIndex;
 
-      if (isUpdating && null != itemActionHandler)
-        itemActionHandler(currentItem, 0);
+      if (isUpdating && null != DownloadRulesChanged)
+        DownloadRulesChanged(currentItem, 0);
 
       foreach (DliItem dli in itemView.Items)
       {
@@ -41,9 +41,9 @@ namespace FreeAllDownload
         }
         else
         {
-          DownloadItemHelper.SelectBestFormat(sSinmF3V57, formatBox.SelectedIndex, dli);
-          if (null != tsgnR5Fwed)
-            tsgnR5Fwed(currentItem, (dli.UserData as DliItemInfo).Id);
+          DownloadItemHelper.SelectBestFormat(PlaylistFormatsArr, formatBox.SelectedIndex, dli);
+          if (null != ChangeFilesToDownloadSettings)
+            ChangeFilesToDownloadSettings(currentItem, (dli.UserData as DliItemInfo).Id);
         }
       }
 
@@ -125,7 +125,7 @@ namespace FreeAllDownload
       selectAllMenuItem.Enabled = copyUrlMenuItem.Enabled = autoSelectMenuItem.Enabled = addButton.Enabled;
 
       deleteMenuItem.Enabled = true;
-      if (currentItem.IsPlaylist && null != propsProvider && propsProvider.GetBool(Main.PN.EnumerateOutputFileNames.ToString()))
+      if (currentItem.IsMultiItem && null != propsProvider && propsProvider.GetBool(Main.PN.EnumerateOutputFileNames.ToString()))
         deleteMenuItem.Enabled = false;
 
       openMenuItem.Enabled = previewMenuItem.Enabled = CanStopSelected() && deleteMenuItem.Enabled;
@@ -218,8 +218,8 @@ namespace FreeAllDownload
     {
       foreach (DliItem item in itemView.SelectedItems)
       {
-        if (null != urlCallback)
-          urlCallback(item.Url);
+        if (null != RedownloadActionClick)
+          RedownloadActionClick(item.Url);
       }
     }
 
