@@ -27,6 +27,12 @@ namespace FreeAllDownload
 
 		internal static string NotValidUrlsInClipboard { get; } = "This is not a valid video link.";
 
+		internal static string PlaylistSearchFound { get; } = "Videos found: {0} of {1}";
+
+		internal static string PlaylistSummary { get; } = "{0} videos in the playlist; free space on the output drive {1}";
+
+		internal static string PlaylistVideosInfo { get; } = "Videos to download: {0} of {1}, duration {2}, size {3}";
+
 		internal static string PleaseLoginToYouTube { get; } = "Please sign in to YouTube in your browser and paste the link again.";
 
 		internal static string RTMPNotSupported { get; } = "RTMP streams are not supported";
