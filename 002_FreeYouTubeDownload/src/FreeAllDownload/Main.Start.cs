@@ -22,7 +22,7 @@ namespace FreeAllDownload
 			propman.Add(App_Title_PN, "Free YouTube Download");
 			propman.Add(App_TagsEditingEnabled_EN, "true");
 			propman.Add(PresetEditor_PN, new AlnoZa.PresetEditor.PresetEditor());
-			presetCollection = PresetCollection.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Presets.xml"));
+			presetCollection = PresetCollection.Load(Path.Combine(Path.GetDirectoryName(typeof(Main).Assembly.Location), "data", "Presets.xml"));
 			propman.Add(LocalizedText.StringTable.GetString(8050), presetCollection.Categories[0]);
 			SaveDefaultSettings();
 			CheckActivation();
