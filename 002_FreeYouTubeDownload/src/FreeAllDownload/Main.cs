@@ -35,6 +35,8 @@ namespace FreeAllDownload
             continue;
 
           EnqueueItem(i);
+          if (TryGetTask(i, out ITask task))
+            task.StartDownload();
           bQueued = true;
           queuedItems.Add(i);
           AssignEnumeratedIndex(i);
