@@ -118,6 +118,7 @@ namespace FreeAllDownload
 				Log.Info(LocalizedText.StringTable.GetString(7124));
 			}
 			this.statusLabel.Visible = true;
+			RemoveMissingItems();
 			this.itemList.LoadWithLogging();
 			this.statusLabel.Visible = false;
 			this.itemView.RefreshUpdateOnItemCountChanged = false;
