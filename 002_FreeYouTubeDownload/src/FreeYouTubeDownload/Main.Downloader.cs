@@ -34,6 +34,7 @@ namespace FreeAllDownload
             if (mediaSource.ItIsSingleMediaSource)
             {
                 downloadingItem.Kind = DliItem.ItemKind.Video;
+                downloadingItem.VideoCount = mediaSource.Items.Count;
 
                 if (DownloadItemHelper.TryGetItemInfo(downloadingItem, out itemInfo))
                     itemInfo.FullDownloadMode = GetProvider().GetBool(PN.GetDetailedInfo.ToString());
