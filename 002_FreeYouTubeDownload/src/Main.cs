@@ -118,7 +118,7 @@ namespace FreeAllDownload
 				Log.Info(LocalizedText.StringTable.GetString(7124));
 			}
 			this.statusLabel.Visible = true;
-			RemoveMissingItems();
+			RefreshDownloads();
 			this.itemList.LoadWithLogging();
 			this.statusLabel.Visible = false;
 			this.itemView.RefreshUpdateOnItemCountChanged = false;
@@ -135,7 +135,7 @@ namespace FreeAllDownload
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRemoveMissingClick(object sender, EventArgs e)
 		{
-			RemoveMissingItems();
+			RefreshDownloads();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
