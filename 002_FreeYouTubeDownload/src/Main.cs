@@ -135,7 +135,7 @@ namespace FreeAllDownload
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRemoveMissingClick(object sender, EventArgs e)
 		{
-			RefreshDownloads();
+			RemoveMissingItems();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

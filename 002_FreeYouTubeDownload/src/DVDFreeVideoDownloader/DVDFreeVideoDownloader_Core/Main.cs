@@ -251,6 +251,8 @@ namespace FreeAllDownload
 			}
 
 			downloadEngine.Dispose();
+			// The events the engine sent before it stopped: its threads wait until the window has taken them.
+			Application.DoEvents();
 			WriteProviderValues();
 			ReleaseViewResources();
 			ReleaseSubscriptionResources();
