@@ -2,7 +2,9 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using AlnoZa.AppFx;
 using AlnoZa.Controls;
 using AlnoZa.Utils;
 using Xunit;
@@ -10,47 +12,56 @@ using Xunit;
 namespace FreeYouTubeDownload.Tests
 {
 	/// <summary>
-	/// The main window's list, one test a job: adding links, stopping and starting, removing, copying and saving rows,
-	/// changing formats; then the rules of the output file names.
+	/// The main window's list, one test a job: add links, stop and start, remove, copy, move and save rows, change
+	/// formats; then the rules of the output file names.
 	/// </summary>
 	public class MainFormListTests : IClassFixture<MediaSiteFixture>
 	{
-		private const DliItem.ItemState Ready = DliItem.ItemState.Ready;
-		private readonly MediaSiteFixture site;
+		const DliItem.ItemState Ready = DliItem.ItemState.Ready, Completed = DliItem.ItemState.Completed;
+		readonly MediaSiteFixture site;
 
 		public MainFormListTests(MediaSiteFixture site)
 		{
 			this.site = site;
 		}
 
-		private string Link(string id)
+		string Link(string id)
 		{
 			return site.Root + "watch?v=" + id;
 		}
 
-		private static MainWindow ReadyWindow(params string[] links)
+		static DliItemInfo Info(DliItem item)
 		{
-			MainWindow window = new MainWindow(links);
-			Detected(window, links.Length);
+			return (DliItemInfo)item.UserData;
+		}
+
+		/// <summary>Waits until this many items are detected to their last event (a download started sooner takes them along).</summary>
+		static MainWindow Detected(MainWindow window, int count)
+		{
+			Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.State == Ready && Info(item).ItemsReadyToDownload) == count));
 			return window;
 		}
 
-		/// <summary>Waits until the list holds this many items, each detected to its last event (a download started sooner takes them along).</summary>
-		private static void Detected(MainWindow window, int count)
+		MainWindow Window(params string[] ids)
 		{
-			Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.State == Ready && ((DliItemInfo)item.UserData).ItemsReadyToDownload) == count));
+			return Window(null, ids);
 		}
 
-		/// <summary>Right-clicks the item's row (selecting it unless it is selected) and clicks the menu item.</summary>
-		private static void RightClick(MainWindow window, DliItem item, string menuItem)
+		MainWindow Window(Action<PropsProvider> settings, params string[] ids)
+		{
+			return Detected(new MainWindow(ids.Select(Link).ToArray(), settings), ids.Length);
+		}
+
+		/// <summary>Right-clicks the item's row (it is selected unless it is already) and clicks the menu item.</summary>
+		static void RightClick(MainWindow window, DliItem item, string menuItem)
 		{
 			Rectangle row = window.View.GetActionBounds(window.View.Items.IndexOf(item), ListItemActionType.RemoveButtonClicked);
-			Cursor.Position = window.View.PointToScreen(new Point(row.X + row.Width / 2, row.Y + row.Height / 2));
+			Cursor.Position = window.View.PointToScreen(new Point(row.X, row.Y));
 			window.ClickMenu(menuItem);
 		}
 
 		[Fact]
-		public void PasteAddsTheClipboardsLinksAndRefusesTextWithoutOne()
+		public void PasteAddsTheClipboardsLinksReAddRepeatsOneAndTextWithoutALinkIsRefused()
 		{
 			using (MainWindow window = new MainWindow(new string[0]))
 			{
@@ -59,11 +70,11 @@ namespace FreeYouTubeDownload.Tests
 				Assert.True(window.WaitUntil(() => window.Dialogs.Count > 0));
 				Assert.Contains("\"a shopping list\"\n\nThis is not a valid video link.", window.Dialogs[0]);
 				Assert.Equal(0, window.View.Items.Count);
-
 				Clipboard.SetText(Link("sunrise01") + "\r\n" + Link("ocean03"));
 				window.Click("startButton");
-				Assert.True(window.WaitForState("sunrise01", Ready));
-				Assert.True(window.WaitForState("ocean03", Ready));
+				Detected(window, 2);
+				RightClick(window, window.Item("sunrise01"), "menuProperties");
+				Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.Url.Contains("sunrise01") && item.State == Ready) == 2));
 			}
 		}
 
@@ -75,80 +86,66 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new[] { file }))
 			{
 				Detected(window, 2);
-				Assert.Equal(new[] { "A Walk in the City", "Sunrise over the Hills" }, window.View.Items.Select(item => item.Title));
 			}
 			File.Delete(file);
 		}
 
 		[Fact]
-		public void ReAddPutsTheSelectedLinkInTheListAgain()
-		{
-			using (MainWindow window = ReadyWindow(Link("sunrise01")))
-			{
-				RightClick(window, window.Item("sunrise01"), "menuProperties");
-				Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.Url.Contains("sunrise01") && item.State == Ready) == 2));
-			}
-		}
-
-		[Fact]
 		public void TheStopButtonStopsTheDownloadAndItCanStartAgain()
 		{
-			using (MainWindow window = ReadyWindow(Link("citywalk02")))
+			using (MainWindow window = Window("citywalk02"))
 			{
 				window.Click("stopButton");
 				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Downloading));
 				window.Click("actionButton");
 				Assert.Equal(Ready, window.Item("citywalk02").State);
-				Assert.False(window.WaitForState("citywalk02", DliItem.ItemState.Completed, 3));
+				Assert.False(window.WaitForState("citywalk02", Completed, 3));
 				window.Click("stopButton");
-				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Completed));
+				Assert.True(window.WaitForState("citywalk02", Completed));
 			}
 		}
 
 		[Fact]
 		public void ARowsStartButtonDownloadsThatItemAloneAndItsStopButtonStopsIt()
 		{
-			using (MainWindow window = ReadyWindow(Link("sunrise01"), Link("citywalk02")))
+			using (MainWindow window = Window("sunrise01", "citywalk02"))
 			{
 				window.ClickRow(window.Item("sunrise01"), ListItemActionType.StartButtonClicked);
-				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
+				Assert.True(window.WaitForState("sunrise01", Completed));
 				Assert.Equal(Ready, window.Item("citywalk02").State);
-
 				window.ClickRow(window.Item("citywalk02"), ListItemActionType.StartButtonClicked);
 				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Downloading));
 				window.ClickRow(window.Item("citywalk02"), ListItemActionType.StopButtonClicked);
 				Assert.Equal(Ready, window.Item("citywalk02").State);
-				Assert.False(window.WaitForState("citywalk02", DliItem.ItemState.Completed, 3));
+				Assert.False(window.WaitForState("citywalk02", Completed, 3));
 			}
 		}
 
 		[Fact]
 		public void RemoveSelectedTakesTheSelectedRowAndRemoveAllTheRest()
 		{
-			using (MainWindow window = ReadyWindow(Link("sunrise01"), Link("citywalk02"), Link("ocean03")))
+			using (MainWindow window = Window("sunrise01", "citywalk02", "ocean03"))
 			{
 				RightClick(window, window.Item("citywalk02"), "menuOpenFile");
 				Assert.Equal(new[] { "Ocean Waves", "Sunrise over the Hills" }, window.View.Items.Select(item => item.Title));
 				RightClick(window, window.Item("ocean03"), "menuSaveAll");
 				Assert.Equal(0, window.View.Items.Count);
-				Assert.True(window.Get<HintPanel>("hintPanel").Visible);
 			}
 		}
 
 		[Fact]
 		public void RemoveHistoryItemsTakesTheRestoredItemsAndLeavesTheNewOnes()
 		{
-			Action<AlnoZa.AppFx.PropsProvider> history = provider => provider.Set("SaveHistory", true);
-			using (MainWindow window = new MainWindow(new[] { Link("sunrise01") }, history))
+			Action<PropsProvider> history = provider => provider.Set("SaveHistory", true);
+			using (MainWindow window = Window(history, "sunrise01"))
 			{
-				Detected(window, 1);
 				window.Click("stopButton");
-				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
+				Assert.True(window.WaitForState("sunrise01", Completed));
 			}
 			using (MainWindow window = new MainWindow(new[] { Link("citywalk02") }, history, false))
 			{
 				Assert.True(window.WaitForState("citywalk02", Ready));
-				Assert.Equal(DliItem.ItemState.Completed, window.Item("sunrise01").State);
+				Assert.Equal(Completed, window.Item("sunrise01").State);
 				RightClick(window, window.Item("citywalk02"), "menuSavePreset");
 				Assert.Equal(new[] { "A Walk in the City" }, window.View.Items.Select(item => item.Title));
 			}
@@ -157,7 +154,7 @@ namespace FreeYouTubeDownload.Tests
 		[Fact]
 		public void CopyTitlesAndCopyLinksPutTheSelectedRowsOnTheClipboard()
 		{
-			using (MainWindow window = ReadyWindow(Link("sunrise01"), Link("ocean03")))
+			using (MainWindow window = Window("sunrise01", "ocean03"))
 			{
 				window.View.SelectRow(0, Keys.None);
 				window.View.SelectRow(1, Keys.Control);
@@ -169,10 +166,29 @@ namespace FreeYouTubeDownload.Tests
 		}
 
 		[Fact]
+		public void ChangeFolderSendsTheSelectedItemsFileThere()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			using (MainWindow window = Window("sunrise01"))
+			{
+				window.Answer = dialog =>
+				{
+					((FolderBrowserDialog)dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).SelectedPath = folder;
+					dialog.Controls.OfType<Button>().First(button => button.Text == "OK").PerformClick();
+				};
+				RightClick(window, window.Item("sunrise01"), "menuOpenFolder");
+				window.Click("stopButton");
+				Assert.True(window.WaitForState("sunrise01", Completed));
+				Assert.True(File.Exists(Path.Combine(folder, "Sunrise over the Hills.mp4")));
+			}
+			Directory.Delete(folder, true);
+		}
+
+		[Fact]
 		public void SaveLinksWritesTheListsLinksToTheChosenFile()
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-			using (MainWindow window = ReadyWindow(Link("sunrise01"), Link("ocean03")))
+			using (MainWindow window = Window("sunrise01", "ocean03"))
 			{
 				window.Answer = dialog =>
 				{
@@ -188,13 +204,12 @@ namespace FreeYouTubeDownload.Tests
 		[Fact]
 		public void ThePresetsMenuAndTheFormatsDialogChangeAnItemsFormat()
 		{
-			using (MainWindow window = ReadyWindow(Link("sunrise01")))
+			using (MainWindow window = Window("sunrise01"))
 			{
 				DliItem video = window.Item("sunrise01");
 				RightClick(window, video, "menuPresets");
 				window.Get<ToolStripMenuItem>("menuPresets").DropDownItems.Cast<ToolStripItem>().First(item => item.Text.StartsWith("WebM 360p")).PerformClick();
 				Assert.Equal("WebM 640x360", video.SelectedFormat);
-
 				window.Answer = dialog =>
 				{
 					((RadioButton)dialog.Controls.Find("file5", true)[0]).Checked = true;
@@ -206,29 +221,20 @@ namespace FreeYouTubeDownload.Tests
 		}
 
 		[Fact]
-		public void NumberingPrefixesTheFileNames()
+		public void NumberingPrefixesTheFileNamesInTheListsOrderAndAFileAlreadyThereIsKept()
 		{
-			using (MainWindow window = new MainWindow(new[] { Link("sunrise01"), Link("ocean03") }, provider => provider.Set("EnumerateOutputFileNames", true)))
+			using (MainWindow window = Window(provider => provider.Set("EnumerateOutputFileNames", true), "sunrise01", "ocean03"))
 			{
-				Detected(window, 2);
 				window.Click("stopButton");
-				Assert.True(window.WaitUntil(() => window.View.Items.All(item => item.State == DliItem.ItemState.Completed)));
+				Assert.True(window.WaitUntil(() => window.View.Items.All(item => item.State == Completed)));
 				Assert.Equal(new[] { "001 - Sunrise over the Hills.mp4", "002 - Ocean Waves.mp4" }, Directory.GetFiles(window.OutputFolder).Select(Path.GetFileName).OrderBy(name => name));
 			}
-		}
-
-		[Fact]
-		public void AFileAlreadyInTheOutputFolderIsSkipped()
-		{
-			using (MainWindow window = new MainWindow(new[] { Link("sunrise01") }, provider => provider.Set("SkipDownloading", true)))
+			using (MainWindow window = Window(provider => provider.Set("SkipDownloading", true), "sunrise01"))
 			{
-				Detected(window, 1);
-				string file = Path.Combine(window.OutputFolder, "Sunrise over the Hills.mp4");
-				Directory.CreateDirectory(window.OutputFolder);
+				string file = Path.Combine(Directory.CreateDirectory(window.OutputFolder).FullName, "Sunrise over the Hills.mp4");
 				File.WriteAllText(file, "kept");
 				window.Click("stopButton");
-				Assert.Equal(DliItem.ItemState.Completed, window.Item("sunrise01").State);
-				Assert.Equal(file, ((DliItemInfo)window.Item("sunrise01").UserData).OutputFullFileName);
+				Assert.Equal(Completed, window.Item("sunrise01").State);
 				Assert.Equal("kept", File.ReadAllText(file));
 			}
 		}

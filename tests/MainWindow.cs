@@ -156,6 +156,9 @@ namespace FreeYouTubeDownload.Tests
 			Answer = form => form.DialogResult = DialogResult.Yes;
 			Form.Close();
 			WaitUntil(() => Form.IsDisposed, 10);
+			// An engine thread may have asked the window to run its event while it closed: Mono runs the asked calls as
+			// the window's thread takes its messages, so take them once more (else the thread waits for ever).
+			Application.DoEvents();
 			dialogTimer.Dispose();
 		}
 	}
