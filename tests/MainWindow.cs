@@ -75,16 +75,10 @@ namespace FreeYouTubeDownload.Tests
 		/// <summary>Opens the list's context menu as a right click does (its items are set up then), and clicks the item.</summary>
 		internal void ClickMenu(string menuItem)
 		{
-			OpenMenu();
-			Get<ToolStripMenuItem>(menuItem).PerformClick();
-		}
-
-		/// <summary>Opens the list's context menu as a right click does: its items are set up then.</summary>
-		internal void OpenMenu()
-		{
 			ContextMenuStrip menu = Get<ContextMenuStrip>("itemContextMenu");
 			typeof(ToolStripDropDown).GetMethod("OnOpening", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { new System.ComponentModel.CancelEventArgs() });
 			typeof(ToolStripDropDown).GetMethod("OnOpened", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { EventArgs.Empty });
+			Get<ToolStripMenuItem>(menuItem).PerformClick();
 		}
 
 		/// <summary>Clicks a row's button where the list draws it.</summary>
