@@ -22,11 +22,6 @@ namespace FreeYouTubeDownload.Tests
 			this.site = site;
 		}
 
-		private static DliItemInfo Info(DliItem item)
-		{
-			return (DliItemInfo)item.UserData;
-		}
-
 		private static T Find<T>(Form form, string name) where T : Control
 		{
 			return (T)form.Controls.Find(name, true)[0];
@@ -50,7 +45,7 @@ namespace FreeYouTubeDownload.Tests
 				DliItem playlist = window.Item("list=calm");
 				Assert.Equal(DliItem.ItemKind.Playlist, playlist.Kind);
 				Assert.Equal(2, playlist.VideoCount);
-				Assert.True(window.WaitUntil(() => Info(playlist).ItemsReadyToDownload));
+				Assert.True(window.WaitUntil(() => MainWindow.Info(playlist).ItemsReadyToDownload));
 				Answer<PlaylistForm>(window, () => window.ClickRow(playlist, ListItemActionType.FormatButtonClicked), form =>
 				{
 					// The dialog fills its list in steps; it is done once it redraws again.
@@ -135,7 +130,7 @@ namespace FreeYouTubeDownload.Tests
 
 				window.Click("stopButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
-				using (TagLib.File tags = TagLib.File.Create(Info(video).OutputFullFileName))
+				using (TagLib.File tags = TagLib.File.Create(MainWindow.Info(video).OutputFullFileName))
 				{
 					Assert.Equal("Morning", tags.Tag.Title);
 				}
@@ -154,7 +149,7 @@ namespace FreeYouTubeDownload.Tests
 
 				window.ClickMenu("menuStatistics");
 				Assert.True(window.WaitUntil(() => window.Dialogs.Count > 1));
-				long bytes = new FileInfo(Info(window.Item("sunrise01")).OutputFullFileName).Length;
+				long bytes = new FileInfo(MainWindow.Info(window.Item("sunrise01")).OutputFullFileName).Length;
 				Assert.Contains((bytes / 1024.0).ToString("0.0") + " KB", window.Dialogs[1]);
 			}
 		}
@@ -172,7 +167,7 @@ namespace FreeYouTubeDownload.Tests
 				p.Set("SeparateEnumeration", separate);
 			}))
 			{
-				Assert.True(window.WaitUntil(() => window.View.Items.Count == 2 && window.View.Items.All(item => Info(item).ItemsReadyToDownload)));
+				Assert.True(window.WaitUntil(() => window.View.Items.Count == 2 && window.View.Items.All(item => MainWindow.Info(item).ItemsReadyToDownload)));
 				window.Click("stopButton");
 				Assert.True(window.WaitUntil(() => window.View.Items.All(item => item.State == DliItem.ItemState.Completed)));
 				string calm = "Calm Evenings" + Path.DirectorySeparatorChar;
@@ -188,7 +183,7 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new[] { site.Root + "watch?v=sunrise01", site.Root + "watch?v=gone404" }))
 			{
 				Assert.True(window.WaitForState("gone404", DliItem.ItemState.Failed));
-				error = Info(window.Item("gone404")).LastErrorMessage;
+				error = MainWindow.Info(window.Item("gone404")).LastErrorMessage;
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
 				window.Click("stopButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
@@ -199,11 +194,11 @@ namespace FreeYouTubeDownload.Tests
 				DliItem video = window.Item("sunrise01");
 				Assert.Equal(DliItem.ItemState.Completed, video.State);
 				Assert.Equal("Sunrise over the Hills", video.Title);
-				Assert.EndsWith("Sunrise over the Hills.mp4", Info(video).OutputFullFileName);
+				Assert.EndsWith("Sunrise over the Hills.mp4", MainWindow.Info(video).OutputFullFileName);
 				DliItem missing = window.Item("gone404");
 				Assert.Equal(DliItem.ItemState.Failed, missing.State);
-				Assert.Equal(5022ul, Info(missing).LastError);
-				Assert.Equal(error, Info(missing).LastErrorMessage);
+				Assert.Equal(5022ul, MainWindow.Info(missing).LastError);
+				Assert.Equal(error, MainWindow.Info(missing).LastErrorMessage);
 
 				window.ClickMenu("menuSavePreset");
 				Assert.Equal(0, window.View.Items.Count);

@@ -30,15 +30,10 @@ namespace FreeYouTubeDownload.Tests
 			return site.Root + "watch?v=" + id;
 		}
 
-		static DliItemInfo Info(DliItem item)
-		{
-			return (DliItemInfo)item.UserData;
-		}
-
 		/// <summary>Waits until this many items are detected to their last event (a download started sooner takes them along).</summary>
 		static MainWindow Detected(MainWindow window, int count)
 		{
-			Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.State == Ready && Info(item).ItemsReadyToDownload) == count));
+			Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.State == Ready && MainWindow.Info(item).ItemsReadyToDownload) == count));
 			return window;
 		}
 

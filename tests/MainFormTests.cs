@@ -19,11 +19,6 @@ namespace FreeYouTubeDownload.Tests
 			this.site = site;
 		}
 
-		private static DliItemInfo Info(DliItem item)
-		{
-			return (DliItemInfo)item.UserData;
-		}
-
 		[Fact]
 		public void StartShowsTheCategoriesThePresetsAndTheHintOnAnEmptyList()
 		{
@@ -46,17 +41,17 @@ namespace FreeYouTubeDownload.Tests
 				DliItem video = window.Item("sunrise01");
 				Assert.Equal("Sunrise over the Hills", video.Title);
 				Assert.Equal("00:00:05", video.Duration);
-				Assert.Equal(4, Info(video).ItemFiles.Count);
+				Assert.Equal(4, MainWindow.Info(video).ItemFiles.Count);
 				Assert.Equal("MP4 640x360", video.SelectedFormat);
 				Assert.NotNull(video.Image);
 				Assert.False(window.Get<HintPanel>("hintPanel").Visible);
 
 				Assert.True(window.WaitForState("gone404", DliItem.ItemState.Failed));
 				DliItem missing = window.Item("gone404");
-				Assert.Equal(5022ul, Info(missing).LastError);
+				Assert.Equal(5022ul, MainWindow.Info(missing).LastError);
 				window.ClickRow(missing, ListItemActionType.LearnMoreButtonClicked);
 				Assert.True(window.WaitUntil(() => window.Dialogs.Count > 0));
-				Assert.Contains(Info(missing).LastErrorMessage, window.Dialogs[0]);
+				Assert.Contains(MainWindow.Info(missing).LastErrorMessage, window.Dialogs[0]);
 			}
 		}
 
@@ -68,7 +63,7 @@ namespace FreeYouTubeDownload.Tests
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
 				window.Click("stopButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
-				string file = Info(window.Item("sunrise01")).OutputFullFileName;
+				string file = MainWindow.Info(window.Item("sunrise01")).OutputFullFileName;
 				Assert.Equal(Path.Combine(window.OutputFolder, "Sunrise over the Hills.mp4"), file);
 				Assert.True(new FileInfo(file).Length > 1000);
 			}
@@ -83,7 +78,7 @@ namespace FreeYouTubeDownload.Tests
 				window.Get<ComboBox>("categoryComboBox").SelectedIndex = 1;
 				window.Click("stopButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed), window.Item("sunrise01").Status);
-				string file = Info(window.Item("sunrise01")).OutputFullFileName;
+				string file = MainWindow.Info(window.Item("sunrise01")).OutputFullFileName;
 				Assert.Equal(".mp3", Path.GetExtension(file));
 				using (TagLib.File tags = TagLib.File.Create(file))
 				{

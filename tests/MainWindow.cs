@@ -93,6 +93,11 @@ namespace FreeYouTubeDownload.Tests
 			}
 		}
 
+		internal static DliItemInfo Info(DliItem item)
+		{
+			return (DliItemInfo)item.UserData;
+		}
+
 		internal DliItem Item(string url)
 		{
 			return View.Items.FirstOrDefault(item => item.Url.Contains(url));
