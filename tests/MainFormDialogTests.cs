@@ -5,7 +5,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using AlnoZa.Controls;
 using AlnoZa.Utils;
+using AlnoZa.AppFx;
 using FreeAllDownload;
+using Microsoft.Win32;
 using Xunit;
 
 namespace FreeYouTubeDownload.Tests
@@ -85,6 +87,23 @@ namespace FreeYouTubeDownload.Tests
 				window.Click("stopButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
 				Assert.True(File.Exists(Path.Combine(other, "Sunrise over the Hills.mp4")));
+			}
+		}
+
+		[Fact]
+		public void AStoredActivationLeavesAcceleratedDownloadOff()
+		{
+			Registry.CurrentUser.DeleteSubKeyTree(DvsMain.appRegKey, false);
+			Registry.CurrentUser.CreateSubKey(DvsMain.appRegKey).SetValue("IsActivated", 1);
+			using (MainWindow window = new MainWindow(new string[0], null, false))
+			{
+				bool enabled = true;
+				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				{
+					enabled = Find<CheckBox>(form, "chkAcceleratedDownload").Enabled;
+					form.Close();
+				});
+				Assert.False(enabled);
 			}
 		}
 

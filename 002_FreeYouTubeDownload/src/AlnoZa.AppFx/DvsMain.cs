@@ -88,6 +88,7 @@ namespace AlnoZa.AppFx
 		protected void ReadSubscriptionInfo()
 		{
 			m_bIsActivated = subscription.TryGetLicence(out expireDate);
+			provider.Set(Defs.PN.IsActivated.ToString(), m_bIsActivated);
 		}
 
 		/// <summary>The subscription window while it is open, else null.</summary>
