@@ -108,6 +108,26 @@ namespace FreeYouTubeDownload.Tests
 		}
 
 		[Fact]
+		public void TheLogLevelChosenInOptionsIsShownAgain()
+		{
+			using (MainWindow window = new MainWindow(new string[0]))
+			{
+				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				{
+					Find<ComboBox>(form, "cbxLogLevel").SelectedIndex = 2;
+					form.AcceptButton.PerformClick();
+				});
+				int level = -1;
+				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				{
+					level = Find<ComboBox>(form, "cbxLogLevel").SelectedIndex;
+					form.Close();
+				});
+				Assert.Equal(2, level);
+			}
+		}
+
+		[Fact]
 		public void ThePresetEditorRenamesThePresetAndSavesThePresets()
 		{
 			string presets = Path.Combine(Path.GetDirectoryName(typeof(Main).Assembly.Location), "data", "Presets.xml");

@@ -63,5 +63,13 @@ namespace AlnoZa.Utils
 				return defaultValue;
 			}
 		}
+
+		public static void WriteInt(bool localMachine, string keyName, string name, int value)
+		{
+			using (RegistryKey key = (localMachine ? Registry.LocalMachine : Registry.CurrentUser).CreateSubKey(keyName))
+			{
+				key.SetValue(name, value);
+			}
+		}
 	}
 }

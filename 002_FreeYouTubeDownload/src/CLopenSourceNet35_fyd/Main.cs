@@ -193,6 +193,7 @@ namespace FreeAllDownload
 					GetProvider().Set(Main.PN.ThreadsForContentDownload.ToString(), 1);
 				}
 				WriteProviderValues();
+				Regedit.WriteInt(false, string.Concat(Programs.DVS_REG_ROOT, Defs.PN.Logger.ToString()), Defs.PN.LogLevel.ToString(), GetProvider().GetInt(Defs.PN.LogLevel.ToString()));
 				ProcessReadyItems();
 				UpdateAutoDownloadCheckState();
 				ApplyProxySettings();
