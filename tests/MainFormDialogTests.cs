@@ -142,6 +142,7 @@ namespace FreeYouTubeDownload.Tests
 						Find<Button>(form, "okButton").PerformClick();
 					});
 					Assert.Equal("MP4 Full HD", ((Preset)window.Get<ComboBox>("presetComboBox").SelectedItem).Name);
+					Assert.Equal(0, window.Get<ComboBox>("categoryComboBox").SelectedIndex);
 					Assert.Contains("MP4 Full HD", File.ReadAllText(presets));
 				}
 			}

@@ -418,12 +418,14 @@ namespace FreeAllDownload
 		}
 
 		/// <summary>
-		/// Fills the category box with the categories of the presets.
+		/// Fills the category box with the categories of the presets; the selected category stays selected.
 		/// </summary>
 		private void vgoMAhte2()
 		{
+			int selected = categoryComboBox.SelectedIndex;
 			categoryComboBox.Items.Clear();
 			categoryComboBox.Items.AddRange(presetCollection.Categories);
+			categoryComboBox.SelectedIndex = Math.Min(selected, categoryComboBox.Items.Count - 1);
 		}
 
 		/// <summary>
