@@ -244,6 +244,7 @@ namespace FreeYouTubeDownload.Tests
 				Assert.Equal(0, window.View.Items.Count);
 				window.ClickMenu("menuRefresh");
 				Assert.Equal(2, window.View.Items.Count);
+				Assert.False(window.Get<HintPanel>("hintPanel").Visible);
 				window.ClickMenu("menuRefresh");
 				Assert.Equal(2, window.View.Items.Count);
 			}

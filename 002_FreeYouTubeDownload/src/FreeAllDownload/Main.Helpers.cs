@@ -437,6 +437,7 @@ namespace FreeAllDownload
 			{
 				itemView.Items.Insert(item);
 			}
+			UpdateHintAndUrlState();
 			itemList.SetCurrentItem(itemList.Items.Count == 0 ? null : itemList.Items[itemList.Items.Count - 1]);
 		}
 
