@@ -83,6 +83,8 @@ namespace FreeYouTubeDownload.Tests
 				using (TagLib.File tags = TagLib.File.Create(file))
 				{
 					Assert.Equal("Sunrise over the Hills", tags.Tag.Title);
+					Assert.Equal(TagLib.PictureType.FrontCover, tags.Tag.Pictures.Single().Type);
+					Assert.StartsWith("image/", tags.Tag.Pictures[0].MimeType);
 				}
 			}
 		}

@@ -43,7 +43,7 @@ namespace AlnoZa.AVConverter
 					tag.Year = uint.TryParse(info.Year, out year) ? year : 0;
 					if (info.AttachPicture && File.Exists(info.ArtworkFileName))
 					{
-						tag.Pictures = new TagLib.IPicture[] { new TagLib.Picture(info.ArtworkFileName) };
+						tag.Pictures = new TagLib.IPicture[] { new TagLib.Picture(TagLib.ByteVector.FromPath(info.ArtworkFileName)) { Type = TagLib.PictureType.FrontCover } };
 					}
 					file.Save();
 				}
