@@ -57,7 +57,7 @@ namespace FreeAllDownload {
 			chkEnumerateOutputFileNames.Text = "Number the files";
 			chkSeparateEnumeration.Text = "Number each playlist separately";
 			lblSeparator.Text = "Separator:";
-			lblHint.Text = "A file name is the prefix, the title, the dates, the number and the postfix,\\njoined by the separator.";
+			lblHint.Text = "A file name is the number and \" - \", then the prefix, the title,\\nthe dates and the postfix, joined by the separator.";
 			separators = new[] {
 				new KeyValuePair<string, string>(" ", "space"),
 				new KeyValuePair<string, string>("_", "underscore"),
