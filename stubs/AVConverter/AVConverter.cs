@@ -1,5 +1,5 @@
 // Stand-in for the AVConverter module (the native audio/video converter): conversion hands on to the ffmpeg program;
-// CreateITunesPlaylist stands in for iTunes, which is not here: it records the playlist it was given.
+// CreateITunesPlaylist stands in for iTunes, which is not here: it logs the playlist it was given.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -27,12 +27,7 @@ namespace AlnoZa.AVConverter
 		static readonly string[] AudioExtensions = { "mp3", "m4a", "aac", "ogg", "oga", "wav", "wma", "flac", "ac3", "opus" };
 		static readonly Regex Time = new Regex(@"(?:Duration: |time=)(\d+):(\d+):(\d+(?:\.\d+)?)");
 
-		readonly Dictionary<int, int> properties = new Dictionary<int, int>();
 		readonly ILogWriter log;
-		object licenseKey;
-
-		/// <summary>The files of the last CreateITunesPlaylist call.</summary>
-		public IList<string> ITunesPlaylist { get; private set; }
 
 		public AVConverter(ILogWriter log)
 		{
@@ -41,12 +36,10 @@ namespace AlnoZa.AVConverter
 
 		public void Init(object licenseKey, bool trial)
 		{
-			this.licenseKey = licenseKey;
 		}
 
 		public void SetProperty(int property, int value)
 		{
-			properties[property] = value;
 		}
 
 		/// <summary>The extensions of the files it writes, separated by spaces.</summary>
@@ -57,7 +50,6 @@ namespace AlnoZa.AVConverter
 
 		public void CreateITunesPlaylist(IList<string> fileNames)
 		{
-			ITunesPlaylist = new List<string>(fileNames);
 			log.Info("iTunes playlist: " + string.Join(", ", fileNames));
 		}
 

@@ -19,11 +19,3 @@ namespace AlnoZa.GarreVik.Properties
 		public const string Client_GarreVikWin_Main_Main_Set_properties_of_engine_at_Start = "Setting the engine's output properties";
 	}
 }
-
-namespace AlnoZa.GarreVik
-{
-	// Named by an alias (VDConst) in OldSource/FreeVideoDownload.old/Main.cs; none of its members is called.
-	public static class Const
-	{
-	}
-}

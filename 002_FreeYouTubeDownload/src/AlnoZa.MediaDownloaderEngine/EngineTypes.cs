@@ -258,11 +258,3 @@ namespace AlnoZa.MediaDownloaderEngine
 		void SetProperty(PropertyType property, object value);
 	}
 }
-
-namespace AlnoZa.MediaDownloaderEngine.Api.Dialogs
-{
-	// Named by a using in FreeYouTubeToMP3Converter/Main.cs; nothing in it is called.
-	internal static class NamespaceAnchor
-	{
-	}
-}

@@ -47,11 +47,6 @@ namespace AlnoZa.Utils
 
 		public int VideoHeight { get; set; }
 
-		/// <summary>
-		/// More arguments for the converter.
-		/// </summary>
-		public string AdditionalParams { get; set; }
-
 		public bool IsAudioOnly()
 		{
 			return VideoWidth == 0 || VideoHeight == 0;
