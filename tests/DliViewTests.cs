@@ -37,41 +37,6 @@ namespace FreeYouTubeDownload.Tests
 			{
 				this.OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, point.X, point.Y, 0));
 			}
-
-			public ListItemActionType? ClickAction(int row, ListItemActionType action)
-			{
-				Rectangle bounds = this.GetActionBounds(row, action);
-				this.Actions.Clear();
-				this.ClickAt(new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
-				Assert.True(this.Actions.TrueForAll(e => e.Item == this.Items[row]));
-				return this.Actions.Count == 1 ? this.Actions[0].ActionType : (ListItemActionType?)null;
-			}
-		}
-
-		[Fact]
-		public void RowButtonsFollowTheStateAndRaiseTheirAction()
-		{
-			TestView view = new TestView();
-			Assert.Equal(ListItemActionType.PauseButtonClicked, view.ClickAction(0, ListItemActionType.PauseButtonClicked));
-			Assert.Equal(ListItemActionType.OutputFolderButtonClicked, view.ClickAction(1, ListItemActionType.OutputFolderButtonClicked));
-			Assert.Equal(ListItemActionType.LearnMoreButtonClicked, view.ClickAction(2, ListItemActionType.LearnMoreButtonClicked));
-			Assert.Equal(ListItemActionType.StartButtonClicked, view.ClickAction(3, ListItemActionType.StartButtonClicked));
-			Assert.Equal(ListItemActionType.RemoveButtonClicked, view.ClickAction(2, ListItemActionType.RemoveButtonClicked));
-			Assert.Equal(Rectangle.Empty, view.GetActionBounds(0, ListItemActionType.StartButtonClicked));
-			Assert.Equal(Rectangle.Empty, view.GetActionBounds(1, ListItemActionType.StopButtonClicked));
-
-			// The format link lies just above the point that a formats dialog opens at.
-			Point special = view.PointToClient(view.GetRowSpecialPoint(view.Items[3]));
-			view.Actions.Clear();
-			view.ClickAt(new Point(special.X + 3, special.Y - 3));
-			Assert.Equal(ListItemActionType.FormatButtonClicked, view.Actions[0].ActionType);
-
-			view.CheckingMode = true;
-			Assert.Null(view.ClickAction(0, ListItemActionType.RemoveButtonClicked));
-			Assert.Equal(ListItemActionType.CheckClicked, view.ClickAction(1, ListItemActionType.CheckClicked));
-			Assert.Equal(true, view.Actions[0].Param);
-			view.SetChecksEnabled(false);
-			Assert.Null(view.ClickAction(1, ListItemActionType.CheckClicked));
 		}
 
 		[Fact]

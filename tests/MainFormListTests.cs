@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,8 +49,7 @@ namespace FreeYouTubeDownload.Tests
 		/// <summary>Right-clicks the item's row (it is selected unless it is already) and clicks the menu item.</summary>
 		static void RightClick(MainWindow window, DliItem item, string menuItem)
 		{
-			Rectangle row = window.View.GetActionBounds(window.View.Items.IndexOf(item), ListItemActionType.RemoveButtonClicked);
-			Cursor.Position = window.View.PointToScreen(new Point(row.X, row.Y));
+			Cursor.Position = window.View.GetRowSpecialPoint(item);
 			window.ClickMenu(menuItem);
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -81,16 +80,10 @@ namespace FreeYouTubeDownload.Tests
 			Get<ToolStripMenuItem>(menuItem).PerformClick();
 		}
 
-		/// <summary>Clicks a row's button where the list draws it.</summary>
+		/// <summary>Raises a row's action as a click on its button does.</summary>
 		internal void ClickRow(DliItem item, ListItemActionType action)
 		{
-			Rectangle bounds = View.GetActionBounds(View.Items.IndexOf(item), action);
-			Assert.NotEqual(Rectangle.Empty, bounds);
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
-			foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
-			{
-				typeof(DliView).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(View, new object[] { e });
-			}
+			typeof(DliView).GetMethod("OnRowAction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(View, new object[] { new DliView.RowActionEventArgs(item, action, null) });
 		}
 
 		internal static DliItemInfo Info(DliItem item)

@@ -569,26 +569,6 @@ namespace AlnoZa.Controls
 			return null;
 		}
 
-		/// <summary>
-		/// Where a row's action lies in client coordinates (empty when the row does not offer it).
-		/// </summary>
-		internal Rectangle GetActionBounds(int index, ListItemActionType action)
-		{
-			RowLayout layout = this.GetRowLayout(index);
-			if (action == ListItemActionType.CheckClicked)
-			{
-				return this.checkingMode ? layout.Check : Rectangle.Empty;
-			}
-			foreach (RowButton button in layout.Buttons)
-			{
-				if (button.Action == action)
-				{
-					return button.Bounds;
-				}
-			}
-			return Rectangle.Empty;
-		}
-
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			base.OnMouseDown(e);
