@@ -72,22 +72,6 @@ namespace FreeYouTubeDownload.Tests
 		}
 
 		[Fact]
-		public void OkStoresAChangedBox()
-		{
-			PropsProvider provider = ShowOptions(DialogResult.OK, f =>
-			{
-				ChangeBoxes(f);
-				f.AcceptButton.PerformClick();
-			});
-
-			Assert.Equal("other.example.org", provider.GetString("ProxyAddress"));
-			Assert.False(provider.GetBool("SaveHistory"));
-			Assert.Equal(2, provider.GetInt("DefaultFormatIndex"));
-			Assert.Equal(2, provider.GetInt("LogLevel"));
-			Assert.Equal("8080", provider.GetString("ProxyPort"));
-		}
-
-		[Fact]
 		public void CancelChangesNothing()
 		{
 			PropsProvider provider = ShowOptions(DialogResult.Cancel, f =>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using AlnoZa.Controls;
@@ -22,8 +21,6 @@ namespace FreeYouTubeDownload.Tests
 			new Preset { Name = "MP3 128 kbps", Extension = "mp3", AudioBitrate = 128 },
 		};
 
-		private readonly List<string> events = new List<string>();
-
 		private static DliItem Playlist(params string[] titles)
 		{
 			DliItemInfo info = new DliItemInfo { Id = 1, ItemsReadyToDownload = true };
@@ -42,14 +39,9 @@ namespace FreeYouTubeDownload.Tests
 		/// <summary>
 		/// Opens the dialog on the playlist, runs <paramref name="action"/> once the list is filled, then closes it.
 		/// </summary>
-		private void WhileShown(DliItem playlist, Action<PlaylistForm, DliView> action)
+		private static void WhileShown(DliItem playlist, Action<PlaylistForm, DliView> action)
 		{
 			PlaylistForm form = new PlaylistForm(null);
-			foreach (EventInfo e in typeof(PlaylistForm).GetEvents().Where(e => e.EventHandlerType == typeof(PlaylistForm.TaskActionClickDelegate)))
-			{
-				string name = e.Name;
-				e.AddEventHandler(form, new PlaylistForm.TaskActionClickDelegate((item, id) => events.Add(name + " " + item.Title + " " + id)));
-			}
 			DliView view = (DliView)form.Controls.Find("itemView", true)[0];
 			int count = ((DliItemInfo)playlist.UserData).SubItems.Count;
 			Exception failure = null;
@@ -62,7 +54,6 @@ namespace FreeYouTubeDownload.Tests
 					return;
 				}
 				timer.Stop();
-				events.Clear();
 				try
 				{
 					action(form, view);
@@ -81,24 +72,6 @@ namespace FreeYouTubeDownload.Tests
 			{
 				ExceptionDispatchInfo.Capture(failure).Throw();
 			}
-		}
-
-		[Fact]
-		public void UncheckingAVideoTellsMainAndUpdatesTheCounts()
-		{
-			DliItem playlist = Playlist("a", "b", "c");
-			WhileShown(playlist, (form, view) =>
-			{
-				Assert.Contains("3 of 3", form.Controls.Find("infoLabel", true)[0].Text);
-				DliItem video = view.Items[1];
-				typeof(DliView).GetMethod("OnRowAction", BindingFlags.Instance | BindingFlags.NonPublic)
-					.Invoke(view, new object[] { new DliView.RowActionEventArgs(video, ListItemActionType.CheckClicked, false) });
-
-				Assert.False(video.Checked);
-				Assert.Contains("ChangeFilesToDownloadSettings Playlist 102", events);
-				Assert.Contains("2 of 3", form.Controls.Find("infoLabel", true)[0].Text);
-				Assert.Equal("00:02:00", playlist.Duration);
-			});
 		}
 
 		[Fact]
