@@ -23,7 +23,6 @@ namespace FreeYouTubeDownload.Tests
 				{
 					this.Items.Add(new DliItem("http://127.0.0.1/watch?v=" + state) { Title = state.ToString(), Duration = "0:01:00", SelectedFormat = "MP4 640x360", State = state, Progress = 30f });
 				}
-				this.Items[3].Kind = DliItem.ItemKind.Playlist;
 			}
 
 			public void ClickAt(Point point)

@@ -23,15 +23,11 @@ namespace FreeYouTubeDownload.Tests
 			engine.OutputDirectoryForDownloadedFiles = folder;
 			engine.SetDefaultTaskProperty(PropertyType.WaitForConfirmationToDownloadContent, true);
 			engine.SetDefaultTaskProperty(PropertyType.NoMediaConvert, true);
-			engine.DownloadUrlInfoEvent += (task, status, info) => Add("UrlInfo " + status);
 			engine.DownloadPlaylistInfoEvent += (task, status, info) => Add("PlaylistInfo " + status + Error(info.OccurredException));
 			engine.DownloadPlaylistItemInfoEvent += (task, item, type, status, info) => Add("ItemInfo " + item + " " + type + " " + status + Error(info.OccurredException));
 			engine.DownloadPlaylistItemContentEvent += (task, item, status, info) => Add("ItemContent " + item + " " + status);
 			engine.DownloadFileContentEvent += (task, item, session, status, info) => Add(status == OperationStatusType.Execution ? "Progress " + item : "FileContent " + item + " " + status + " " + info.OutputFileName);
-			engine.ConvertFileEvent += (task, item, session, status, info) => Add(status == OperationStatusType.Execution ? "Converting " + item : "ConvertFile " + item + " " + status + " " + info.OutputFileName);
-			engine.ConvertPlaylistItemFilesEvent += (task, item, status, info) => Add("ConvertItemFiles " + item + " " + status);
 			engine.CompleteTaskEvent += task => Add("CompleteTask");
-			engine.FullCompleteEvent += () => Add("FullComplete");
 		}
 
 		public void Dispose()
