@@ -75,7 +75,7 @@ namespace FreeYouTubeDownload.Tests
 		public void ATextFileOfLinksOnTheCommandLineIsImported()
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-			File.WriteAllText(file, Link("sunrise01") + "\r\n" + Link("citywalk02") + "\r\n");
+			File.WriteAllText(file, Link("sunrise01") + "\r\n\r\n" + Link("citywalk02") + "\r\n");
 			using (MainWindow window = new MainWindow(new[] { file }))
 			{
 				Detected(window, 2);

@@ -100,7 +100,7 @@ namespace FreeAllDownload
 			while (true)
 			{
 				string text = sr.ReadLine();
-				if (!string.IsNullOrEmpty(text))
+				if (text != null)
 				{
 					AddUrls(text, false, false, true);
 					continue;
