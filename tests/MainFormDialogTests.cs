@@ -155,12 +155,15 @@ namespace FreeYouTubeDownload.Tests
 		[Fact]
 		public void TheTagsEditorGivesTheMp3ItsTitle()
 		{
-			using (MainWindow window = new MainWindow(new[] { site.Root + "watch?v=sunrise01" }))
+			using (MainWindow window = new MainWindow(new[] { site.Root + "watch?v=sunrise01", site.Root + "watch?v=gone404" }))
 			{
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
+				Assert.True(window.WaitForState("gone404", DliItem.ItemState.Failed));
 				DliItem video = window.Item("sunrise01");
 				window.Get<ComboBox>("categoryComboBox").SelectedIndex = 1;
-				window.View.SelectItem(video);
+				// The failed link above it, selected too, has no tags: the title is the video's all the same.
+				window.View.SelectItem(window.Item("gone404"));
+				window.View.SelectRow(window.View.Items.IndexOf(video), Keys.Control);
 				Assert.True(window.Get<Button>("browseButton").Enabled);
 				Answer<TagsForm>(window, () => window.Click("browseButton"), form =>
 				{

@@ -364,7 +364,7 @@ namespace FreeAllDownload
 				{
 					foreach (DliItem objSubItem in ((DliItemInfo)objItem.UserData).SubItems)
 					{
-						if (nIdx < infos.Count)
+						if (nIdx < infos.Count && ((DliItemInfo)objSubItem.UserData).ConvItem != null && ((DliItemInfo)objSubItem.UserData).ConvItem.Info is ConversionInfo)
 						{
 							((DliItemInfo)objSubItem.UserData).ConvItem.Info = infos[nIdx++];
 						}
@@ -377,7 +377,7 @@ namespace FreeAllDownload
 				}
 				else
 				{
-					if (nIdx < infos.Count)
+					if (nIdx < infos.Count && ((DliItemInfo)objItem.UserData).ConvItem != null && ((DliItemInfo)objItem.UserData).ConvItem.Info is ConversionInfo)
 					{
 						((DliItemInfo)objItem.UserData).ConvItem.Info = infos[nIdx++];
 					}
