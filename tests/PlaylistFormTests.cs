@@ -90,5 +90,27 @@ namespace FreeYouTubeDownload.Tests
 				Assert.False(((ToolStripMenuItem)sortMenu.DropDownItems["sortByDateMenuItem"]).Checked);
 			});
 		}
+
+		[Fact]
+		public void UncheckingADownloadingVideoThatTheUserKeepsDownloadingLeavesItChecked()
+		{
+			DliItem playlist = Playlist("Apple", "Banana");
+			DliItem apple = ((DliItemInfo)playlist.UserData).SubItems[0];
+			apple.State = DliItem.ItemState.Downloading;
+			WhileShown(playlist, (form, view) =>
+			{
+				form.PauseActionClick += (item, id) => { };
+				form.ResumeActionClick += (item, id) => { };
+				view.SelectItem(apple);
+				// The question whether to stop its download is closed, as No.
+				using (Timer answer = new Timer { Interval = 50 })
+				{
+					answer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(dialog => dialog != form && dialog.Modal).ToList().ForEach(dialog => dialog.Close());
+					answer.Start();
+					((ToolStripMenuItem)view.ContextMenuStrip.Items["previewMenuItem"]).PerformClick();
+				}
+				Assert.True(apple.Checked);
+			});
+		}
 	}
 }

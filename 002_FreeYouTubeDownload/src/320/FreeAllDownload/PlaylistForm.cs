@@ -81,8 +81,10 @@ namespace FreeAllDownload {
           StopActionClick.Invoke(currentItem, 0ul);
         }
       }
-      foreach (AlnoZa.Utils.DliItem item in items) {
-        item.Checked = isChecked;
+      if (!selectedOnly) {
+        foreach (AlnoZa.Utils.DliItem item in items) {
+          item.Checked = isChecked;
+        }
       }
       itemView.Refresh();
       if (!selectedOnly) {
