@@ -45,6 +45,11 @@ namespace FreeYouTubeDownload.Tests
 			// No preset chosen: the first file.
 			DownloadItemHelper.SelectBestFormat(Presets, -1, item);
 			Assert.Equal("MP4 1920x1080", item.SelectedFormat);
+
+			// A video without files keeps its format.
+			DliItem empty = Video("b", "0:01:00", 0, DliItem.ItemState.Ready);
+			DownloadItemHelper.SelectBestFormat(Presets, 0, empty);
+			Assert.Null(empty.SelectedFormat);
 		}
 
 		[Fact]

@@ -262,7 +262,7 @@ info.SelectedItemFileId=info.ItemFiles[0].Id;
 return;
 }
 AlnoZa.Utils.Preset preset=presets[presetIndex];
-if(info.ItemFiles == null)
+if(info.ItemFiles == null || info.ItemFiles.Count == 0)
 {
 return;
 }
