@@ -78,6 +78,7 @@ namespace FreeAllDownload
 					{
 						this.itemView.Refresh();
 						this.ShowMessage(this.GetExceptionMessage(ex));
+						continue;
 					}
 					this.AddDownloadTask(sUrl, dliItem.UserData as DliItemInfo, bOpenProperties);
 				}
