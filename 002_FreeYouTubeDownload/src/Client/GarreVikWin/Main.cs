@@ -241,7 +241,7 @@ namespace FreeAllDownload
         {
             if (!folder.EndsWith(""))
                 folder = string.Concat(folder, Resources.AUDIO_FOLDER_NAME);
-            if (!this.SelectedPreset().IsAudioOnly())
+            if (this.SelectedPreset() == null || !this.SelectedPreset().IsAudioOnly())
                 return folder;
             if (!string.Equals(FileUtils.GetMyVideoFolderPath(), folder))
                 return folder;
