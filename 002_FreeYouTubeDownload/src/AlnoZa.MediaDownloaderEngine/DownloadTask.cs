@@ -229,7 +229,7 @@ namespace AlnoZa.MediaDownloaderEngine
 			StartDownload(true);
 		}
 
-		internal void StartDownload(bool evenIfStopped)
+		internal void StartDownload(bool evenIfStopped, bool confirmsConvert = true)
 		{
 			lock (sync)
 			{
@@ -239,7 +239,7 @@ namespace AlnoZa.MediaDownloaderEngine
 				}
 				requested = true;
 				paused = stopped = false;
-				convertConfirmed = true;
+				convertConfirmed = convertConfirmed || confirmsConvert;
 				foreach (Item item in items)
 				{
 					if (item.Selected && (item.State == State.Idle || item.State == State.Stopped || item.State == State.Paused))
@@ -645,7 +645,7 @@ namespace AlnoZa.MediaDownloaderEngine
 			engine.OnPlaylistInfo(this, work, OperationStatusType.Completed, new DownloadPlaylistInfoStatus { Progress = 100 });
 			if (!GetBool(PropertyType.WaitForConfirmationToDownloadContent))
 			{
-				StartDownload(false);
+				StartDownload(false, false);
 			}
 			foreach (Item item in items)
 			{
