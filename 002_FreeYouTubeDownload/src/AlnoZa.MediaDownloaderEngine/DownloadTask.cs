@@ -772,7 +772,11 @@ namespace AlnoZa.MediaDownloaderEngine
 					lock (sync)
 					{
 						then = item.CancelTo;
-						item.State = then;
+						// Restart(itemId) may have put the video back to Detecting meanwhile.
+						if (item.State == State.Running)
+						{
+							item.State = then;
+						}
 						if (then != State.Paused)
 						{
 							item.DropPartial();
