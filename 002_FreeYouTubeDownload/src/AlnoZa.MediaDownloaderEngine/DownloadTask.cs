@@ -598,16 +598,22 @@ namespace AlnoZa.MediaDownloaderEngine
 				if (list)
 				{
 					VideoPlaylistClass reader = engine.CreatePlaylist();
-					reader.Open(url);
-					reader.WaitForOpenComplete();
-					found.Title = reader.Title;
-					found.CoverPath = SaveCover(downloader, reader.CoverUrl);
-					for (uint i = 0; i < reader.VideoCount; i++)
+					try
 					{
-						IVideoPlaylistItem video = (IVideoPlaylistItem)reader.get_Videos(i);
-						found.Items.Add(new DownloadVideoPlaylistItem { Id = i + 1, Url = video.URL, Title = video.Title, Duration = video.Duration });
+						reader.Open(url);
+						reader.WaitForOpenComplete();
+						found.Title = reader.Title;
+						found.CoverPath = SaveCover(downloader, reader.CoverUrl);
+						for (uint i = 0; i < reader.VideoCount; i++)
+						{
+							IVideoPlaylistItem video = (IVideoPlaylistItem)reader.get_Videos(i);
+							found.Items.Add(new DownloadVideoPlaylistItem { Id = i + 1, Url = video.URL, Title = video.Title, Duration = video.Duration });
+						}
 					}
-					reader.Close();
+					finally
+					{
+						reader.Close();
+					}
 				}
 				else
 				{
