@@ -295,7 +295,7 @@ namespace FreeAllDownload
 				string outputFullFileName = (current.UserData as DliItemInfo).OutputFullFileName;
 				if (string.IsNullOrEmpty(outputFullFileName))
 				{
-					return;
+					continue;
 				}
 				ProcessStartInfo processStartInfo = new ProcessStartInfo(outputFullFileName);
 				processStartInfo.WindowStyle = ProcessWindowStyle.Maximized;

@@ -205,7 +205,7 @@ namespace FreeAllDownload
         {
           string url = item.Url;
           if (string.IsNullOrEmpty(url))
-            return;
+            continue;
 
           ProcessStartInfo i = new ProcessStartInfo(url);
           i.WindowStyle = ProcessWindowStyle.Maximized;
