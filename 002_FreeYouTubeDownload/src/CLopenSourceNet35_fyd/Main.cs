@@ -85,6 +85,7 @@ namespace FreeAllDownload
 			{
 				outputFolderTextBox.Text = url;
 				OnSearchTextChanged(e, m);
+				SetControlCursor(this, GetDefaultCursor());
 				return;
 			}
 			AddUrls((string)GetClipboardText(), false, false, true);
