@@ -200,7 +200,7 @@ namespace FreeAllDownload
 
             try
             {
-                image.Save(outLocation);
+                image.Save(outLocation, ImageFormat.Jpeg);
                 return outLocation;
             }
             catch
