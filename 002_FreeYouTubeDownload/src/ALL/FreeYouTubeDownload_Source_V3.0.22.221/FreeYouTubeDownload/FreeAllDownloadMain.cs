@@ -73,9 +73,8 @@ namespace FreeAllDownload
 			for (int i = k - 1; i >= 0; i--)
 				sb.AppendFormat("{0}\r\n", itemView.Items[i].Url);
 
-			StreamWriter sw = new StreamWriter(saveDialog.FileName);
-			sw.Write(sb.ToString());
-			sw.Close();
+			using (StreamWriter sw = new StreamWriter(saveDialog.FileName))
+				sw.Write(sb.ToString());
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
