@@ -240,7 +240,7 @@ namespace DliItemStorage
 			try
 			{
 				ulong.TryParse(this.reader.GetAttribute((string)DliItemStore.LastErrorAttributeName), out lastError);
-				item.Image = System.Drawing.Image.FromFile(imagePath);
+				item.Image = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath)));
 			}
 			catch (Exception)
 			{
@@ -323,7 +323,7 @@ namespace DliItemStorage
 				int.TryParse(this.reader.GetAttribute((string)DliItemStore.VideoCountAttributeName), out videoCount);
 				int.TryParse(this.reader.GetAttribute((string)DliItemStore.CheckedSubItemsAttributeName), out checkedVideoCount);
 				int.TryParse(this.reader.GetAttribute((string)DliItemStore.DefaultFormatAttributeName), out defaultFormat);
-				playlist.Image = System.Drawing.Image.FromFile(imagePath);
+				playlist.Image = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath)));
 			}
 			catch (Exception)
 			{

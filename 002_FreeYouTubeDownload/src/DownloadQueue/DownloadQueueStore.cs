@@ -260,7 +260,7 @@ namespace DownloadQueue
             {
                 ulong.TryParse(reader.GetAttribute((string)BytesAttribute), out bytes);
 
-                item.Image = Image.FromFile(imagePath);
+                item.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath)));
             }
             catch (Exception)
             {
@@ -343,7 +343,7 @@ namespace DownloadQueue
                 int.TryParse(reader.GetAttribute((string)CheckedVideoCountAttribute), out checkedVideoCount);
                 int.TryParse(reader.GetAttribute((string)AudioCountAttribute), out audioCount);
 
-                group.Image = Image.FromFile(imagePath);
+                group.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath)));
             }
             catch (Exception)
             {

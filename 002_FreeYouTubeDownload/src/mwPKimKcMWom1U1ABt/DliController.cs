@@ -222,7 +222,7 @@ namespace mwPKimKcMWom1U1ABt
       try
       {
         ulong.TryParse(this.reader.GetAttribute((string) LastErrorAttributeName), out lastError);
-        item.Image = Image.FromFile(imageFile);
+        item.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imageFile)));
       }
       catch (Exception)
       {
@@ -291,7 +291,7 @@ namespace mwPKimKcMWom1U1ABt
         int.TryParse(this.reader.GetAttribute((string) VideoCountAttributeName), out videoCount);
         int.TryParse(this.reader.GetAttribute((string) CheckedVideoCountAttributeName), out checkedVideoCount);
         int.TryParse(this.reader.GetAttribute((string) DefaultFormatAttributeName), out defaultFormat);
-        item.Image = Image.FromFile(imageFile);
+        item.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imageFile)));
       }
       catch (Exception)
       {

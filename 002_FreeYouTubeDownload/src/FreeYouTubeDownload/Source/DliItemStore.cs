@@ -255,7 +255,7 @@ namespace DliPersistence
             try
             {
                 ulong.TryParse(_Reader.GetAttribute((string)ErrorCodeAttribute), out errorCode);
-                item.Image = Image.FromFile(imageFile);
+                item.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imageFile)));
             }
             catch (Exception)
             {
@@ -334,7 +334,7 @@ namespace DliPersistence
                 int.TryParse(_Reader.GetAttribute((string)VideoCountAttribute), out videoCount);
                 int.TryParse(_Reader.GetAttribute((string)CheckedCountAttribute), out checkedCount);
                 int.TryParse(_Reader.GetAttribute((string)DefaultFormatAttribute), out defaultFormat);
-                playlist.Image = Image.FromFile(imageFile);
+                playlist.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imageFile)));
             }
             catch (Exception)
             {
