@@ -150,10 +150,10 @@ internal static void OpenSupportPage(object text)
 {
 string url=string.Concat(AlnoZa.Utils.Programs.CompanyRootUrl,AlnoZa.Utils.Programs.ForumsUrlPart,LocalizedText.StringTable.GetString(30510));
 System.Collections.Generic.List<string> words=SplitWords(text);
-foreach(string word in words)
+for(int i=0;i < words.Count;i++)
 {
-url=string.Concat(url,word);
-if(words.IndexOf(word) < words.Count - 1)
+url=string.Concat(url,words[i]);
+if(i < words.Count - 1)
 {
 url=string.Concat(url,LocalizedText.StringTable.GetString(30540));
 }
