@@ -19,7 +19,7 @@ namespace FreeAllDownload
                 return;
             }
 
-            ulong num = aTaskIndex + aTaskObjIndex;
+            ulong num = (aTaskIndex << 32) + aTaskObjIndex;
             int num2 = (int)aStatus.Progress;
             if (!PpHeraDQ98.ContainsKey(num))
             {
