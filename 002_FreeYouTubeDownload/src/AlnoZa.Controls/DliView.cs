@@ -203,6 +203,10 @@ namespace AlnoZa.Controls
 			if (disposing)
 			{
 				this.repaintTimer.Dispose();
+				if (this.boldFont != null)
+				{
+					this.boldFont.Dispose();
+				}
 			}
 			base.Dispose(disposing);
 		}
@@ -526,6 +530,10 @@ namespace AlnoZa.Controls
 
 		protected override void OnFontChanged(EventArgs e)
 		{
+			if (this.boldFont != null)
+			{
+				this.boldFont.Dispose();
+			}
 			this.boldFont = null;
 			base.OnFontChanged(e);
 			this.Refresh(true);

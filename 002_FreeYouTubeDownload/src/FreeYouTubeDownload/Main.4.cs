@@ -204,17 +204,19 @@ namespace FreeAllDownload
 			if (Log.IsDebugEnabled)
 				Log.Debug("+ mChangeFolderMenuItem_Click");
 
-			var dfd = new FolderBrowserDialog();
-			if (itemView.SelectedItems.Count > 0)
+			using (var dfd = new FolderBrowserDialog())
 			{
-				string sDefaultOutputPath = (itemView.SelectedItems[0].UserData as DliItemInfo).OutputFolder;
-				if (Directory.Exists(sDefaultOutputPath))
-					dfd.SelectedPath = sDefaultOutputPath;
-			}
-			if (dfd.ShowDialog() != DialogResult.OK)
-				return;
+				if (itemView.SelectedItems.Count > 0)
+				{
+					string sDefaultOutputPath = (itemView.SelectedItems[0].UserData as DliItemInfo).OutputFolder;
+					if (Directory.Exists(sDefaultOutputPath))
+						dfd.SelectedPath = sDefaultOutputPath;
+				}
+				if (dfd.ShowDialog() != DialogResult.OK)
+					return;
 
-			ApplyOutputFolder(itemView.SelectedItems, dfd.SelectedPath);
+				ApplyOutputFolder(itemView.SelectedItems, dfd.SelectedPath);
+			}
 		}
 
 		private void OnShowStatistics(object sender, EventArgs e)

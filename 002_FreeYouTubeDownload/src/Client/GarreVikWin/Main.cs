@@ -142,15 +142,17 @@ namespace FreeAllDownload
 
         private Image LoadThumbnail(string path)
         {
-            PictureBox pictureBox = new PictureBox();
-            try
+            using (PictureBox pictureBox = new PictureBox())
             {
-                pictureBox.Load(path);
+                try
+                {
+                    pictureBox.Load(path);
+                }
+                catch (Exception)
+                {
+                }
+                return pictureBox.Image;
             }
-            catch (Exception)
-            {
-            }
-            return pictureBox.Image;
         }
 
         private void ApplyDefaultPreset(DliItem item)
