@@ -138,7 +138,10 @@ namespace AlnoZa.Controls
 				}
 				else
 				{
-					ControlPaint.DrawImageDisabled(g, this.image, bounds.X, bounds.Y, this.BackColor);
+					using (Image scaled = new Bitmap(this.image, size))
+					{
+						ControlPaint.DrawImageDisabled(g, scaled, bounds.X, bounds.Y, this.BackColor);
+					}
 				}
 				x = bounds.Right + 4;
 			}
