@@ -27,7 +27,7 @@ namespace AlnoZa.DownloadStatistics
 				FormatBytes(statistics.nAverageSpeed) + "/s",
 				FormatBytes(statistics.nSpeedDispersion) + "/s",
 				FormatBytes(statistics.nDownloadedBytesCount),
-				TimeSpan.FromMilliseconds(statistics.nElapsedTime).ToString(@"hh\:mm\:ss"),
+				(statistics.nElapsedTime / 3600000).ToString("00") + TimeSpan.FromMilliseconds(statistics.nElapsedTime).ToString(@"\:mm\:ss"),
 				statistics.nErrorCount.ToString(),
 				FormatBytes(statistics.nAverageSizeOfReceivedPacket),
 				FormatBytes(statistics.nReceivedPacketMaxSize),
