@@ -271,7 +271,7 @@ namespace FreeAllDownload
 				string text = current.Url;
 				if (string.IsNullOrEmpty(text))
 				{
-					return;
+					continue;
 				}
 				if (DownloadItemHelper.HasKnownMarker(text))
 				{
