@@ -1,4 +1,4 @@
-// Stand-in for the parts of the GarreVik client library that Client/GarreVikWin/Main.cs and OldSource/.../Main.cs
+// Stand-in for the parts of the GarreVik client library that Main.EngineSettings.cs
 // name: its resource strings and its constants.
 namespace AlnoZa.GarreVik.Properties
 {
