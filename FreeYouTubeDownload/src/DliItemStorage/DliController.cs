@@ -8,7 +8,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-namespace mwPKimKcMWom1U1ABt
+namespace DliItemStorage
 {
   internal class DliController
   {

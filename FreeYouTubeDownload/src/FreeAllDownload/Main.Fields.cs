@@ -10,7 +10,7 @@ using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.PresetEditor;
 using AlnoZa.RockIdHelper;
 using AlnoZa.Utils;
-using mwPKimKcMWom1U1ABt;
+using DliItemStorage;
 
 namespace FreeAllDownload
 {

@@ -8,7 +8,7 @@ namespace FreeAllDownload
 	using System;
 	using System.Collections.Generic;
 	using System.Windows.Forms;
-	using mwPKimKcMWom1U1ABt;
+	using DliItemStorage;
 	using AlnoZa.GarreVik;
 	using AlnoZa.DialogForms;
 	using AlnoZa.Resources;

@@ -5,7 +5,7 @@ using AlnoZa.AppFx;
 using AlnoZa.AppFxApi;
 using AlnoZa.MediaDownloaderEngine;
 using AlnoZa.Utils;
-using mwPKimKcMWom1U1ABt;
+using DliItemStorage;
 
 namespace FreeAllDownload
 {
