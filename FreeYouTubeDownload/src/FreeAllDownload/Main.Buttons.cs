@@ -54,14 +54,14 @@ namespace FreeAllDownload
 			if (p == null) return;
 
 			r = presetComboBox.SelectedIndex;
-			hUJeorBI3b.Set((string)GetCapabilityPN(p), GetAVConverter().GetCapability());
+			presetEditorProvider.Set((string)GetCapabilityPN(p), GetAVConverter().GetCapability());
 			InitPresetEditor(p, presetCollection);
 			t = presetComboBox.SelectedItem != null ? SelectedPreset() : new Preset();
-			if (p.ShowModal(this, hUJeorBI3b, t, out s))
+			if (p.ShowModal(this, presetEditorProvider, t, out s))
 			{
 				presetCollection = (PresetCollection)FetchPresetCollection(p);
 				presetCollection.Save();
-				vgoMAhte2();
+				FillCategoryComboBox();
 				LoadPresetSelection(categoryComboBox.SelectedIndex);
 				if (r < presetComboBox.Items.Count && r > 0)
 					presetComboBox.SelectedIndex = r;
@@ -180,7 +180,7 @@ namespace FreeAllDownload
 			GetProvider().Set(Defs.PN.LogLevel.ToString(), Regedit.ReadInt(false, string.Concat(Programs.DVS_REG_ROOT, Defs.PN.Logger.ToString()), Defs.PN.LogLevel.ToString(), 5));
 			GetProvider().Set(Defs.PN.AppTitleWithVersion.ToString(), GetAppTitleWithVersion());
 
-			r = VJY7SwjW3().ShowModal(GetProvider());
+			r = CreateOptionsForm().ShowModal(GetProvider());
 			if (r == DialogResult.OK)
 			{
 				if (GetProvider().Get(Main.PN.EnableAcceleratedDownload.ToString(), false))

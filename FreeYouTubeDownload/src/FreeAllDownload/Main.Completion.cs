@@ -118,7 +118,7 @@ namespace FreeAllDownload
             if (Log.IsDebugEnabled)
                 Log.Debug("All downloads complete");
 
-            if (cLqeZoVIUR)
+            if (isDownloadRunning)
             {
                 Functions.PlayFinishSound(Functions.FinishSound.Success);
 
@@ -138,7 +138,7 @@ namespace FreeAllDownload
                 ApplyDownloadState();
             }
 
-            cLqeZoVIUR = false;
+            isDownloadRunning = false;
         }
 
         private void ShowDownloadCompleteForm()

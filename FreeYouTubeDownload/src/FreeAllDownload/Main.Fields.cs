@@ -32,8 +32,8 @@ namespace FreeAllDownload
 		private PlaylistForm playlistForm;
 		private FormatsForm formatsForm;
 		private TagsForm tagsForm;
-		private PresetEditor nV5eddauPU;
-		private PropsProvider hUJeorBI3b;
+		private PresetEditor presetEditor;
+		private PropsProvider presetEditorProvider;
 		private IAVConverter avConverter;
 		private IMediaTagsWriter mediaTagsWriter;
 		private string rCwenenhYZ;
@@ -41,10 +41,10 @@ namespace FreeAllDownload
 		private readonly List<DliItem> queuedItems = new List<DliItem>();
 		private readonly List<DliItem> completedItems = new List<DliItem>();
 		private readonly List<DliItem> failedItems = new List<DliItem>();
-		private readonly Dictionary<ulong, int> PpHeraDQ98 = new Dictionary<ulong, int>();
+		private readonly Dictionary<ulong, int> loggedProgress = new Dictionary<ulong, int>();
 		private readonly object syncLock = new object();
 		private readonly object syncLock2 = new object();
-		private readonly object hrreXxZGYE = new object();
+		private readonly object addUrlsLock = new object();
 		private readonly object workerToken = new object();
 		private readonly ManualResetEvent completionEvent = new ManualResetEvent(false);
 
@@ -55,12 +55,12 @@ namespace FreeAllDownload
 		/// <summary>
 		/// True while a download started with Download or a row's Start runs.
 		/// </summary>
-		private bool cLqeZoVIUR;
+		private bool isDownloadRunning;
 		private bool isBackgroundMode;
 		private bool isInitialized;
 		private bool m_bShowOfferScreen;
 		private int MaximizedModeLeft;
-		private int cX4ejJArlr;
+		private int lastProxyMode;
 		private int enumerationIndex = 1;
 		private int downloadedCount;
 		private int convertedCount;

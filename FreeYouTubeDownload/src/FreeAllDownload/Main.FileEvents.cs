@@ -19,24 +19,24 @@ namespace FreeAllDownload
                 return;
             }
 
-            ulong num = (aTaskIndex << 32) + aTaskObjIndex;
-            int num2 = (int)aStatus.Progress;
-            if (!PpHeraDQ98.ContainsKey(num))
+            ulong key = (aTaskIndex << 32) + aTaskObjIndex;
+            int progress = (int)aStatus.Progress;
+            if (!loggedProgress.ContainsKey(key))
             {
-                PpHeraDQ98.Add(num, 0);
+                loggedProgress.Add(key, 0);
             }
-            if (PpHeraDQ98[num] > num2)
+            if (loggedProgress[key] > progress)
             {
-                PpHeraDQ98[num] = 0;
+                loggedProgress[key] = 0;
             }
-            if (num2 - PpHeraDQ98[num] > 10)
+            if (progress - loggedProgress[key] > 10)
             {
                 BuildProgressMessage(LocalizedText.StringTable.GetString(3340) + aTaskObjIndex + LocalizedText.StringTable.GetString(3420) + aTaskIndex.ToString() + LocalizedText.StringTable.GetString(3426), anStatus.ToString(), "", aStatus.Progress);
-                PpHeraDQ98[num] = num2;
+                loggedProgress[key] = progress;
             }
             if (anStatus == OperationStatusType.Aborted || anStatus == OperationStatusType.Failed || anStatus == OperationStatusType.Completed)
             {
-                PpHeraDQ98[num] = 0;
+                loggedProgress[key] = 0;
             }
 
             DliItem Item;

@@ -420,7 +420,7 @@ namespace FreeAllDownload
 		/// <summary>
 		/// Fills the category box with the categories of the presets; the selected category stays selected.
 		/// </summary>
-		private void vgoMAhte2()
+		private void FillCategoryComboBox()
 		{
 			int selected = categoryComboBox.SelectedIndex;
 			categoryComboBox.Items.Clear();
@@ -431,7 +431,7 @@ namespace FreeAllDownload
 		/// <summary>
 		/// Shows the items of the history that the store has loaded, oldest at the bottom.
 		/// </summary>
-		private void DqXDHlu1M9()
+		private void ShowHistoryItems()
 		{
 			foreach (DliItem item in itemList.Items)
 			{
@@ -516,7 +516,7 @@ namespace FreeAllDownload
 
 		#region Dialogs
 
-		private OptionsForm VJY7SwjW3()
+		private OptionsForm CreateOptionsForm()
 		{
 			OptionsForm form = new OptionsForm(this);
 			form.FillVideoPresets(GetPresetsForCategory(0));
@@ -593,7 +593,7 @@ namespace FreeAllDownload
 		/// <summary>
 		/// The name of the file an item gives in the output folder: converted, the preset's extension, else its file's.
 		/// </summary>
-		private string TNUDTRlM8V(DliItem item)
+		private string GetItemFileName(DliItem item)
 		{
 			DliItemInfo info = item.UserData as DliItemInfo;
 			string name = FormatFilesForContentDownloading(item);

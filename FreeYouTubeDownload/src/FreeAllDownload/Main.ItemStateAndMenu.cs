@@ -46,7 +46,7 @@ namespace FreeAllDownload
 
             if ( e.IsMultiItem )
             {
-                bool iVIvBMXeNZ = false;
+                bool anyCompleted = false;
 
                 string st = string.Empty;
 
@@ -55,7 +55,7 @@ namespace FreeAllDownload
                 {
                     if ( item.State == DliItem.ItemState.Completed )
                     {
-                        iVIvBMXeNZ = true;
+                        anyCompleted = true;
                         continue;
                     }
 
@@ -80,15 +80,15 @@ namespace FreeAllDownload
                     }
                 }
 
-                if ( !iVIvBMXeNZ )
+                if ( !anyCompleted )
                 {
                     e.Status = st;
                 }
 
                 // set the multi-item state
-                e.State = ( iVIvBMXeNZ ) ? DliItem.ItemState.Completed : DliItem.ItemState.Failed;
+                e.State = ( anyCompleted ) ? DliItem.ItemState.Completed : DliItem.ItemState.Failed;
 
-                if ( iVIvBMXeNZ )
+                if ( anyCompleted )
                 {
                     SetStatusToNow( e );
                 }
@@ -337,7 +337,7 @@ namespace FreeAllDownload
         {
             int selectedCount = GetDliCount( itemView.SelectedItems );
 
-            bool m3YKz2Eczimdzf1nGr8 = false;
+            bool canPlay = false;
 
             SetToolStripEnabled( menuStart,
                 IsControlEnabled(startButton) );
@@ -363,7 +363,7 @@ namespace FreeAllDownload
                 if ( ii != null &&
                     false == IsEmptyText(GetPathPart(ii.OutputFullFileName)) )
                 {
-                    m3YKz2Eczimdzf1nGr8 = itemView.SelectedItems[0].State == DliItem.ItemState.Completed;
+                    canPlay = itemView.SelectedItems[0].State == DliItem.ItemState.Completed;
 
                     if ( VideoDefs.IsVideoFormat(ii.OutputFullFileName) )
                     {
@@ -376,7 +376,7 @@ namespace FreeAllDownload
                 }
             }
 
-            SetToolStripVisible( menuStatus, m3YKz2Eczimdzf1nGr8 );
+            SetToolStripVisible( menuStatus, canPlay );
 
             SetToolStripEnabled( menuOpenFolder,
                 CanClearAll() );

@@ -49,7 +49,7 @@ namespace FreeAllDownload
 				return;
 			}
 			IList<string> list = this.ParseUrlsFromText(sUrlText);
-			lock (this.hrreXxZGYE)
+			lock (this.addUrlsLock)
 			{
 				this.itemView.RefreshUpdateOnItemCountChanged = false;
 				DliItem dliItem2 = null;

@@ -122,7 +122,7 @@ namespace FreeAllDownload
 			this.itemList.LoadWithLogging();
 			this.statusLabel.Visible = false;
 			this.itemView.RefreshUpdateOnItemCountChanged = false;
-			DqXDHlu1M9();
+			ShowHistoryItems();
 			AddUrls(this.itemList.JoinItemUrls(), true, false, true);
 			this.itemView.RefreshUpdateOnItemCountChanged = true;
 			this.itemView.Refresh(true);

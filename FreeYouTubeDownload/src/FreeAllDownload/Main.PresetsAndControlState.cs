@@ -280,18 +280,18 @@ namespace FreeAllDownload
         [MethodImpl(MethodImplOptions.NoInlining)]
         private PresetEditor GetPresetEditor()
         {
-            this.nV5eddauPU = base.propman.GetCodeObject(DvsMain.PresetEditor_PN) as PresetEditor;
-            if (this.nV5eddauPU != null)
+            this.presetEditor = base.propman.GetCodeObject(DvsMain.PresetEditor_PN) as PresetEditor;
+            if (this.presetEditor != null)
             {
-                this.SystemThemeChangedEvent += new LocalizableForm.SystemThemeChangedHandler(((ILocalizable) this.nV5eddauPU).OnSystemThemeChanged);
-                this.locMgr.Add((ILocalizable) this.nV5eddauPU);
-                this.nV5eddauPU.Init(this.GetPropsProvider());
+                this.SystemThemeChangedEvent += new LocalizableForm.SystemThemeChangedHandler(((ILocalizable) this.presetEditor).OnSystemThemeChanged);
+                this.locMgr.Add((ILocalizable) this.presetEditor);
+                this.presetEditor.Init(this.GetPropsProvider());
             }
-            if (this.hUJeorBI3b == null)
+            if (this.presetEditorProvider == null)
             {
-                this.hUJeorBI3b = new PropsProvider(new RegistryPropsReader(DvsMain.appRegKey));
+                this.presetEditorProvider = new PropsProvider(new RegistryPropsReader(DvsMain.appRegKey));
             }
-            return this.nV5eddauPU;
+            return this.presetEditor;
         }
     }
 }

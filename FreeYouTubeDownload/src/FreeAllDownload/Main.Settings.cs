@@ -144,7 +144,7 @@ namespace FreeAllDownload
 				{
 					proxyMode = StringUtils.IsStringNullOrWhiteSpace(proxyUser) ? 1 : 2;
 				}
-				if (cX4ejJArlr != proxyMode && Log.IsTraceEnabled)
+				if (lastProxyMode != proxyMode && Log.IsTraceEnabled)
 				{
 					Log.Trace(string.Format("Proxy mode: {0}", proxyMode == 0 ? "none" : proxyMode.ToString()));
 				}

@@ -43,7 +43,7 @@ namespace FreeAllDownload
 			itemList = new DliController(itemView.Items, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Id));
 			itemView.Blind = GetProvider().GetBool(PN.NonVisualAccessSupport.ToString());
 
-			vgoMAhte2();
+			FillCategoryComboBox();
 			int category = GetProvider().GetInt(Defs.PN.LastCategoryIndex.ToString());
 			categoryComboBox.SelectedIndex = category >= 0 && category < categoryComboBox.Items.Count ? category : 0;
 			LoadPresetSelection(categoryComboBox.SelectedIndex);

@@ -55,10 +55,10 @@ namespace FreeAllDownload
         }
       }
 
-      if (!cLqeZoVIUR)
+      if (!isDownloadRunning)
         EnumerateItemIndexes();
 
-      cLqeZoVIUR = true;
+      isDownloadRunning = true;
       UpdateMenuItems();
       ApplyDownloadState();
 
@@ -73,7 +73,7 @@ namespace FreeAllDownload
         string strOutputFileName = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
         if (dliItem != null)
         {
-          string fileName = Path.Combine(strOutputFileName, TNUDTRlM8V(dliItem));
+          string fileName = Path.Combine(strOutputFileName, GetItemFileName(dliItem));
           if (File.Exists(fileName))
             FinishItem(dliItem, fileName);
         }
@@ -84,7 +84,7 @@ namespace FreeAllDownload
             if (i.State == DliItem.ItemState.Completed || i.State == DliItem.ItemState.Failed || i.State == DliItem.ItemState.Cancelled)
               continue;
 
-            string fileName = Path.Combine(strOutputFileName, TNUDTRlM8V(i));
+            string fileName = Path.Combine(strOutputFileName, GetItemFileName(i));
             if (File.Exists(fileName))
               FinishItem(i, fileName);
           }
@@ -202,7 +202,7 @@ namespace FreeAllDownload
 
       UpdateMenuItems();
       ApplyDownloadState();
-      cLqeZoVIUR = actionButton.Visible;
+      isDownloadRunning = actionButton.Visible;
 
       if (Log.IsDebugEnabled)
         Log.Debug(LocalizedText.StringTable.GetString(5336));
