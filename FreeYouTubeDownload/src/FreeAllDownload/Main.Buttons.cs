@@ -22,7 +22,7 @@ namespace FreeAllDownload
 
 		#region ~ event handlers ~
 		[MethodImpl(MethodImplOptions.NoInlining)] 
-		void CollectFailedDownloads(object e, EventArgs m)
+		void DownloadAll(object sender, EventArgs e)
 		{
 			bool cancel;
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7590));
@@ -30,50 +30,50 @@ namespace FreeAllDownload
 			if (cancel) return;
 
 			ClearDliItems(failedItems);
-			foreach (DliItem z in itemView.Items)
+			foreach (DliItem item in itemView.Items)
 			{
-				if (z.State == DliItem.ItemState.Completed || z.State == DliItem.ItemState.Cancelled || z.State == DliItem.ItemState.Failed)
-					failedItems.Add(z);
+				if (item.State == DliItem.ItemState.Completed || item.State == DliItem.ItemState.Cancelled || item.State == DliItem.ItemState.Failed)
+					failedItems.Add(item);
 			}
 			isBackgroundMode= true;
 
 			ApplyDownloadSettings();
-			StartItemDownload2(null);
+			StartItemOrAllDownloads(null);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)] 
-		void EditPreset(object e, EventArgs m)
+		void EditPreset(object sender, EventArgs e)
 		{
-			PresetEditor p;
-			Preset t;
-			Preset s;
-			int r;
+			PresetEditor editor;
+			Preset preset;
+			Preset editedPreset;
+			int presetIndex;
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7646));
 
-			p = GetPresetEditor();
-			if (p == null) return;
+			editor = GetPresetEditor();
+			if (editor == null) return;
 
-			r = presetComboBox.SelectedIndex;
-			presetEditorProvider.Set((string)GetCapabilityPN(p), GetAVConverter().GetCapability());
-			InitPresetEditor(p, presetCollection);
-			t = presetComboBox.SelectedItem != null ? SelectedPreset() : new Preset();
-			if (p.ShowModal(this, presetEditorProvider, t, out s))
+			presetIndex = presetComboBox.SelectedIndex;
+			presetEditorProvider.Set((string)GetCapabilityPN(editor), GetAVConverter().GetCapability());
+			InitPresetEditor(editor, presetCollection);
+			preset = presetComboBox.SelectedItem != null ? SelectedPreset() : new Preset();
+			if (editor.ShowModal(this, presetEditorProvider, preset, out editedPreset))
 			{
-				presetCollection = (PresetCollection)FetchPresetCollection(p);
+				presetCollection = (PresetCollection)FetchPresetCollection(editor);
 				presetCollection.Save();
 				FillCategoryComboBox();
 				LoadPresetSelection(categoryComboBox.SelectedIndex);
-				if (r < presetComboBox.Items.Count && r > 0)
-					presetComboBox.SelectedIndex = r;
+				if (presetIndex < presetComboBox.Items.Count && presetIndex > 0)
+					presetComboBox.SelectedIndex = presetIndex;
 				else
 					presetComboBox.SelectedIndex = presetComboBox.Items.Count > 0 ? 0 : -1;
 			}
-			if (s != null && SelectedPreset() != null) SelectPresetIndex(presetComboBox.Items.IndexOf(s));
+			if (editedPreset != null && SelectedPreset() != null) SelectPresetIndex(presetComboBox.Items.IndexOf(editedPreset));
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7690));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)] 
-		void BrowseOutputFolder(object e, EventArgs m)
+		void PasteLinks(object sender, EventArgs e)
 		{
 			string url;
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7734));
@@ -84,7 +84,7 @@ namespace FreeAllDownload
 			if (IsControlFocused(outputFolderTextBox))
 			{
 				outputFolderTextBox.Text = url;
-				OnSearchTextChanged(e, m);
+				OnSearchTextChanged(sender, e);
 				SetControlCursor(this, GetDefaultCursor());
 				return;
 			}
@@ -93,7 +93,7 @@ namespace FreeAllDownload
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)] 
-		void ResetProgress(object e, EventArgs m)
+		void StopAllDownloads(object sender, EventArgs e)
 		{
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7784));
 			isBackgroundMode=false;
@@ -102,38 +102,38 @@ namespace FreeAllDownload
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)] 
-		void ApplyItemInfo(DliItemInfo e, ulong m)
+		void ApplySelectedFormat(DliItemInfo info, ulong fileId)
 		{
 			DliItem item ;
-			string s;
+			string question;
 
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(7832));
-			if (!FindItemById(e.Id, out item)) return;
+			if (!FindItemById(info.Id, out item)) return;
 
 			if (App.Presets.DownloadItemHelper.IsItemActive(item))
 			{
 				if (item.State != DliItem.ItemState.Paused) PauseItem(item);
 
-				s = (string)FormatText(LocalizedText.StringTable.GetString(7910), StringResources.UrlIsProcessing, StringResources.RedownloadQuestion);
-				if (App.Presets.DownloadItemHelper.AskYesNo(this, s))
+				question = (string)FormatText(LocalizedText.StringTable.GetString(7910), StringResources.UrlIsProcessing, StringResources.RedownloadQuestion);
+				if (App.Presets.DownloadItemHelper.AskYesNo(this, question))
 				{
-					if (m > 0) e.SelectedItemFileId = m;
-					item.SelectedFormat = e.GetSelectedFormat().ToString();
-					item.EstimatedSize = e.GetSelectedFormat().GetSizeStr();
+					if (fileId > 0) info.SelectedItemFileId = fileId;
+					item.SelectedFormat = info.GetSelectedFormat().ToString();
+					item.EstimatedSize = info.GetSelectedFormat().GetSizeStr();
 					StopItem(item, false);
 					ConfigureFileDownload(item, 1);
 					ResumeItem(item);
 				}
 				else
 				{
-					ResumeItem2(item);
+					ResumeItemOrAll(item);
 				}
 			}
 			else
 			{
-				if (m > 0) e.SelectedItemFileId = m;
-				item.SelectedFormat = e.GetSelectedFormat().ToString();
-				item.EstimatedSize = e.GetSelectedFormat().GetSizeStr();
+				if (fileId > 0) info.SelectedItemFileId = fileId;
+				item.SelectedFormat = info.GetSelectedFormat().ToString();
+				item.EstimatedSize = info.GetSelectedFormat().GetSizeStr();
 				ConfigureFileDownload(item, 1);
 			}
 
@@ -141,19 +141,19 @@ namespace FreeAllDownload
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void LoadSettings(object e, EventArgs m)
+		void ShowOptionsDialog(object sender, EventArgs e)
 		{
-			DialogResult r;
-			int i, w;
-			string p, n;
+			DialogResult result;
+			int count, defaultFormatIndex;
+			string oldOutputFolder, outputFolder;
 
-			bool v;
-			bool b;
+			bool nonVisualAccess;
+			bool autoPaste;
 			if (Log.IsDebugEnabled) Log.Debug(LocalizedText.StringTable.GetString(8006));
-			b = GetProvider().GetBool(Defs.PN.AutoPasteUrl.ToString());
-			v = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
-			w = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
-			p = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
+			autoPaste = GetProvider().GetBool(Defs.PN.AutoPasteUrl.ToString());
+			nonVisualAccess = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
+			defaultFormatIndex = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
+			oldOutputFolder = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
 			new PropsBuffer(GetProvider());
 
 			if (GetProvider().Get(Main.PN.EnableAcceleratedDownload.ToString(), false))
@@ -166,13 +166,13 @@ namespace FreeAllDownload
 				GetProvider().Set(Main.PN.SlotsForContentDownload.ToString(), 1);
 				GetProvider().Set(Main.PN.ThreadsForContentDownload.ToString(), 1);
 			}
-			i = GetProvider().GetInt(Main.PN.SlotsForContentDownload.ToString());
-			if (i > contentDownloadSlots)
+			count = GetProvider().GetInt(Main.PN.SlotsForContentDownload.ToString());
+			if (count > contentDownloadSlots)
 			{
 				GetProvider().Set(Main.PN.SlotsForContentDownload.ToString(), contentDownloadSlots);
 			}
-			i = GetProvider().GetInt(Main.PN.ThreadsForContentDownload.ToString());
-			if (i > 30)
+			count = GetProvider().GetInt(Main.PN.ThreadsForContentDownload.ToString());
+			if (count > 30)
 			{
 				GetProvider().Set(Main.PN.ThreadsForContentDownload.ToString(), 30);
 			}
@@ -180,8 +180,8 @@ namespace FreeAllDownload
 			GetProvider().Set(Defs.PN.LogLevel.ToString(), Regedit.ReadInt(false, string.Concat(Programs.DVS_REG_ROOT, Defs.PN.Logger.ToString()), Defs.PN.LogLevel.ToString(), 5));
 			GetProvider().Set(Defs.PN.AppTitleWithVersion.ToString(), GetAppTitleWithVersion());
 
-			r = CreateOptionsForm().ShowModal(GetProvider());
-			if (r == DialogResult.OK)
+			result = CreateOptionsForm().ShowModal(GetProvider());
+			if (result == DialogResult.OK)
 			{
 				if (GetProvider().Get(Main.PN.EnableAcceleratedDownload.ToString(), false))
 				{
@@ -199,19 +199,19 @@ namespace FreeAllDownload
 				UpdateAutoDownloadCheckState();
 				ApplyProxySettings();
 
-				n = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
-				if (CompareTextIgnoreCase(p, n, true) != 0)
+				outputFolder = GetProvider().GetString(Defs.PN.OutputFolder.ToString());
+				if (CompareTextIgnoreCase(oldOutputFolder, outputFolder, true) != 0)
 				{
-					n = ResolveConvertedFolder(n);
-					ApplyOutputFolder(null, n);
+					outputFolder = ResolveConvertedFolder(outputFolder);
+					ApplyOutputFolder(null, outputFolder);
 				}
 
-				if (!b && GetProvider().GetBool(Defs.PN.AutoPasteUrl.ToString()) && ClipboardHasText())
+				if (!autoPaste && GetProvider().GetBool(Defs.PN.AutoPasteUrl.ToString()) && ClipboardHasText())
 				{
 					AddUrls((string)GetClipboardText(), true, false, true);
 				}
 
-				if (v != GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString()))
+				if (nonVisualAccess != GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString()))
 				{
 					this.itemView.Blind = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
 				}
@@ -220,9 +220,9 @@ namespace FreeAllDownload
 				{
 					presetComboBox.SelectedIndex = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
 				}
-				else if (w != GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString()))
+				else if (defaultFormatIndex != GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString()))
 				{
-					StartDownloads();
+					ApplyDefaultFormatToItems();
 				}
 
 				ApplyDownloadSettings();

@@ -50,16 +50,16 @@ namespace FreeAllDownload
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void ResetDownloads(object sender, EventArgs e)
+		private void PauseAllItems(object sender, EventArgs e)
 		{
-			CancelItem(null);
-			ProcessItems();
+			PauseItemOrAll(null);
+			PauseProgressWhenIdle();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void ClearCompletedItems(object sender, EventArgs e)
+		private void ResumeAllItems(object sender, EventArgs e)
 		{
-			ResumeItem2(null);
+			ResumeItemOrAll(null);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -87,11 +87,11 @@ namespace FreeAllDownload
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRefreshClick(object sender, EventArgs e)
 		{
-			this.UpdateViewState();
+			this.ReloadHistory();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnOpenClick(object sender, EventArgs e)
+		private void OnCheckClipboardClick(object sender, EventArgs e)
 		{
 			this.CheckClipboard();
 		}
@@ -187,9 +187,9 @@ namespace FreeAllDownload
 			{
 				case ListItemActionType.StartButtonClicked:
 					if (Programs.GetProgramID(Id) != Programs.ID.FreeYouTubeToDVDConverter || actionButton.Enabled)
-						StartItemDownload2(e.Item);
+						StartItemOrAllDownloads(e.Item);
 					else
-						CollectFailedDownloads(sender, null);
+						DownloadAll(sender, null);
 					break;
 				case ListItemActionType.LearnMoreButtonClicked:
 					ShowItemError(e.Item);
@@ -203,13 +203,13 @@ namespace FreeAllDownload
 				}
 				case ListItemActionType.DoubleClick:
 					if (e.Item.IsMultiItem)
-						UpdateItemSummary(e.Item);
+						ShowPlaylistDialog(e.Item);
 					else if (e.Item.State == DliItem.ItemState.Completed)
 						OnOpenFolderClick(sender, null);
 					break;
 				case ListItemActionType.PauseButtonClicked:
-					CancelItem(e.Item);
-					ProcessItems();
+					PauseItemOrAll(e.Item);
+					PauseProgressWhenIdle();
 					break;
 				case ListItemActionType.StopButtonClicked:
 					StopDownloads(e.Item);
@@ -218,7 +218,7 @@ namespace FreeAllDownload
 				{
 					if (e.Item.IsMultiItem)
 					{
-						UpdateItemSummary(e.Item);
+						ShowPlaylistDialog(e.Item);
 						break;
 					}
 

@@ -165,13 +165,13 @@ namespace FreeAllDownload
 			this.itemContextMenu.Name = "configureApplicationMenu";
 			resources.ApplyResources(this.itemContextMenu, "configureApplicationMenu");
 			this.itemContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.OnContextMenuOpening);
-			this.itemContextMenu.Opened += new System.EventHandler(this.OnQueueUpdated);
+			this.itemContextMenu.Opened += new System.EventHandler(this.OnContextMenuOpened);
 			//
 			// menuStart
 			//
 			this.menuStart.Name = "SubscriptionsToolStripMenuItem";
 			resources.ApplyResources(this.menuStart, "SubscriptionsToolStripMenuItem");
-			this.menuStart.Click += new System.EventHandler(this.BrowseOutputFolder);
+			this.menuStart.Click += new System.EventHandler(this.PasteLinks);
 			//
 			// separator1
 			//
@@ -188,13 +188,13 @@ namespace FreeAllDownload
 			//
 			this.removeMenuItem.Name = "WindowsToolStripMenuItem";
 			resources.ApplyResources(this.removeMenuItem, "WindowsToolStripMenuItem");
-			this.removeMenuItem.Click += new System.EventHandler(this.ResetDownloads);
+			this.removeMenuItem.Click += new System.EventHandler(this.PauseAllItems);
 			//
 			// downloadMenuItem
 			//
 			this.downloadMenuItem.Name = "SubtitlesToolStripMenu";
 			resources.ApplyResources(this.downloadMenuItem, "SubtitlesToolStripMenu");
-			this.downloadMenuItem.Click += new System.EventHandler(this.ClearCompletedItems);
+			this.downloadMenuItem.Click += new System.EventHandler(this.ResumeAllItems);
 			//
 			// separator2
 			//
@@ -240,7 +240,7 @@ namespace FreeAllDownload
 			//
 			this.menuSavePreset.Name = "ManageEncodingPresetsToolStripMenu";
 			resources.ApplyResources(this.menuSavePreset, "ManageEncodingPresetsToolStripMenu");
-			this.menuSavePreset.Click += new System.EventHandler(this.OnRemoveMissingClick);
+			this.menuSavePreset.Click += new System.EventHandler(this.OnRemoveHistoryClick);
 			//
 			// separator4
 			//
@@ -295,7 +295,7 @@ namespace FreeAllDownload
 			//
 			this.menuConvert.Name = "InternetSettingsToolStripMenu";
 			resources.ApplyResources(this.menuConvert, "InternetSettingsToolStripMenu");
-			this.menuConvert.Click += new System.EventHandler(this.QueueConversionItem);
+			this.menuConvert.Click += new System.EventHandler(this.CreateSampleTags);
 			//
 			// separator8
 			//
@@ -324,7 +324,7 @@ namespace FreeAllDownload
 			//
 			this.menuOpen.Name = "AboutToolStripMenuItem";
 			resources.ApplyResources(this.menuOpen, "AboutToolStripMenuItem");
-			this.menuOpen.Click += new System.EventHandler(this.OnOpenClick);
+			this.menuOpen.Click += new System.EventHandler(this.OnCheckClipboardClick);
 			//
 			// extraMenuItem
 			//
@@ -333,7 +333,7 @@ namespace FreeAllDownload
 			//
 			// refreshTimer
 			//
-			this.refreshTimer.Tick += new System.EventHandler(this.OnFormLoad2);
+			this.refreshTimer.Tick += new System.EventHandler(this.OnRefreshTimerTick);
 			//
 			// saveDialog
 			//
@@ -357,7 +357,7 @@ namespace FreeAllDownload
 			//
 			this.formBrowseMenuItem.Name = "DeleteEntryToolStripMenuItem";
 			resources.ApplyResources(this.formBrowseMenuItem, "DeleteEntryToolStripMenuItem");
-			this.formBrowseMenuItem.Click += new System.EventHandler(this.BrowseOutputFolder);
+			this.formBrowseMenuItem.Click += new System.EventHandler(this.PasteLinks);
 			//
 			// formMenuSeparator
 			//
@@ -408,7 +408,7 @@ namespace FreeAllDownload
 			this.actionButton.BackColor = System.Drawing.Color.Transparent;
 			this.actionButton.Name = "ResumeDownloadsButton";
 			this.actionButton.UseVisualStyleBackColor = false;
-			this.actionButton.Click += new System.EventHandler(this.ResetProgress);
+			this.actionButton.Click += new System.EventHandler(this.StopAllDownloads);
 			//
 			// presetComboBox
 			//
@@ -416,7 +416,7 @@ namespace FreeAllDownload
 			this.presetComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.presetComboBox.FormattingEnabled = true;
 			this.presetComboBox.Name = "PresetComboBox";
-			this.presetComboBox.SelectedIndexChanged += new System.EventHandler(this.OnFormLoad);
+			this.presetComboBox.SelectedIndexChanged += new System.EventHandler(this.OnPresetChanged);
 			//
 			// grabButton
 			//
@@ -424,7 +424,7 @@ namespace FreeAllDownload
 			this.grabButton.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.grabButton.Name = "GrabButton";
 			this.grabButton.UseVisualStyleBackColor = true;
-			this.grabButton.Click += new System.EventHandler(this.LoadSettings);
+			this.grabButton.Click += new System.EventHandler(this.ShowOptionsDialog);
 			//
 			// firstColumnLabel
 			//
@@ -451,7 +451,7 @@ namespace FreeAllDownload
 			this.startButton.BackColor = System.Drawing.SystemColors.Window;
 			this.startButton.Name = "ClearURLButton";
 			this.startButton.UseVisualStyleBackColor = true;
-			this.startButton.Click += new System.EventHandler(this.BrowseOutputFolder);
+			this.startButton.Click += new System.EventHandler(this.PasteLinks);
 			//
 			// stopButton
 			//
@@ -459,7 +459,7 @@ namespace FreeAllDownload
 			this.stopButton.BackColor = System.Drawing.Color.Transparent;
 			this.stopButton.Name = "AddButton";
 			this.stopButton.UseVisualStyleBackColor = false;
-			this.stopButton.Click += new System.EventHandler(this.CollectFailedDownloads);
+			this.stopButton.Click += new System.EventHandler(this.DownloadAll);
 			//
 			// categoryComboBox
 			//

@@ -117,23 +117,23 @@ namespace FreeAllDownload
 
 		private void ShowItemError(DliItem item)
 		{
-			string LastErrorMessage = string.Empty;
-			bool NeedContactToSupport = true;
+			string lastErrorMessage = string.Empty;
+			bool needContactToSupport = true;
 			DliItemInfo itemInfo;
 
 			if (DownloadItemHelper.TryGetItemInfo(item, out itemInfo))
 			{
-				LastErrorMessage = itemInfo.LastErrorMessage;
+				lastErrorMessage = itemInfo.LastErrorMessage;
 
 				if (itemInfo.LastError == 5021 ||
 					itemInfo.LastError == 5024 ||
 					itemInfo.LastError == 5028)
 				{
-					NeedContactToSupport = false;
+					needContactToSupport = false;
 				}
 				else
 				{
-					NeedContactToSupport = true;
+					needContactToSupport = true;
 				}
 			}
 
@@ -146,13 +146,13 @@ namespace FreeAllDownload
 				return;
 			}
 
-			String YouTubeDownloadFAQLink = LocaleUtils.FormatDvsStringWithCultureName(Programs.SupportUrlTemplate, true, -1);
+			String faqLink = LocaleUtils.FormatDvsStringWithCultureName(Programs.SupportUrlTemplate, true, -1);
 			string support = StringResources.ContactToSupport;
-			string message = string.IsNullOrEmpty(LastErrorMessage) ? item.Status : LastErrorMessage;
+			string message = string.IsNullOrEmpty(lastErrorMessage) ? item.Status : lastErrorMessage;
 
-			if (NeedContactToSupport)
+			if (needContactToSupport)
 			{
-				infoMsg.Show(CommonData.Information, message, support, YouTubeDownloadFAQLink);
+				infoMsg.Show(CommonData.Information, message, support, faqLink);
 			}
 			else
 			{
@@ -165,7 +165,7 @@ namespace FreeAllDownload
 			this.playlistForm = new PlaylistForm(GetProvider());
 			this.playlistForm.Blind = (bool)GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
 			WindowUtils.CenterToParent(this.playlistForm, this);
-			this.playlistForm.ReloadActionClick += new PlaylistForm.TaskActionClickDelegate(this.ProcessItem);
+			this.playlistForm.ReloadActionClick += new PlaylistForm.TaskActionClickDelegate(this.ReloadItem);
 			this.playlistForm.RedownloadActionClick += new VoidStringDelegate(this.OnRedownloadClick);
 			this.playlistForm.PauseActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnPauseClick);
 			this.playlistForm.ResumeActionClick += new PlaylistForm.TaskActionClickDelegate(this.OnResumeClick);
@@ -176,7 +176,7 @@ namespace FreeAllDownload
 			this.playlistForm.DownloadRulesChanged += new PlaylistForm.TaskActionClickDelegate(this.OnDownloadRulesChanged);
 		}
 
-		private void UpdateItemSummary(DliItem parentItem)
+		private void ShowPlaylistDialog(DliItem parentItem)
 		{
 			this.InitializePlaylistForm();
 
@@ -235,22 +235,22 @@ namespace FreeAllDownload
                 return;
 
             this.formatsForm = new FormatsForm();
-            this.formatsForm.SelectedFormatChanged += new FormatsForm.SelectedFormatChangedHandler(this.ApplyItemInfo);
+            this.formatsForm.SelectedFormatChanged += new FormatsForm.SelectedFormatChangedHandler(this.ApplySelectedFormat);
 
             this.formatsForm.ShowDialog(itemInfo,
                                         this.itemView.GetRowSpecialPoint(item),
                                         !(item.State == DliItem.ItemState.Completed));
         }
 
-		private void OnLearnMoreClick(DliItem item, ulong columnId)
+		private void OnLearnMoreClick(DliItem item, ulong subItemId)
 		{
 			this.ShowItemError(item);
 		}
 
-		private void OnCancelClick(DliItem item, ulong columnId)
+		private void OnCancelClick(DliItem item, ulong subItemId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.GetString(9056) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9056) + subItemId);
 
 			this.CancelItem(item, false);
 		}
@@ -262,39 +262,39 @@ namespace FreeAllDownload
             this.ApplyPreset(item);
 		}
 
-		private void OnChangeFilesToDownloadClick(DliItem item, ulong columnId)
+		private void OnChangeFilesToDownloadClick(DliItem item, ulong subItemId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.GetString(9292) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9292) + subItemId);
 
-			if (columnId > 0)
-				this.ConfigureFileDownload(item, columnId);
+			if (subItemId > 0)
+				this.ConfigureFileDownload(item, subItemId);
 			else
 				this.QueueSelectedFiles(item);
 		}
 
-		private void OnStopClick(DliItem item, ulong columnId)
+		private void OnStopClick(DliItem item, ulong subItemId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.GetString(9434) + columnId);
-            this.StopItemAfter(item, columnId, true);
+                Log.Debug(LocalizedText.StringTable.GetString(9434) + subItemId);
+            this.StopItemAfter(item, subItemId, true);
 		}
 
-		private void OnResumeClick(DliItem item, ulong columnId)
+		private void OnResumeClick(DliItem item, ulong subItemId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.GetString(9548) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9548) + subItemId);
 
-            this.ResumeItemAfter(item, columnId);
+            this.ResumeItemAfter(item, subItemId);
             this.UpdateMenuItems();
 		}
 
-		private void OnPauseClick(DliItem item, ulong columnId)
+		private void OnPauseClick(DliItem item, ulong subItemId)
 		{
             if (Log.IsDebugEnabled)
-                Log.Debug(LocalizedText.StringTable.GetString(9666) + columnId);
+                Log.Debug(LocalizedText.StringTable.GetString(9666) + subItemId);
 
-            this.PauseItemAfter(item, columnId);
+            this.PauseItemAfter(item, subItemId);
             this.UpdateMenuItems();
 		}
 

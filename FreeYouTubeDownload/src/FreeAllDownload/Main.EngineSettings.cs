@@ -186,7 +186,7 @@ namespace FreeAllDownload
             }
         }
 
-        private void ProcessItems()
+        private void PauseProgressWhenIdle()
         {
             foreach (DliItem current in this.queuedItems)
             {

@@ -66,7 +66,7 @@ namespace FreeAllDownload
 			GetProvider().Set(Defs.PN.LastCategoryIndex.ToString(), iSelectedIndex);
 
 			if (Programs.GetProgramID(Id) == Programs.ID.FreeYouTubeDownload)
-				StartDownloads();
+				ApplyDefaultFormatToItems();
 
 			ApplyOutputFolder(null, GetProvider().GetString(Defs.PN.OutputFolder.ToString()));
 
@@ -74,13 +74,13 @@ namespace FreeAllDownload
 				Log.Debug("- cbDefProfile_SelectedIndexChanged");
 		}
 
-		private void OnFormLoad(object sender, EventArgs e)
+		private void OnPresetChanged(object sender, EventArgs e)
 		{
 			if (isInitialized)
 				return;
 
 			if (Log.IsDebugEnabled)
-				Log.Debug("+ OnFormLoad");
+				Log.Debug("+ OnPresetChanged");
 
 			if (downloadEngine != null)
 				ApplyConversionPresets();
@@ -89,7 +89,7 @@ namespace FreeAllDownload
 			if (Programs.GetProgramID(Id) == Programs.ID.FreeYouTubeDownload && categoryComboBox.SelectedIndex == 0)
 			{
 				GetProvider().Set(Defs.PN.DefaultFormatIndex.ToString(), presetIndex);
-				StartDownloads();
+				ApplyDefaultFormatToItems();
 			}
 			else
 			{
@@ -99,7 +99,7 @@ namespace FreeAllDownload
 			appExtender.DoAction(Defs.ACT.UpdateSize, this, EstimateFileSizeMb(), null);
 		}
 
-		private void StartDownloads()
+		private void ApplyDefaultFormatToItems()
 		{
 			List<DliItem> tobeExtraction;
 
@@ -117,12 +117,12 @@ namespace FreeAllDownload
 			mediaFormatSelected = GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
 
 			if (Log.IsDebugEnabled)
-				Log.Debug(string.Format("StartDownloads, mediaFormatSelected = {0}", mediaFormatSelected));
+				Log.Debug(string.Format("ApplyDefaultFormatToItems, mediaFormatSelected = {0}", mediaFormatSelected));
 
 			AssignPresetToItems(tobeExtraction, mediaFormatSelected);
 		}
 
-		private void QueueConversionItem(object sender, EventArgs e)
+		private void CreateSampleTags(object sender, EventArgs e)
 		{
 			var conversionInfo = new ConversionInfo(new TagsInfo("Sample title", "", 1, "Sample album", "", "", ""));
 			conversionInfo.Artist = "Sample artist";
@@ -278,7 +278,7 @@ namespace FreeAllDownload
 				list = itemView.Items;
 			foreach (DliItem dli in list)
 			{
-				DV_SetDirectoryForSelectedItems(dli, outputDir);
+				SetItemOutputFolder(dli, outputDir);
 			}
 
 			if (Log.IsDebugEnabled)

@@ -612,7 +612,7 @@ namespace FreeAllDownload
 		/// <summary>
 		/// Sets the folder of an item not downloaded yet; a playlist's videos go into a folder of its name there.
 		/// </summary>
-		private void DV_SetDirectoryForSelectedItems(DliItem item, string folder)
+		private void SetItemOutputFolder(DliItem item, string folder)
 		{
 			ITask task;
 			DliItemInfo info;

@@ -111,7 +111,7 @@ namespace FreeAllDownload
 				}
 			}
 		}
-		private void ResumeItem3(DliItem dliItem)
+		private void ResumePausedItem(DliItem dliItem)
 		{
 			if (Log.IsDebugEnabled)
 			{

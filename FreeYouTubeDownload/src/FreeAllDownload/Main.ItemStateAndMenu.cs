@@ -150,7 +150,7 @@ namespace FreeAllDownload
         /// </summary>
         //===================================================================
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private bool DownloadingItemsExist( Preset e )
+        private bool SelectionHasPresetFile( Preset e )
         {
             foreach ( DliItem ai in itemView.SelectedItems )
             {
@@ -277,7 +277,7 @@ namespace FreeAllDownload
 
             foreach ( Preset item in presetCollection.Presets )
             {
-                if ( !DownloadingItemsExist( item ) )
+                if ( !SelectionHasPresetFile( item ) )
                     continue;
 
                 if ( rootPreset.IndexOf( item ) >= 0 )
@@ -333,7 +333,7 @@ namespace FreeAllDownload
         /// </summary>
         //===================================================================
         [MethodImpl( MethodImplOptions.NoInlining )]
-        void RestoreDownloadMode()
+        void UpdateContextMenuItems()
         {
             int selectedCount = GetDliCount( itemView.SelectedItems );
 

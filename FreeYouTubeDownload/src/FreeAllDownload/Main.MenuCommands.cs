@@ -111,7 +111,7 @@ namespace FreeAllDownload
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void UpdateViewState()
+		private void ReloadHistory()
 		{
 			if (Log.IsInfoEnabled)
 			{
@@ -133,13 +133,13 @@ namespace FreeAllDownload
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnRemoveMissingClick(object sender, EventArgs e)
+		private void OnRemoveHistoryClick(object sender, EventArgs e)
 		{
-			RemoveMissingItems();
+			RemoveHistoryItems();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void RemoveMissingItems()
+		private void RemoveHistoryItems()
 		{
 			foreach (DliItem current in this.itemList.Items)
 			{
@@ -158,11 +158,11 @@ namespace FreeAllDownload
 		private void OnContextMenuOpening(object obj, CancelEventArgs e)
 		{
 			this.itemView.SelectItemAtPoint(WinApi.GetCursorPos());
-			RestoreDownloadMode();
+			UpdateContextMenuItems();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnQueueUpdated(object sender, EventArgs e)
+		private void OnContextMenuOpened(object sender, EventArgs e)
 		{
 			UpdateMenuItems();
 		}

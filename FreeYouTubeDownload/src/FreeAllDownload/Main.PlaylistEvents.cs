@@ -96,7 +96,7 @@ namespace FreeAllDownload
 					if (!taskById.FullVideoPlaylist.ItIsSingleMediaSource && (GetProvider().GetBool(PN.AutoDownload.ToString()) || isBackgroundMode))
 					{
 						AssignEnumeratedIndex(dliItemPlaylist);
-						StartItemDownload2(dliItemPlaylist);
+						StartItemOrAllDownloads(dliItemPlaylist);
 					}
 					else
 					{
@@ -190,7 +190,7 @@ namespace FreeAllDownload
 						if (!dliItem.IsMultiItem && (GetProvider().GetBool(PN.AutoDownload.ToString()) || isBackgroundMode))
 						{
 							AssignEnumeratedIndex(dliItem);
-							StartItemDownload2(dliItem);
+							StartItemOrAllDownloads(dliItem);
 						}
 					}
 					DownloadItemHelper.UpdateEstimatedSize(dliItem, !GetProvider().GetBool(PN.GetDetailedInfo.ToString()));

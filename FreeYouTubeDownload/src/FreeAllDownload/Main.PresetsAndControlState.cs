@@ -38,9 +38,9 @@ namespace FreeAllDownload
             int lastPresetIndex = base.GetProvider().GetInt(Defs.PN.LastPresetIndex.ToString());
             int defaultFormatIndex = base.GetProvider().GetInt(Defs.PN.DefaultFormatIndex.ToString());
             IList<Preset> categoryPresets = this.GetPresetsForCategory(this.categoryComboBox.SelectedIndex);
-            this.presetComboBox.SelectedIndexChanged -= new EventHandler(this.OnFormLoad);
+            this.presetComboBox.SelectedIndexChanged -= new EventHandler(this.OnPresetChanged);
             this.SetPresetComboItems(GuiLib.CreateCustomItemsList(categoryPresets));
-            this.presetComboBox.SelectedIndexChanged += new EventHandler(this.OnFormLoad);
+            this.presetComboBox.SelectedIndexChanged += new EventHandler(this.OnPresetChanged);
             if ((Programs.GetProgramID(this.Id) == Programs.ID.FreeYouTubeDownload) && (categoryIndex == 0))
             {
                 this.SelectPresetIndex(defaultFormatIndex);

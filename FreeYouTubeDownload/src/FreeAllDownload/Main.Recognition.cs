@@ -24,12 +24,12 @@ namespace FreeAllDownload
 
     public partial class Main : DvsMain
     {
-        void ProcessItem(DliItem dliItem, ulong downloadedSize)
+        void ReloadItem(DliItem dliItem, ulong subItemId)
         {
             if (Log.IsDebugEnabled)
-                Log.Debug(string.Format("NextDownloaded4Download: {0}", downloadedSize));
+                Log.Debug(string.Format("NextDownloaded4Download: {0}", subItemId));
 
-            RestartItem(dliItem, downloadedSize);
+            RestartItem(dliItem, subItemId);
         }
 
         void OnIgnoredEvent(object sender, EventArgs e)
@@ -38,7 +38,7 @@ namespace FreeAllDownload
 
         private void RefreshDownloads()
         {
-            RemoveMissingItems();
+            RemoveHistoryItems();
         }
 
         private void OpenSelectedOutput()
@@ -285,7 +285,7 @@ namespace FreeAllDownload
                 }
                 else if (e.State == DliItem.ItemState.Paused)
                 {
-                    ResumeItem2(e);
+                    ResumeItemOrAll(e);
                 }
 
                 queuedItems.Add(e);

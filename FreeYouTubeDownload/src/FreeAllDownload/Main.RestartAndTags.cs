@@ -14,7 +14,7 @@ namespace FreeAllDownload
 {
 	public partial class Main : DvsMain
 	{
-		private void UpdateItemState(DliItem objItem, ulong nDownloadSpeed)
+		private void UpdateItemState(DliItem objItem, ulong nSubItemId)
 		{
 			DliItemInfo oInfo = null;
 
@@ -35,10 +35,10 @@ namespace FreeAllDownload
 				return;
 			}
 
-			if (nDownloadSpeed > 0)
+			if (nSubItemId > 0)
 			{
 				DliItem objChangedItem;
-				if (DownloadItemHelper.TryFindItem(nDownloadSpeed, oInfo.SubItems, out objChangedItem))
+				if (DownloadItemHelper.TryFindItem(nSubItemId, oInfo.SubItems, out objChangedItem))
 				{
 					objChangedItem.State = DliItem.ItemState.Ready;
 					objChangedItem.Progress = 0;
@@ -91,7 +91,7 @@ namespace FreeAllDownload
 			}
 		}
 
-		private void RestartItem(DliItem objItem, ulong nDownloadSpeed)
+		private void RestartItem(DliItem objItem, ulong nSubItemId)
 		{
 			ITask objTask;
 			DliItem oChangedItem;
@@ -112,7 +112,7 @@ namespace FreeAllDownload
 
 			if (DownloadItemHelper.TryGetItemInfo(objItem, out objInfo) && objItem.IsMultiItem)
 			{
-				if (DownloadItemHelper.TryFindItem(nDownloadSpeed, objInfo.SubItems, out oChangedItem))
+				if (DownloadItemHelper.TryFindItem(nSubItemId, objInfo.SubItems, out oChangedItem))
 				{
 					objTargetItem = oChangedItem;
 
@@ -128,37 +128,37 @@ namespace FreeAllDownload
 			{
 				objTargetItem.State = DliItem.ItemState.Downloading;
 
-				if (nDownloadSpeed <= 0)
+				if (nSubItemId <= 0)
 				{
 					objTask.RestartDownload();
 				}
 				else
 				{
-					objTask.RestartDownload(nDownloadSpeed);
+					objTask.RestartDownload(nSubItemId);
 				}
 			}
 			else
 			{
 				objTargetItem.State = DliItem.ItemState.Opening;
 
-				if (nDownloadSpeed <= 0)
+				if (nSubItemId <= 0)
 				{
 					objTask.Restart();
 				}
 				else
 				{
-					objTask.Restart(nDownloadSpeed);
+					objTask.Restart(nSubItemId);
 				}
 			}
 		}
 
-		private void OnFormLoad2(object sender, System.EventArgs e)
+		private void OnRefreshTimerTick(object sender, System.EventArgs e)
 		{
 			SetTimerEnabled(refreshTimer, false);
 
 			if (GetProvider().GetBool(Main.PN.SaveHistory.ToString()))
 			{
-				UpdateViewState();
+				ReloadHistory();
 			}
 
 			itemView.Refresh();

@@ -12,7 +12,7 @@ namespace FreeAllDownload
 {
   public partial class Main
   {
-    private void StartItemDownload2(DliItem dliItem)
+    private void StartItemOrAllDownloads(DliItem dliItem)
     {
       Log.Info(LocalizedText.StringTable.GetString(5150));
       LogItemInfo(LocalizedText.StringTable.GetString(5196), dliItem);

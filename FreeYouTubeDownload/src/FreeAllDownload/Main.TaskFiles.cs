@@ -10,13 +10,13 @@ using AlnoZa.Utils;
 namespace FreeAllDownload {
 	public partial class Main: DvsMain {
 
-		private void ResumeItem2(DliItem item) {
+		private void ResumeItemOrAll(DliItem item) {
 			if (Log.IsDebugEnabled) {
 				Log.Debug(LocalizedText.StringTable.GetString(5434));
 			}
 			LogItemInfo(LocalizedText.StringTable.GetString(5468), item);
 			if (item != null) {
-				ResumeItem3(item);
+				ResumePausedItem(item);
 			} else {
 				downloadEngine.ResumeAll();
 				foreach (DliItem e in itemView.Items) {
@@ -31,7 +31,7 @@ namespace FreeAllDownload {
 			}
 		}
 
-		private void CancelItem(DliItem item) {
+		private void PauseItemOrAll(DliItem item) {
 			if (Log.IsDebugEnabled) {
 				Log.Debug(LocalizedText.StringTable.GetString(5518));
 			}
