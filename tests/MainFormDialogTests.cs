@@ -63,7 +63,7 @@ namespace FreeYouTubeDownload.Tests
 				Assert.Equal(1, playlist.CheckedVideoCount);
 				Assert.Equal("00:00:06", playlist.Duration);
 
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("list=calm", DliItem.ItemState.Completed));
 				Assert.Equal(new[] { "Ocean Waves.mp4" }, Directory.GetFiles(Path.Combine(window.OutputFolder, "Calm Evenings")).Select(Path.GetFileName));
 			}
@@ -76,7 +76,7 @@ namespace FreeYouTubeDownload.Tests
 			{
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
 				string other = Path.Combine(window.OutputFolder, "other");
-				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				Answer<OptionsForm>(window, () => window.Click("optionsButton"), form =>
 				{
 					Find<TextBox>(form, "txtOutputFolder").Text = other;
 					Find<CheckBox>(form, "chkNonVisualAccessSupport").Checked = true;
@@ -84,7 +84,7 @@ namespace FreeYouTubeDownload.Tests
 				});
 				Assert.True(window.View.Blind);
 
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
 				Assert.True(File.Exists(Path.Combine(other, "Sunrise over the Hills.mp4")));
 			}
@@ -98,7 +98,7 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new string[0], null, false))
 			{
 				bool enabled = true;
-				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				Answer<OptionsForm>(window, () => window.Click("optionsButton"), form =>
 				{
 					enabled = Find<CheckBox>(form, "chkAcceleratedDownload").Enabled;
 					form.Close();
@@ -112,13 +112,13 @@ namespace FreeYouTubeDownload.Tests
 		{
 			using (MainWindow window = new MainWindow(new string[0]))
 			{
-				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				Answer<OptionsForm>(window, () => window.Click("optionsButton"), form =>
 				{
 					Find<ComboBox>(form, "cbxLogLevel").SelectedIndex = 2;
 					form.AcceptButton.PerformClick();
 				});
 				int level = -1;
-				Answer<OptionsForm>(window, () => window.Click("grabButton"), form =>
+				Answer<OptionsForm>(window, () => window.Click("optionsButton"), form =>
 				{
 					level = Find<ComboBox>(form, "cbxLogLevel").SelectedIndex;
 					form.Close();
@@ -136,7 +136,7 @@ namespace FreeYouTubeDownload.Tests
 			{
 				using (MainWindow window = new MainWindow(new string[0]))
 				{
-					Answer<AlnoZa.PresetEditor.PresetEditor>(window, () => window.Click("clearButton"), form =>
+					Answer<AlnoZa.PresetEditor.PresetEditor>(window, () => window.Click("editPresetButton"), form =>
 					{
 						Find<TextBox>(form, "nameTextBox").Text = "MP4 Full HD";
 						Find<Button>(form, "okButton").PerformClick();
@@ -164,14 +164,14 @@ namespace FreeYouTubeDownload.Tests
 				// The failed link above it, selected too, has no tags: the title is the video's all the same.
 				window.View.SelectItem(window.Item("gone404"));
 				window.View.SelectRow(window.View.Items.IndexOf(video), Keys.Control);
-				Assert.True(window.Get<Button>("browseButton").Enabled);
-				Answer<TagsForm>(window, () => window.Click("browseButton"), form =>
+				Assert.True(window.Get<Button>("tagsButton").Enabled);
+				Answer<TagsForm>(window, () => window.Click("tagsButton"), form =>
 				{
 					Find<TextBox>(form, "titleTextBox").Text = "Morning";
 					Find<Button>(form, "okButton").PerformClick();
 				});
 
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
 				using (TagLib.File tags = TagLib.File.Create(MainWindow.Info(video).OutputFullFileName))
 				{
@@ -186,7 +186,7 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new[] { site.Root + "watch?v=sunrise01" }, p => p.Set("NonVisualAccessSupport", true)))
 			{
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitUntil(() => window.Dialogs.Count > 0));
 				Assert.StartsWith("Downloading completed", window.Dialogs[0]);
 
@@ -211,7 +211,7 @@ namespace FreeYouTubeDownload.Tests
 			}))
 			{
 				Assert.True(window.WaitUntil(() => window.View.Items.Count == 2 && window.View.Items.All(item => MainWindow.Info(item).ItemsReadyToDownload)));
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitUntil(() => window.View.Items.All(item => item.State == DliItem.ItemState.Completed)));
 				string calm = "Calm Evenings" + Path.DirectorySeparatorChar;
 				Assert.Equal(new[] { "001 - A Walk in the City.mp4", calm + first + " - Ocean Waves.mp4", calm + second + " - Sunrise over the Hills.mp4" },
@@ -228,7 +228,7 @@ namespace FreeYouTubeDownload.Tests
 				Assert.True(window.WaitForState("gone404", DliItem.ItemState.Failed));
 				error = MainWindow.Info(window.Item("gone404")).LastErrorMessage;
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
 			}
 			using (MainWindow window = new MainWindow(new string[0], null, false))
@@ -243,7 +243,7 @@ namespace FreeYouTubeDownload.Tests
 				Assert.Equal(5022ul, MainWindow.Info(missing).LastError);
 				Assert.Equal(error, MainWindow.Info(missing).LastErrorMessage);
 
-				window.ClickMenu("menuSavePreset");
+				window.ClickMenu("menuRemoveHistory");
 				Assert.Equal(0, window.View.Items.Count);
 				window.ClickMenu("menuRefresh");
 				Assert.Equal(2, window.View.Items.Count);

@@ -59,14 +59,14 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new string[0]))
 			{
 				Clipboard.SetText("a shopping list");
-				window.Click("startButton");
+				window.Click("pasteButton");
 				Assert.True(window.WaitUntil(() => window.Dialogs.Count > 0));
 				Assert.Contains("\"a shopping list\"\n\nThis is not a valid video link.", window.Dialogs[0]);
 				Assert.Equal(0, window.View.Items.Count);
 				Clipboard.SetText(Link("sunrise01") + "\r\n" + Link("ocean03"));
-				window.Click("startButton");
+				window.Click("pasteButton");
 				Detected(window, 2);
-				RightClick(window, window.Item("sunrise01"), "menuProperties");
+				RightClick(window, window.Item("sunrise01"), "menuAddAgain");
 				Assert.True(window.WaitUntil(() => window.View.Items.Count(item => item.Url.Contains("sunrise01") && item.State == Ready) == 2));
 			}
 		}
@@ -88,12 +88,12 @@ namespace FreeYouTubeDownload.Tests
 		{
 			using (MainWindow window = Window("citywalk02"))
 			{
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Downloading));
-				window.Click("actionButton");
+				window.Click("stopButton");
 				Assert.Equal(Ready, window.Item("citywalk02").State);
 				Assert.False(window.WaitForState("citywalk02", Completed, 3));
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("citywalk02", Completed));
 			}
 		}
@@ -119,9 +119,9 @@ namespace FreeYouTubeDownload.Tests
 		{
 			using (MainWindow window = Window("sunrise01", "citywalk02", "ocean03"))
 			{
-				RightClick(window, window.Item("citywalk02"), "menuOpenFile");
+				RightClick(window, window.Item("citywalk02"), "menuRemove");
 				Assert.Equal(new[] { "Ocean Waves", "Sunrise over the Hills" }, window.View.Items.Select(item => item.Title));
-				RightClick(window, window.Item("ocean03"), "menuSaveAll");
+				RightClick(window, window.Item("ocean03"), "menuRemoveAll");
 				Assert.Equal(0, window.View.Items.Count);
 			}
 		}
@@ -132,14 +132,14 @@ namespace FreeYouTubeDownload.Tests
 			Action<PropsProvider> history = provider => provider.Set("SaveHistory", true);
 			using (MainWindow window = Window(history, "sunrise01"))
 			{
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", Completed));
 			}
 			using (MainWindow window = new MainWindow(new[] { Link("citywalk02") }, history, false))
 			{
 				Assert.True(window.WaitForState("citywalk02", Ready));
 				Assert.Equal(Completed, window.Item("sunrise01").State);
-				RightClick(window, window.Item("citywalk02"), "menuSavePreset");
+				RightClick(window, window.Item("citywalk02"), "menuRemoveHistory");
 				Assert.Equal(new[] { "A Walk in the City" }, window.View.Items.Select(item => item.Title));
 			}
 		}
@@ -151,9 +151,9 @@ namespace FreeYouTubeDownload.Tests
 			{
 				window.View.SelectRow(0, Keys.None);
 				window.View.SelectRow(1, Keys.Control);
-				RightClick(window, window.Item("sunrise01"), "menuMoveUp");
+				RightClick(window, window.Item("sunrise01"), "menuCopyTitles");
 				Assert.Equal("Ocean Waves\nSunrise over the Hills", Clipboard.GetText());
-				RightClick(window, window.Item("sunrise01"), "menuRemove");
+				RightClick(window, window.Item("sunrise01"), "menuCopyLinks");
 				Assert.Equal(Link("ocean03") + "\n" + Link("sunrise01"), Clipboard.GetText());
 			}
 		}
@@ -169,8 +169,8 @@ namespace FreeYouTubeDownload.Tests
 					((FolderBrowserDialog)dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).SelectedPath = folder;
 					dialog.Controls.OfType<Button>().First(button => button.Text == "OK").PerformClick();
 				};
-				RightClick(window, window.Item("sunrise01"), "menuOpenFolder");
-				window.Click("stopButton");
+				RightClick(window, window.Item("sunrise01"), "menuChangeFolder");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", Completed));
 				Assert.True(File.Exists(Path.Combine(folder, "Sunrise over the Hills.mp4")));
 			}
@@ -188,7 +188,7 @@ namespace FreeYouTubeDownload.Tests
 					dialog.Controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
 					dialog.Controls.OfType<Button>().First(button => button.Text == "Save").PerformClick();
 				};
-				RightClick(window, window.Item("sunrise01"), "menuClearAll");
+				RightClick(window, window.Item("sunrise01"), "menuSaveLinks");
 				Assert.Equal(new[] { Link("sunrise01"), Link("ocean03") }, File.ReadAllLines(file));
 			}
 			File.Delete(file);
@@ -218,7 +218,7 @@ namespace FreeYouTubeDownload.Tests
 		{
 			using (MainWindow window = Window(provider => provider.Set("EnumerateOutputFileNames", true), "sunrise01", "ocean03"))
 			{
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitUntil(() => window.View.Items.All(item => item.State == Completed)));
 				Assert.Equal(new[] { "001 - Sunrise over the Hills.mp4", "002 - Ocean Waves.mp4" }, Directory.GetFiles(window.OutputFolder).Select(Path.GetFileName).OrderBy(name => name));
 			}
@@ -226,7 +226,7 @@ namespace FreeYouTubeDownload.Tests
 			{
 				string file = Path.Combine(Directory.CreateDirectory(window.OutputFolder).FullName, "Sunrise over the Hills.mp4");
 				File.WriteAllText(file, "kept");
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.Equal(Completed, window.Item("sunrise01").State);
 				Assert.Equal("kept", File.ReadAllText(file));
 			}

@@ -61,7 +61,7 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new[] { site.Root + "watch?v=sunrise01" }))
 			{
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed));
 				string file = MainWindow.Info(window.Item("sunrise01")).OutputFullFileName;
 				Assert.Equal(Path.Combine(window.OutputFolder, "Sunrise over the Hills.mp4"), file);
@@ -76,7 +76,7 @@ namespace FreeYouTubeDownload.Tests
 			{
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Ready));
 				window.Get<ComboBox>("categoryComboBox").SelectedIndex = 1;
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("sunrise01", DliItem.ItemState.Completed), window.Item("sunrise01").Status);
 				string file = MainWindow.Info(window.Item("sunrise01")).OutputFullFileName;
 				Assert.Equal(".mp3", Path.GetExtension(file));
@@ -95,12 +95,12 @@ namespace FreeYouTubeDownload.Tests
 			using (MainWindow window = new MainWindow(new[] { site.Root + "watch?v=citywalk02" }))
 			{
 				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Ready));
-				window.Click("stopButton");
+				window.Click("downloadButton");
 				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Downloading));
-				window.ClickMenu("removeMenuItem");
+				window.ClickMenu("menuPauseAll");
 				Assert.Equal(DliItem.ItemState.Paused, window.Item("citywalk02").State);
 				Assert.False(window.WaitForState("citywalk02", DliItem.ItemState.Completed, 3));
-				window.ClickMenu("downloadMenuItem");
+				window.ClickMenu("menuResumeAll");
 				Assert.True(window.WaitForState("citywalk02", DliItem.ItemState.Completed));
 			}
 		}

@@ -81,9 +81,9 @@ namespace FreeAllDownload
 
 			url = (string)GetClipboardText();
 			SetControlCursor(this, GetWaitCursor());
-			if (IsControlFocused(outputFolderTextBox))
+			if (IsControlFocused(searchTextBox))
 			{
-				outputFolderTextBox.Text = url;
+				searchTextBox.Text = url;
 				OnSearchTextChanged(sender, e);
 				SetControlCursor(this, GetDefaultCursor());
 				return;

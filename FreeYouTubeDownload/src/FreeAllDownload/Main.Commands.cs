@@ -186,7 +186,7 @@ namespace FreeAllDownload
 			switch (e.ActionType)
 			{
 				case ListItemActionType.StartButtonClicked:
-					if (Programs.GetProgramID(Id) != Programs.ID.FreeYouTubeToDVDConverter || actionButton.Enabled)
+					if (Programs.GetProgramID(Id) != Programs.ID.FreeYouTubeToDVDConverter || stopButton.Enabled)
 						StartItemOrAllDownloads(e.Item);
 					else
 						DownloadAll(sender, null);

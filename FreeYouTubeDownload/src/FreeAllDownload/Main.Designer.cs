@@ -25,59 +25,59 @@ namespace FreeAllDownload
 			this.urlColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.pathColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.itemContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
-			this.menuStart = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuPaste = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator1 = new System.Windows.Forms.ToolStripSeparator();
-			this.menuProperties = new System.Windows.Forms.ToolStripMenuItem();
-			this.removeMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			this.downloadMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuAddAgain = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuPauseAll = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuResumeAll = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator2 = new System.Windows.Forms.ToolStripSeparator();
-			this.menuMoveUp = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuRemove = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuPlay = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuCopyTitles = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuCopyLinks = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuOpenLink = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator3 = new System.Windows.Forms.ToolStripSeparator();
-			this.menuOpenFile = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuSaveAll = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuSavePreset = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuRemove = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuRemoveAll = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuRemoveHistory = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator4 = new System.Windows.Forms.ToolStripSeparator();
 			this.menuPresets = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator5 = new System.Windows.Forms.ToolStripSeparator();
 			this.menuShowInFolder = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuStatus = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuPlay = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator6 = new System.Windows.Forms.ToolStripSeparator();
-			this.menuClearAll = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuSaveLinks = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuImport = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator7 = new System.Windows.Forms.ToolStripSeparator();
-			this.menuConvert = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuSampleTags = new System.Windows.Forms.ToolStripMenuItem();
 			this.separator8 = new System.Windows.Forms.ToolStripSeparator();
-			this.menuOpenFolder = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuChangeFolder = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuStatistics = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuRefresh = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuOpen = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuCheckClipboard = new System.Windows.Forms.ToolStripMenuItem();
 			this.extraMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.refreshTimer = new System.Windows.Forms.Timer(this.components);
 			this.saveDialog = new System.Windows.Forms.SaveFileDialog();
 			this.openDialog = new System.Windows.Forms.OpenFileDialog();
 			this.formContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
-			this.formBrowseMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.formPasteMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.formMenuSeparator = new System.Windows.Forms.ToolStripSeparator();
 			this.formImportMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.toolTip = new System.Windows.Forms.ToolTip(this.components);
 			this.logoPictureBox = new System.Windows.Forms.PictureBox();
 			this.statusLabel = new System.Windows.Forms.Label();
-			this.browseButton = new System.Windows.Forms.Button();
-			this.clearButton = new System.Windows.Forms.Button();
-			this.actionButton = new System.Windows.Forms.Button();
-			this.presetComboBox = new System.Windows.Forms.ComboBox();
-			this.grabButton = new System.Windows.Forms.Button();
-			this.firstColumnLabel = new System.Windows.Forms.Label();
-			this.outputFolderTextBox = new System.Windows.Forms.TextBox();
-			this.captionLabel = new System.Windows.Forms.Label();
-			this.startButton = new System.Windows.Forms.Button();
+			this.tagsButton = new System.Windows.Forms.Button();
+			this.editPresetButton = new System.Windows.Forms.Button();
 			this.stopButton = new System.Windows.Forms.Button();
+			this.presetComboBox = new System.Windows.Forms.ComboBox();
+			this.optionsButton = new System.Windows.Forms.Button();
+			this.categoryLabel = new System.Windows.Forms.Label();
+			this.searchTextBox = new System.Windows.Forms.TextBox();
+			this.searchLabel = new System.Windows.Forms.Label();
+			this.pasteButton = new System.Windows.Forms.Button();
+			this.downloadButton = new System.Windows.Forms.Button();
 			this.categoryComboBox = new System.Windows.Forms.ComboBox();
 			this.autoDownloadCheckBox = new System.Windows.Forms.CheckBox();
 			this.supportLabel = new System.Windows.Forms.Label();
-			this.thirdColumnLabel = new System.Windows.Forms.Label();
+			this.formatLabel = new System.Windows.Forms.Label();
 			this.headerLabel = new System.Windows.Forms.Label();
 			this.hintPanel = new AlnoZa.Controls.HintPanel();
 			this.itemView = new AlnoZa.Controls.DliView();
@@ -134,113 +134,113 @@ namespace FreeAllDownload
 			// itemContextMenu
 			//
 			this.itemContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-			this.menuStart,
+			this.menuPaste,
 			this.separator1,
-			this.menuProperties,
-			this.removeMenuItem,
-			this.downloadMenuItem,
+			this.menuAddAgain,
+			this.menuPauseAll,
+			this.menuResumeAll,
 			this.separator2,
-			this.menuMoveUp,
-			this.menuRemove,
-			this.menuPlay,
+			this.menuCopyTitles,
+			this.menuCopyLinks,
+			this.menuOpenLink,
 			this.separator3,
-			this.menuOpenFile,
-			this.menuSaveAll,
-			this.menuSavePreset,
+			this.menuRemove,
+			this.menuRemoveAll,
+			this.menuRemoveHistory,
 			this.separator4,
 			this.menuPresets,
 			this.separator5,
 			this.menuShowInFolder,
-			this.menuStatus,
+			this.menuPlay,
 			this.separator6,
-			this.menuClearAll,
+			this.menuSaveLinks,
 			this.menuImport,
 			this.separator7,
-			this.menuConvert,
+			this.menuSampleTags,
 			this.separator8,
-			this.menuOpenFolder,
+			this.menuChangeFolder,
 			this.menuStatistics,
 			this.menuRefresh,
-			this.menuOpen});
+			this.menuCheckClipboard});
 			this.itemContextMenu.Name = "configureApplicationMenu";
 			resources.ApplyResources(this.itemContextMenu, "configureApplicationMenu");
 			this.itemContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.OnContextMenuOpening);
 			this.itemContextMenu.Opened += new System.EventHandler(this.OnContextMenuOpened);
 			//
-			// menuStart
+			// menuPaste
 			//
-			this.menuStart.Name = "SubscriptionsToolStripMenuItem";
-			resources.ApplyResources(this.menuStart, "SubscriptionsToolStripMenuItem");
-			this.menuStart.Click += new System.EventHandler(this.PasteLinks);
+			this.menuPaste.Name = "SubscriptionsToolStripMenuItem";
+			resources.ApplyResources(this.menuPaste, "SubscriptionsToolStripMenuItem");
+			this.menuPaste.Click += new System.EventHandler(this.PasteLinks);
 			//
 			// separator1
 			//
 			this.separator1.Name = "toolStripSeparator8";
 			resources.ApplyResources(this.separator1, "toolStripSeparator8");
 			//
-			// menuProperties
+			// menuAddAgain
 			//
-			this.menuProperties.Name = "LanguageToolStripMenuItem";
-			resources.ApplyResources(this.menuProperties, "LanguageToolStripMenuItem");
-			this.menuProperties.Click += new System.EventHandler(this.OnCollectUrlsClick);
+			this.menuAddAgain.Name = "LanguageToolStripMenuItem";
+			resources.ApplyResources(this.menuAddAgain, "LanguageToolStripMenuItem");
+			this.menuAddAgain.Click += new System.EventHandler(this.OnCollectUrlsClick);
 			//
-			// removeMenuItem
+			// menuPauseAll
 			//
-			this.removeMenuItem.Name = "WindowsToolStripMenuItem";
-			resources.ApplyResources(this.removeMenuItem, "WindowsToolStripMenuItem");
-			this.removeMenuItem.Click += new System.EventHandler(this.PauseAllItems);
+			this.menuPauseAll.Name = "WindowsToolStripMenuItem";
+			resources.ApplyResources(this.menuPauseAll, "WindowsToolStripMenuItem");
+			this.menuPauseAll.Click += new System.EventHandler(this.PauseAllItems);
 			//
-			// downloadMenuItem
+			// menuResumeAll
 			//
-			this.downloadMenuItem.Name = "SubtitlesToolStripMenu";
-			resources.ApplyResources(this.downloadMenuItem, "SubtitlesToolStripMenu");
-			this.downloadMenuItem.Click += new System.EventHandler(this.ResumeAllItems);
+			this.menuResumeAll.Name = "SubtitlesToolStripMenu";
+			resources.ApplyResources(this.menuResumeAll, "SubtitlesToolStripMenu");
+			this.menuResumeAll.Click += new System.EventHandler(this.ResumeAllItems);
 			//
 			// separator2
 			//
 			this.separator2.Name = "toolStripSeparator12";
 			resources.ApplyResources(this.separator2, "toolStripSeparator12");
 			//
-			// menuMoveUp
+			// menuCopyTitles
 			//
-			this.menuMoveUp.Name = "CaptureQualitiesToolStripMenu";
-			resources.ApplyResources(this.menuMoveUp, "CaptureQualitiesToolStripMenu");
-			this.menuMoveUp.Click += new System.EventHandler(this.OnCopyTitlesClick);
+			this.menuCopyTitles.Name = "CaptureQualitiesToolStripMenu";
+			resources.ApplyResources(this.menuCopyTitles, "CaptureQualitiesToolStripMenu");
+			this.menuCopyTitles.Click += new System.EventHandler(this.OnCopyTitlesClick);
 			//
-			// menuRemove
+			// menuCopyLinks
 			//
-			this.menuRemove.Name = "EmbedMetadataToolStripMenu";
-			resources.ApplyResources(this.menuRemove, "EmbedMetadataToolStripMenu");
-			this.menuRemove.Click += new System.EventHandler(this.OnCopyUrlsClick);
+			this.menuCopyLinks.Name = "EmbedMetadataToolStripMenu";
+			resources.ApplyResources(this.menuCopyLinks, "EmbedMetadataToolStripMenu");
+			this.menuCopyLinks.Click += new System.EventHandler(this.OnCopyUrlsClick);
 			//
-			// menuPlay
+			// menuOpenLink
 			//
-			this.menuPlay.Name = "ResolutionsToolStripMenu";
-			resources.ApplyResources(this.menuPlay, "ResolutionsToolStripMenu");
-			this.menuPlay.Click += new System.EventHandler(this.OnOpenItemClick);
+			this.menuOpenLink.Name = "ResolutionsToolStripMenu";
+			resources.ApplyResources(this.menuOpenLink, "ResolutionsToolStripMenu");
+			this.menuOpenLink.Click += new System.EventHandler(this.OnOpenItemClick);
 			//
 			// separator3
 			//
 			this.separator3.Name = "toolStripSeparator4";
 			resources.ApplyResources(this.separator3, "toolStripSeparator4");
 			//
-			// menuOpenFile
+			// menuRemove
 			//
-			this.menuOpenFile.Name = "SaveToFileToolStripMenu";
-			resources.ApplyResources(this.menuOpenFile, "SaveToFileToolStripMenu");
-			this.menuOpenFile.Click += new System.EventHandler(this.RemoveSelectedItems);
+			this.menuRemove.Name = "SaveToFileToolStripMenu";
+			resources.ApplyResources(this.menuRemove, "SaveToFileToolStripMenu");
+			this.menuRemove.Click += new System.EventHandler(this.RemoveSelectedItems);
 			//
-			// menuSaveAll
+			// menuRemoveAll
 			//
-			this.menuSaveAll.Name = "RestoreDefaultPresetsToolStripMenu";
-			resources.ApplyResources(this.menuSaveAll, "RestoreDefaultPresetsToolStripMenu");
-			this.menuSaveAll.Click += new System.EventHandler(this.RemoveAllItems);
+			this.menuRemoveAll.Name = "RestoreDefaultPresetsToolStripMenu";
+			resources.ApplyResources(this.menuRemoveAll, "RestoreDefaultPresetsToolStripMenu");
+			this.menuRemoveAll.Click += new System.EventHandler(this.RemoveAllItems);
 			//
-			// menuSavePreset
+			// menuRemoveHistory
 			//
-			this.menuSavePreset.Name = "ManageEncodingPresetsToolStripMenu";
-			resources.ApplyResources(this.menuSavePreset, "ManageEncodingPresetsToolStripMenu");
-			this.menuSavePreset.Click += new System.EventHandler(this.OnRemoveHistoryClick);
+			this.menuRemoveHistory.Name = "ManageEncodingPresetsToolStripMenu";
+			resources.ApplyResources(this.menuRemoveHistory, "ManageEncodingPresetsToolStripMenu");
+			this.menuRemoveHistory.Click += new System.EventHandler(this.OnRemoveHistoryClick);
 			//
 			// separator4
 			//
@@ -263,22 +263,22 @@ namespace FreeAllDownload
 			resources.ApplyResources(this.menuShowInFolder, "ConvertedFileOptionsMenu");
 			this.menuShowInFolder.Click += new System.EventHandler(this.OnOpenFolderClick);
 			//
-			// menuStatus
+			// menuPlay
 			//
-			this.menuStatus.Name = "SeparateAudioOptionsToolStripMenu";
-			resources.ApplyResources(this.menuStatus, "SeparateAudioOptionsToolStripMenu");
-			this.menuStatus.Click += new System.EventHandler(this.OnOpenOutputClick);
+			this.menuPlay.Name = "SeparateAudioOptionsToolStripMenu";
+			resources.ApplyResources(this.menuPlay, "SeparateAudioOptionsToolStripMenu");
+			this.menuPlay.Click += new System.EventHandler(this.OnOpenOutputClick);
 			//
 			// separator6
 			//
 			this.separator6.Name = "toolStripSeparator6";
 			resources.ApplyResources(this.separator6, "toolStripSeparator6");
 			//
-			// menuClearAll
+			// menuSaveLinks
 			//
-			this.menuClearAll.Name = "StopModeToolStripMenu";
-			resources.ApplyResources(this.menuClearAll, "StopModeToolStripMenu");
-			this.menuClearAll.Click += new System.EventHandler(this.SaveLinks);
+			this.menuSaveLinks.Name = "StopModeToolStripMenu";
+			resources.ApplyResources(this.menuSaveLinks, "StopModeToolStripMenu");
+			this.menuSaveLinks.Click += new System.EventHandler(this.SaveLinks);
 			//
 			// menuImport
 			//
@@ -291,22 +291,22 @@ namespace FreeAllDownload
 			this.separator7.Name = "toolStripSeparator1";
 			resources.ApplyResources(this.separator7, "toolStripSeparator1");
 			//
-			// menuConvert
+			// menuSampleTags
 			//
-			this.menuConvert.Name = "InternetSettingsToolStripMenu";
-			resources.ApplyResources(this.menuConvert, "InternetSettingsToolStripMenu");
-			this.menuConvert.Click += new System.EventHandler(this.CreateSampleTags);
+			this.menuSampleTags.Name = "InternetSettingsToolStripMenu";
+			resources.ApplyResources(this.menuSampleTags, "InternetSettingsToolStripMenu");
+			this.menuSampleTags.Click += new System.EventHandler(this.CreateSampleTags);
 			//
 			// separator8
 			//
 			this.separator8.Name = "toolStripSeparator9";
 			resources.ApplyResources(this.separator8, "toolStripSeparator9");
 			//
-			// menuOpenFolder
+			// menuChangeFolder
 			//
-			this.menuOpenFolder.Name = "CommandLineSwitchesToolStripMenu";
-			resources.ApplyResources(this.menuOpenFolder, "CommandLineSwitchesToolStripMenu");
-			this.menuOpenFolder.Click += new System.EventHandler(this.OnChooseOutputFolder);
+			this.menuChangeFolder.Name = "CommandLineSwitchesToolStripMenu";
+			resources.ApplyResources(this.menuChangeFolder, "CommandLineSwitchesToolStripMenu");
+			this.menuChangeFolder.Click += new System.EventHandler(this.OnChooseOutputFolder);
 			//
 			// menuStatistics
 			//
@@ -320,11 +320,11 @@ namespace FreeAllDownload
 			resources.ApplyResources(this.menuRefresh, "ReportBugsToolStripMenuItem");
 			this.menuRefresh.Click += new System.EventHandler(this.OnRefreshClick);
 			//
-			// menuOpen
+			// menuCheckClipboard
 			//
-			this.menuOpen.Name = "AboutToolStripMenuItem";
-			resources.ApplyResources(this.menuOpen, "AboutToolStripMenuItem");
-			this.menuOpen.Click += new System.EventHandler(this.OnCheckClipboardClick);
+			this.menuCheckClipboard.Name = "AboutToolStripMenuItem";
+			resources.ApplyResources(this.menuCheckClipboard, "AboutToolStripMenuItem");
+			this.menuCheckClipboard.Click += new System.EventHandler(this.OnCheckClipboardClick);
 			//
 			// extraMenuItem
 			//
@@ -347,17 +347,17 @@ namespace FreeAllDownload
 			// formContextMenu
 			//
 			this.formContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-			this.formBrowseMenuItem,
+			this.formPasteMenuItem,
 			this.formMenuSeparator,
 			this.formImportMenuItem});
 			this.formContextMenu.Name = "entryMenu";
 			resources.ApplyResources(this.formContextMenu, "entryMenu");
 			//
-			// formBrowseMenuItem
+			// formPasteMenuItem
 			//
-			this.formBrowseMenuItem.Name = "DeleteEntryToolStripMenuItem";
-			resources.ApplyResources(this.formBrowseMenuItem, "DeleteEntryToolStripMenuItem");
-			this.formBrowseMenuItem.Click += new System.EventHandler(this.PasteLinks);
+			this.formPasteMenuItem.Name = "DeleteEntryToolStripMenuItem";
+			resources.ApplyResources(this.formPasteMenuItem, "DeleteEntryToolStripMenuItem");
+			this.formPasteMenuItem.Click += new System.EventHandler(this.PasteLinks);
 			//
 			// formMenuSeparator
 			//
@@ -387,28 +387,28 @@ namespace FreeAllDownload
 			resources.ApplyResources(this.statusLabel, "label6");
 			this.statusLabel.Name = "label6";
 			//
-			// browseButton
+			// tagsButton
 			//
-			resources.ApplyResources(this.browseButton, "DownloadButton");
-			this.browseButton.Name = "DownloadButton";
-			this.browseButton.UseVisualStyleBackColor = true;
-			this.browseButton.Click += new System.EventHandler(this.EditTags);
+			resources.ApplyResources(this.tagsButton, "DownloadButton");
+			this.tagsButton.Name = "DownloadButton";
+			this.tagsButton.UseVisualStyleBackColor = true;
+			this.tagsButton.Click += new System.EventHandler(this.EditTags);
 			//
-			// clearButton
+			// editPresetButton
 			//
-			resources.ApplyResources(this.clearButton, "ClearButton");
-			this.clearButton.BackColor = System.Drawing.Color.Transparent;
-			this.clearButton.Name = "ClearButton";
-			this.clearButton.UseVisualStyleBackColor = false;
-			this.clearButton.Click += new System.EventHandler(this.EditPreset);
+			resources.ApplyResources(this.editPresetButton, "ClearButton");
+			this.editPresetButton.BackColor = System.Drawing.Color.Transparent;
+			this.editPresetButton.Name = "ClearButton";
+			this.editPresetButton.UseVisualStyleBackColor = false;
+			this.editPresetButton.Click += new System.EventHandler(this.EditPreset);
 			//
-			// actionButton
+			// stopButton
 			//
-			resources.ApplyResources(this.actionButton, "ResumeDownloadsButton");
-			this.actionButton.BackColor = System.Drawing.Color.Transparent;
-			this.actionButton.Name = "ResumeDownloadsButton";
-			this.actionButton.UseVisualStyleBackColor = false;
-			this.actionButton.Click += new System.EventHandler(this.StopAllDownloads);
+			resources.ApplyResources(this.stopButton, "ResumeDownloadsButton");
+			this.stopButton.BackColor = System.Drawing.Color.Transparent;
+			this.stopButton.Name = "ResumeDownloadsButton";
+			this.stopButton.UseVisualStyleBackColor = false;
+			this.stopButton.Click += new System.EventHandler(this.StopAllDownloads);
 			//
 			// presetComboBox
 			//
@@ -418,48 +418,48 @@ namespace FreeAllDownload
 			this.presetComboBox.Name = "PresetComboBox";
 			this.presetComboBox.SelectedIndexChanged += new System.EventHandler(this.OnPresetChanged);
 			//
-			// grabButton
+			// optionsButton
 			//
-			resources.ApplyResources(this.grabButton, "GrabButton");
-			this.grabButton.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.grabButton.Name = "GrabButton";
-			this.grabButton.UseVisualStyleBackColor = true;
-			this.grabButton.Click += new System.EventHandler(this.ShowOptionsDialog);
+			resources.ApplyResources(this.optionsButton, "GrabButton");
+			this.optionsButton.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.optionsButton.Name = "GrabButton";
+			this.optionsButton.UseVisualStyleBackColor = true;
+			this.optionsButton.Click += new System.EventHandler(this.ShowOptionsDialog);
 			//
-			// firstColumnLabel
+			// categoryLabel
 			//
-			resources.ApplyResources(this.firstColumnLabel, "label5");
-			this.firstColumnLabel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(211)))), ((int)(((byte)(211)))), ((int)(((byte)(212)))));
-			this.firstColumnLabel.Name = "label5";
+			resources.ApplyResources(this.categoryLabel, "label5");
+			this.categoryLabel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(211)))), ((int)(((byte)(211)))), ((int)(((byte)(212)))));
+			this.categoryLabel.Name = "label5";
 			//
-			// outputFolderTextBox
+			// searchTextBox
 			//
-			resources.ApplyResources(this.outputFolderTextBox, "URLEDT");
-			this.outputFolderTextBox.Name = "URLEDT";
-			this.outputFolderTextBox.TextChanged += new System.EventHandler(this.OnSearchTextChanged);
-			this.outputFolderTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnSearchKeyPress);
+			resources.ApplyResources(this.searchTextBox, "URLEDT");
+			this.searchTextBox.Name = "URLEDT";
+			this.searchTextBox.TextChanged += new System.EventHandler(this.OnSearchTextChanged);
+			this.searchTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnSearchKeyPress);
 			//
-			// captionLabel
+			// searchLabel
 			//
-			resources.ApplyResources(this.captionLabel, "label2");
-			this.captionLabel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(211)))), ((int)(((byte)(211)))), ((int)(((byte)(212)))));
-			this.captionLabel.Name = "label2";
+			resources.ApplyResources(this.searchLabel, "label2");
+			this.searchLabel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(211)))), ((int)(((byte)(211)))), ((int)(((byte)(212)))));
+			this.searchLabel.Name = "label2";
 			//
-			// startButton
+			// pasteButton
 			//
-			resources.ApplyResources(this.startButton, "ClearURLButton");
-			this.startButton.BackColor = System.Drawing.SystemColors.Window;
-			this.startButton.Name = "ClearURLButton";
-			this.startButton.UseVisualStyleBackColor = true;
-			this.startButton.Click += new System.EventHandler(this.PasteLinks);
+			resources.ApplyResources(this.pasteButton, "ClearURLButton");
+			this.pasteButton.BackColor = System.Drawing.SystemColors.Window;
+			this.pasteButton.Name = "ClearURLButton";
+			this.pasteButton.UseVisualStyleBackColor = true;
+			this.pasteButton.Click += new System.EventHandler(this.PasteLinks);
 			//
-			// stopButton
+			// downloadButton
 			//
-			resources.ApplyResources(this.stopButton, "AddButton");
-			this.stopButton.BackColor = System.Drawing.Color.Transparent;
-			this.stopButton.Name = "AddButton";
-			this.stopButton.UseVisualStyleBackColor = false;
-			this.stopButton.Click += new System.EventHandler(this.DownloadAll);
+			resources.ApplyResources(this.downloadButton, "AddButton");
+			this.downloadButton.BackColor = System.Drawing.Color.Transparent;
+			this.downloadButton.Name = "AddButton";
+			this.downloadButton.UseVisualStyleBackColor = false;
+			this.downloadButton.Click += new System.EventHandler(this.DownloadAll);
 			//
 			// categoryComboBox
 			//
@@ -486,12 +486,12 @@ namespace FreeAllDownload
 			this.supportLabel.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.supportLabel.Name = "label1";
 			//
-			// thirdColumnLabel
+			// formatLabel
 			//
-			resources.ApplyResources(this.thirdColumnLabel, "label7");
-			this.thirdColumnLabel.BackColor = System.Drawing.Color.Transparent;
-			this.thirdColumnLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.thirdColumnLabel.Name = "label7";
+			resources.ApplyResources(this.formatLabel, "label7");
+			this.formatLabel.BackColor = System.Drawing.Color.Transparent;
+			this.formatLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.formatLabel.Name = "label7";
 			//
 			// headerLabel
 			//
@@ -559,24 +559,24 @@ namespace FreeAllDownload
 			resources.ApplyResources(this, "$this");
 			this.ContextMenuStrip = this.formContextMenu;
 			this.Controls.Add(this.statusLabel);
-			this.Controls.Add(this.browseButton);
-			this.Controls.Add(this.clearButton);
-			this.Controls.Add(this.actionButton);
+			this.Controls.Add(this.tagsButton);
+			this.Controls.Add(this.editPresetButton);
+			this.Controls.Add(this.stopButton);
 			this.Controls.Add(this.logoPictureBox);
 			this.Controls.Add(this.hintPanel);
 			this.Controls.Add(this.mainButton);
 			this.Controls.Add(this.presetComboBox);
 			this.Controls.Add(this.secondaryButton);
-			this.Controls.Add(this.grabButton);
-			this.Controls.Add(this.firstColumnLabel);
-			this.Controls.Add(this.outputFolderTextBox);
-			this.Controls.Add(this.captionLabel);
-			this.Controls.Add(this.startButton);
-			this.Controls.Add(this.stopButton);
+			this.Controls.Add(this.optionsButton);
+			this.Controls.Add(this.categoryLabel);
+			this.Controls.Add(this.searchTextBox);
+			this.Controls.Add(this.searchLabel);
+			this.Controls.Add(this.pasteButton);
+			this.Controls.Add(this.downloadButton);
 			this.Controls.Add(this.categoryComboBox);
 			this.Controls.Add(this.autoDownloadCheckBox);
 			this.Controls.Add(this.supportLabel);
-			this.Controls.Add(this.thirdColumnLabel);
+			this.Controls.Add(this.formatLabel);
 			this.Controls.Add(this.headerLabel);
 			this.Controls.Add(this.itemView);
 			this.ForeColor = System.Drawing.SystemColors.ControlText;

@@ -39,12 +39,12 @@ namespace FreeAllDownload
             if (Log.IsDebugEnabled)
                 Log.Debug(LocalizedText.StringTable.GetString(8978));
 
-			if (!this.browseButton.Visible)
+			if (!this.tagsButton.Visible)
 				return;
 
             if (ContainsText(ToLowerText(this.categoryComboBox.SelectedItem as string), LocalizedText.StringTable.GetString(9026)))
             {
-                this.browseButton.Enabled = false;
+                this.tagsButton.Enabled = false;
                 return;
             }
 
@@ -56,12 +56,12 @@ namespace FreeAllDownload
                 DliItemInfo itemInfo = item.UserData as DliItemInfo;
                 if (itemInfo.ConvItem != null)
                 {
-                    this.browseButton.Enabled = true;
+                    this.tagsButton.Enabled = true;
                     return;
                 }
             }
 
-            this.browseButton.Enabled = false;
+            this.tagsButton.Enabled = false;
 		}
 
 		//

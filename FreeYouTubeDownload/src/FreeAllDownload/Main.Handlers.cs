@@ -142,13 +142,13 @@ namespace FreeAllDownload
 		private void OnSearchTextChanged(object sender, EventArgs e)
 		{
 			UpdateSearchResults();
-			outputFolderTextBox.Focus();
+			searchTextBox.Focus();
 		}
 
 		private void OnSearchKeyPress(object sender, KeyPressEventArgs e)
 		{
 			if (e.KeyChar == (char)Keys.Back)
-				outputFolderTextBox.Focus();
+				searchTextBox.Focus();
 		}
 
 		private void EditTags(object sender, EventArgs e)
@@ -232,7 +232,7 @@ namespace FreeAllDownload
 			float currentProgressValue;
 
 			currentProgressValue = GetOverallProgress();
-			if (!actionButton.Visible)
+			if (!stopButton.Visible)
 			{
 				ChangeProgressState(UIProgressState.NoProgress);
 				return;

@@ -446,7 +446,7 @@ namespace FreeAllDownload
 		/// </summary>
 		private void UpdateSearchResults()
 		{
-			string text = outputFolderTextBox.Text;
+			string text = searchTextBox.Text;
 			if (IsEmptyText(text))
 			{
 				return;

@@ -339,21 +339,21 @@ namespace FreeAllDownload
 
             bool canPlay = false;
 
-            SetToolStripEnabled( menuStart,
-                IsControlEnabled(startButton) );
-            SetToolStripEnabled( menuSaveAll,
+            SetToolStripEnabled( menuPaste,
+                IsControlEnabled(pasteButton) );
+            SetToolStripEnabled( menuRemoveAll,
                 HasPendingItems() );
-            SetToolStripEnabled( menuSavePreset,
+            SetToolStripEnabled( menuRemoveHistory,
                 (GetItemCount(itemList.Items) > 0) );
-            SetToolStripEnabled( menuOpenFile,
-                selectedCount > 0);
-            SetToolStripEnabled( menuProperties,
-                selectedCount > 0);
-            SetToolStripEnabled( menuMoveUp,
-                selectedCount > 0 );
             SetToolStripEnabled( menuRemove,
                 selectedCount > 0);
-            SetToolStripEnabled( menuPlay,
+            SetToolStripEnabled( menuAddAgain,
+                selectedCount > 0);
+            SetToolStripEnabled( menuCopyTitles,
+                selectedCount > 0 );
+            SetToolStripEnabled( menuCopyLinks,
+                selectedCount > 0);
+            SetToolStripEnabled( menuOpenLink,
                 (selectedCount > 0 ));
 
             if ( selectedCount == 1 )
@@ -367,20 +367,20 @@ namespace FreeAllDownload
 
                     if ( VideoDefs.IsVideoFormat(ii.OutputFullFileName) )
                     {
-                        SetToolStripText( menuStatus, GetPlayDownloadedVideoText() );
+                        SetToolStripText( menuPlay, GetPlayDownloadedVideoText() );
                     }
                     else
                     {
-                        SetToolStripText( menuStatus, GetPlayDownloadedAudioText() );
+                        SetToolStripText( menuPlay, GetPlayDownloadedAudioText() );
                     }
                 }
             }
 
-            SetToolStripVisible( menuStatus, canPlay );
+            SetToolStripVisible( menuPlay, canPlay );
 
-            SetToolStripEnabled( menuOpenFolder,
+            SetToolStripEnabled( menuChangeFolder,
                 CanClearAll() );
-            SetToolStripEnabled( menuClearAll,
+            SetToolStripEnabled( menuSaveLinks,
                 (itemView.Items.Count > 0));
             SetToolStripEnabled( menuPresets,
                 CanChangePreset() );

@@ -100,7 +100,7 @@ namespace FreeAllDownload
             }
             lock (this.syncLock)
             {
-                bool actionWasVisible = this.actionButton.Visible;
+                bool actionWasVisible = this.stopButton.Visible;
                 bool canDownload = false;
                 bool hasReadyItem = false;
                 bool hasOpeningItem = false;
@@ -123,15 +123,15 @@ namespace FreeAllDownload
                         break;
                     }
                 }
-                this.actionButton.Visible = hasReadyItem || (hasOpeningItem && this.isBackgroundMode);
-                this.stopButton.Visible = !this.actionButton.Visible;
-                this.stopButton.Enabled = canDownload;
-                if (this.stopButton.Visible && !this.stopButton.Enabled && (this.downloadEngine != null))
+                this.stopButton.Visible = hasReadyItem || (hasOpeningItem && this.isBackgroundMode);
+                this.downloadButton.Visible = !this.stopButton.Visible;
+                this.downloadButton.Enabled = canDownload;
+                if (this.downloadButton.Visible && !this.downloadButton.Enabled && (this.downloadEngine != null))
                 {
                     this.downloadEngine.StopDownloadContent();
                 }
-                this.isBackgroundMode = !this.stopButton.Visible;
-                if (this.stopButton.Visible)
+                this.isBackgroundMode = !this.downloadButton.Visible;
+                if (this.downloadButton.Visible)
                 {
                     this.queuedItems.Clear();
                 }
@@ -152,7 +152,7 @@ namespace FreeAllDownload
             {
                 Log.Trace(LocalizedText.StringTable.GetString(1892));
             }
-            if (!this.stopButton.Visible)
+            if (!this.downloadButton.Visible)
             {
                 return;
             }
@@ -160,11 +160,11 @@ namespace FreeAllDownload
             {
                 if (this.CanDownloadItem(item, false) || ((item.State == DliItem.ItemState.Opening) && !string.IsNullOrEmpty(item.Title)))
                 {
-                    this.stopButton.Enabled = true;
+                    this.downloadButton.Enabled = true;
                     return;
                 }
             }
-            this.stopButton.Enabled = false;
+            this.downloadButton.Enabled = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -191,9 +191,9 @@ namespace FreeAllDownload
                     break;
                 }
             }
-            this.downloadMenuItem.Visible = hasDownloading ? false : hasPaused;
-            this.removeMenuItem.Visible = !this.downloadMenuItem.Visible;
-            this.removeMenuItem.Enabled = hasDownloading;
+            this.menuResumeAll.Visible = hasDownloading ? false : hasPaused;
+            this.menuPauseAll.Visible = !this.menuResumeAll.Visible;
+            this.menuPauseAll.Enabled = hasDownloading;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -225,7 +225,7 @@ namespace FreeAllDownload
                 Log.Trace(LocalizedText.StringTable.GetString(2092));
             }
             this.hintPanel.Visible = (this.itemView.Items.Count == 0) && this.Visible;
-            this.outputFolderTextBox.Enabled = this.itemView.InScrollMode && ((this.itemList.Items != null) && (this.itemList.Items.Count > 0));
+            this.searchTextBox.Enabled = this.itemView.InScrollMode && ((this.itemList.Items != null) && (this.itemList.Items.Count > 0));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

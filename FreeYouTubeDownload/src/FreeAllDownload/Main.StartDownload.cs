@@ -202,7 +202,7 @@ namespace FreeAllDownload
 
       UpdateMenuItems();
       ApplyDownloadState();
-      isDownloadRunning = actionButton.Visible;
+      isDownloadRunning = stopButton.Visible;
 
       if (Log.IsDebugEnabled)
         Log.Debug(LocalizedText.StringTable.GetString(5336));

@@ -93,7 +93,7 @@ namespace FreeAllDownload {
 			RefreshSelectionState();
 			itemList.SetCurrentItem((itemList.Items.Count == 0) ? null : itemList.Items[itemList.Items.Count - 1]);
 			ApplyDownloadState();
-			isDownloadRunning = actionButton.Visible;
+			isDownloadRunning = stopButton.Visible;
 			UpdateHintAndUrlState();
 			if (Log.IsDebugEnabled) {
 				Log.Debug(LocalizedText.StringTable.GetString(5662));
