@@ -1,7 +1,7 @@
 namespace FreeAllDownload {
   public partial class PlaylistForm : AlnoZa.AppFx.LocalizableForm {
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private void ProcessDownloadQueue(object sender, System.EventArgs e) {
+    private void OnInvertChecksClick(object sender, System.EventArgs e) {
       bool hasActive = false;
       bool hasCompleted = false;
       foreach (AlnoZa.Utils.DliItem item in itemView.Items) {

@@ -16,7 +16,7 @@ namespace FreeAllDownload
 {
   public partial class PlaylistForm : LocalizableForm
   {
-    private void DownloadSelected(object e, EventArgs m)
+    private void OnFormatChanged(object e, EventArgs m)
     {
       Preset sel = PlaylistFormatsArr[formatBox.SelectedIndex];
       if (SelectedInfo.ItemsReadyToDownload)
@@ -51,16 +51,16 @@ namespace FreeAllDownload
     }
 
 
-    private void OnFormLoad(object e, EventArgs m)
+    private void OnBottomPanelClick(object e, EventArgs m)
     {
     }
 
-    private void OnSelectAllClick(object e, EventArgs m)
+    private void OnCheckAllButtonClick(object e, EventArgs m)
     {
       SetItemsChecked(true, false);
     }
 
-    private void OnDeselectAllClick(object e, EventArgs m)
+    private void OnUncheckAllButtonClick(object e, EventArgs m)
     {
       SetItemsChecked(false, false);
     }
@@ -76,36 +76,36 @@ namespace FreeAllDownload
       if ((int)m.KeyChar == (int)Keys.Back)
         UpdateSearchHint(searchTextBox);
     }
-    private void OnSortByDate(object e, EventArgs m)
+    private void OnSortByOrder(object e, EventArgs m)
     {
       SortItems(0);
     }
 
-    private void OnSortByName(object e, EventArgs m)
+    private void OnSortByTitle(object e, EventArgs m)
     {
       SortItems(1);
     }
 
-    private void OnSortBySize(object e, EventArgs m)
+    private void OnSortByDuration(object e, EventArgs m)
     {
       SortItems(2);
     }
 
-    private void OnSortByStatus(object e, EventArgs m)
+    private void OnSortBySize(object e, EventArgs m)
     {
       SortItems(3);
     }
-    private void OnSortByType(object e, EventArgs m)
+    private void OnSortByUploadDate(object e, EventArgs m)
     {
       SortItems(4);
     }
 
-    private void OnSelectAllChecked(object e, EventArgs m)
+    private void OnCheckSelectedClick(object e, EventArgs m)
     {
       SetItemsChecked(true, true);
     }
 
-    private void OnDeselectAllChecked(object e, EventArgs m)
+    private void OnUncheckSelectedClick(object e, EventArgs m)
     {
       SetItemsChecked(false, true);
     }
@@ -115,25 +115,25 @@ namespace FreeAllDownload
       itemView.SelectItemAtPoint(WinApi.GetCursorPos());
       int selectedCount = itemView.SelectedItems.Count;
 
-      pauseMenuItem.Enabled = false;
-      clearMenuItem.Enabled = false;
-      saveMenuItem.Enabled = selectedCount > 0;
-      openFolderMenuItem.Enabled = selectedCount > 0;
-      retryMenuItem.Enabled = selectedCount > 0;
-      cancelMenuItem.Enabled = selectedCount > 0;
-      openFileMenuItem.Enabled = IsSingleCompletedSelected();
-      selectAllMenuItem.Enabled = copyUrlMenuItem.Enabled = autoSelectMenuItem.Enabled = addButton.Enabled;
+      removeAllMenuItem.Enabled = false;
+      removeMenuItem.Enabled = false;
+      addToMainListMenuItem.Enabled = selectedCount > 0;
+      copyTitlesMenuItem.Enabled = selectedCount > 0;
+      copyLinksMenuItem.Enabled = selectedCount > 0;
+      openLinksMenuItem.Enabled = selectedCount > 0;
+      showInFolderMenuItem.Enabled = IsSingleCompletedSelected();
+      invertChecksMenuItem.Enabled = checkAllMenuItem.Enabled = uncheckAllMenuItem.Enabled = checkAllButton.Enabled;
 
-      deleteMenuItem.Enabled = true;
+      sortMenuItem.Enabled = true;
       if (currentItem.IsMultiItem && null != propsProvider && propsProvider.GetBool(Main.PN.EnumerateOutputFileNames.ToString()))
-        deleteMenuItem.Enabled = false;
+        sortMenuItem.Enabled = false;
 
-      openMenuItem.Enabled = previewMenuItem.Enabled = CanStopSelected() && deleteMenuItem.Enabled;
+      checkSelectedMenuItem.Enabled = uncheckSelectedMenuItem.Enabled = CanStopSelected() && sortMenuItem.Enabled;
     }
 
     private void SetDownloadButtonsEnabled(bool enabled)
     {
-      addButton.Enabled = downloadButton.Enabled = enabled;
+      checkAllButton.Enabled = uncheckAllButton.Enabled = enabled;
     }
 
     private bool CanStopSelected()
@@ -214,7 +214,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnOpenSelectedUrl(object e, EventArgs m)
+    private void OnAddToMainListClick(object e, EventArgs m)
     {
       foreach (DliItem item in itemView.SelectedItems)
       {
@@ -257,7 +257,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnPreviewClick(object e, EventArgs m)
+    private void OnShowInFolderClick(object e, EventArgs m)
     {
       if (itemView.SelectedItems.Count != 0)
         OpenItemFolder(itemView.SelectedItems[0]);

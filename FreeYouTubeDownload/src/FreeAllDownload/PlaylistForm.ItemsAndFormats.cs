@@ -173,7 +173,7 @@ namespace FreeAllDownload
 		private void SetControlsEnabled( bool enable )
 		{
 			itemView.SetChecksEnabled( enable );
-			addButton.Enabled = downloadButton.Enabled = enable;
+			checkAllButton.Enabled = uncheckAllButton.Enabled = enable;
 			formatBox.Enabled = enable;
 		}
 
