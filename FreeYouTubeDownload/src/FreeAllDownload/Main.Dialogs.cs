@@ -101,7 +101,7 @@ namespace FreeAllDownload
 
 			if (foundDownloadInProgress)
 			{
-                if (MessageBoxEx.Show(this, msg, (string)GetConfirmText(), MessageBoxButtons.YesNo,
+                if (MessageBoxEx.Show(this, msg, GetConfirmText(), MessageBoxButtons.YesNo,
 									  MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
 				{
 					this.CollectActiveItems();
@@ -163,7 +163,7 @@ namespace FreeAllDownload
 		private void InitializePlaylistForm()
 		{
 			this.playlistForm = new PlaylistForm(GetProvider());
-			this.playlistForm.Blind = (bool)GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
+			this.playlistForm.Blind = GetProvider().GetBool(Main.PN.NonVisualAccessSupport.ToString());
 			WindowUtils.CenterToParent(this.playlistForm, this);
 			this.playlistForm.ReloadActionClick += new PlaylistForm.TaskActionClickDelegate(this.ReloadItem);
 			this.playlistForm.RedownloadActionClick += new VoidStringDelegate(this.OnRedownloadClick);
@@ -192,12 +192,7 @@ namespace FreeAllDownload
 					return;
 				}
 
-				TimeSpan ts = TimeSpanFromSeconds(itemInfo.SelectedVideosDuration);
-				String Label1Text = null;
-
-				Label1Text = ts.ToString();
-
-				parentItem.Duration = Label1Text;
+				parentItem.Duration = TimeSpanFromSeconds(itemInfo.SelectedVideosDuration).ToString();
 
 				if (itemInfo.SubItems == null)
 				{

@@ -89,7 +89,7 @@ namespace FreeAllDownload
                             continue;
                         }
                     }
-                    share /= (double) total;
+                    share /= total;
                     float itemProgress = 0.0f;
                     if (!current.Enabled)
                         itemProgress = 100f;
@@ -225,7 +225,7 @@ namespace FreeAllDownload
                 {
                 }
             }
-            this.GetProvider().Set(Defs.PN.OutputFolder.ToString(), (object) path);
+            this.GetProvider().Set(Defs.PN.OutputFolder.ToString(), path);
         }
 
         private void ApplyOutputSettings()
@@ -252,25 +252,25 @@ namespace FreeAllDownload
 
         private void ApplyTaskFlags()
         {
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.DeleteDownloadedFiles, (object) !this.GetProvider().GetBool(Defs.PN.SaveOriginalFiles.ToString()));
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.SlotsForContentDownload, (object) this.ConfiguredSlotCount());
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.SingleDownloadThreadCount, (object) this.ConfiguredThreadCount());
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.OverrideExistingFiles, (object) this.GetProvider().GetBool(PN.OverrideExistingFiles.ToString()));
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.DeleteDownloadedFiles, !this.GetProvider().GetBool(Defs.PN.SaveOriginalFiles.ToString()));
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.SlotsForContentDownload, this.ConfiguredSlotCount());
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.SingleDownloadThreadCount, this.ConfiguredThreadCount());
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.OverrideExistingFiles, this.GetProvider().GetBool(PN.OverrideExistingFiles.ToString()));
         }
 
         private void ApplyConversionPresets()
         {
             if (Log.IsDebugEnabled)
                 Log.Debug("");
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.NoMediaConvert, (object) !this.IsSupportedProgram());
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.WaitForConfirmationToConvert, (object) false);
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.NoMediaConvert, !this.IsSupportedProgram());
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.WaitForConfirmationToConvert, false);
             if (this.SelectedPreset() == null)
                 return;
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.ConversionAudioPreset, (object) new AudioPreset(this.SelectedPreset().AudioFormat, this.SelectedPreset().AudioBitrate, this.SelectedPreset().AudioSampleRate, this.SelectedPreset().AudioChannels));
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.ConversionVideoPreset, (object) new VideoPreset(this.SelectedPreset().VideoFormat, this.SelectedPreset().VideoFrameRate, this.SelectedPreset().VideoBitrate, this.SelectedPreset().VideoWidth, this.SelectedPreset().VideoHeight, true));
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.ExtensionForConvertedFile, (object) this.SelectedPreset().Extension);
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.ConversionAudioPreset, new AudioPreset(this.SelectedPreset().AudioFormat, this.SelectedPreset().AudioBitrate, this.SelectedPreset().AudioSampleRate, this.SelectedPreset().AudioChannels));
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.ConversionVideoPreset, new VideoPreset(this.SelectedPreset().VideoFormat, this.SelectedPreset().VideoFrameRate, this.SelectedPreset().VideoBitrate, this.SelectedPreset().VideoWidth, this.SelectedPreset().VideoHeight, true));
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.ExtensionForConvertedFile, this.SelectedPreset().Extension);
             int useCuda = this.m_bIsActivated && this.GetProvider().Get<bool>(Defs.PN.UseCuda.ToString()) ? 1 : 0;
-            this.downloadEngine.SetDefaultTaskProperty(PropertyType.UseCuda, (object) useCuda);
+            this.downloadEngine.SetDefaultTaskProperty(PropertyType.UseCuda, useCuda);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace FreeAllDownload
 			{
 				dliItem.State = DliItem.ItemState.Paused;
 			}
-			if (dliItem.Kind == 0)
+			if (dliItem.Kind == DliItem.ItemKind.Video)
 			{
 				return;
 			}
@@ -157,7 +157,7 @@ namespace FreeAllDownload
 			{
 				Log.Debug(LocalizedText.StringTable.GetString(10722));
 			}
-			if (dliItem.Kind == 0)
+			if (dliItem.Kind == DliItem.ItemKind.Video)
 			{
 				ITask task;
 				if (!TryGetTask(dliItem, out task))
@@ -173,7 +173,7 @@ namespace FreeAllDownload
 				{
 					dliItem.State = DliItem.ItemState.Enqueued;
 				}
-				else if (downloadContentStatus == 0)
+				else if (downloadContentStatus == OperationStatusType.None)
 				{
 					dliItem.State = DliItem.ItemState.Downloading;
 				}

@@ -34,7 +34,7 @@ namespace FreeAllDownload
 		private bool ShowInvalidUrlMessage(string sUrl)
 		{
 			string text = (string)FormatText(LocalizedText.StringTable.GetString(4546), sUrl, StringResources.NotValidUrlsInClipboard);
-			DialogResult dialogResult = MessageBoxEx.Show(this, text, (string)this.GetConfirmText(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+			DialogResult dialogResult = MessageBoxEx.Show(this, text, this.GetConfirmText(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 			return dialogResult == DialogResult.OK;
 		}
 
@@ -291,9 +291,9 @@ namespace FreeAllDownload
 			{
 				return;
 			}
-			CheckedMessageBox checkedMessageBox = new CheckedMessageBox((Form)this);
+			CheckedMessageBox checkedMessageBox = new CheckedMessageBox(this);
 			bool flag = false;
-			DialogResult dialogResult = checkedMessageBox.Show((string)this.GetConfirmText(), StringResources.VideoIsPartOfPlaylist, (string)this.GetDontAskAgainText(), out flag);
+			DialogResult dialogResult = checkedMessageBox.Show(this.GetConfirmText(), StringResources.VideoIsPartOfPlaylist, this.GetDontAskAgainText(), out flag);
 			this.GetProvider().Set(PN.PasteVideoAsPlaylist.ToString(), dialogResult == DialogResult.Yes);
 			this.GetProvider().Set(PN.AskToPastePlaylist.ToString(), !flag);
 		}
@@ -304,7 +304,7 @@ namespace FreeAllDownload
 			{
 				return;
 			}
-			CheckedMessageBox checkedMessageBox = new CheckedMessageBox((Form)this);
+			CheckedMessageBox checkedMessageBox = new CheckedMessageBox(this);
 			bool flag = false;
 			string text;
 			if (this.IsEmptyText(sTitle))
@@ -328,7 +328,7 @@ namespace FreeAllDownload
 					LocalizedText.StringTable.GetString(5114)
 				});
 			}
-			DialogResult dialogResult = checkedMessageBox.Show((string)this.GetConfirmText(), text, (string)this.GetDontAskAgainText(), out flag);
+			DialogResult dialogResult = checkedMessageBox.Show(this.GetConfirmText(), text, this.GetDontAskAgainText(), out flag);
 			this.GetProvider().Set(PN.PasteAddedUrls.ToString(), dialogResult == DialogResult.Yes);
 			this.GetProvider().Set(PN.AskToPasteAddedUrls.ToString(), !flag);
 		}
