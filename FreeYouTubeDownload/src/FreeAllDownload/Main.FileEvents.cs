@@ -39,34 +39,34 @@ namespace FreeAllDownload
                 loggedProgress[key] = 0;
             }
 
-            DliItem Item;
-            DliItem FormatItem;
-            if (!TryFindItemsById(aTaskIndex, aTaskObjIndex, out Item, out FormatItem))
+            DliItem taskItem;
+            DliItem videoItem;
+            if (!TryFindItemsById(aTaskIndex, aTaskObjIndex, out taskItem, out videoItem))
             {
                 return;
             }
             switch (anStatus)
             {
                 case OperationStatusType.Execution:
-                    if (FormatItem.State == DliItem.ItemState.Paused
-                        || FormatItem.State == DliItem.ItemState.Ready
-                        || FormatItem.State == DliItem.ItemState.Cancelled)
+                    if (videoItem.State == DliItem.ItemState.Paused
+                        || videoItem.State == DliItem.ItemState.Ready
+                        || videoItem.State == DliItem.ItemState.Cancelled)
                     {
                         return;
                     }
-                    FormatItem.State = DliItem.ItemState.Downloading;
-                    ChangedProgress(FormatItem, aStatus.Progress, true);
-                    RefreshTaskItem(Item);
+                    videoItem.State = DliItem.ItemState.Downloading;
+                    ChangedProgress(videoItem, aStatus.Progress, true);
+                    RefreshTaskItem(taskItem);
                     UpdateProgress(false);
                     return;
                 case OperationStatusType.Completed:
                     {
-                        int formatIndex = (FormatItem.UserData as DliItemInfo).EnumeratedIndex;
-                        int enumIndex = Item.IsMultiItem ? (Item.UserData as DliItemInfo).EnumeratedIndex : -1;
+                        int formatIndex = (videoItem.UserData as DliItemInfo).EnumeratedIndex;
+                        int enumIndex = taskItem.IsMultiItem ? (taskItem.UserData as DliItemInfo).EnumeratedIndex : -1;
                         string outputFileName = IsSupportedProgram()
                             ? aStatus.OutputFileName
                             : GetOutputFileName(formatIndex, enumIndex, aStatus.OutputFileName);
-                        SetOutputFileName(FormatItem, outputFileName);
+                        SetOutputFileName(videoItem, outputFileName);
                         downloadedCount++;
                     }
                     return;
@@ -74,11 +74,11 @@ namespace FreeAllDownload
                 case OperationStatusType.Failed:
                     {
                         LogDownloadError(aStatus.OccurredException);
-                        FormatItem.Progress = 0f;
-                        FormatItem.Status = StringResources.DownloadingError;
-                        FormatItem.State = DliItem.ItemState.Failed;
+                        videoItem.Progress = 0f;
+                        videoItem.Status = StringResources.DownloadingError;
+                        videoItem.State = DliItem.ItemState.Failed;
                         DliItemInfo dliItemInfo;
-                        if (DownloadItemHelper.TryGetItemInfo(FormatItem, out dliItemInfo))
+                        if (DownloadItemHelper.TryGetItemInfo(videoItem, out dliItemInfo))
                         {
                             dliItemInfo.LastError = aStatus.OccurredException.CustomError;
                             string errorMessage = DownloadItemHelper.GetErrorMessage(dliItemInfo.LastError);
@@ -88,7 +88,7 @@ namespace FreeAllDownload
                             }
                             dliItemInfo.LastErrorMessage = errorMessage;
                         }
-                        DownloadItemHelper.SetErrorStatus(FormatItem, dliItemInfo.LastError, StringResources.DownloadingError);
+                        DownloadItemHelper.SetErrorStatus(videoItem, dliItemInfo.LastError, StringResources.DownloadingError);
                     }
                     return;
                 default:
@@ -107,10 +107,10 @@ namespace FreeAllDownload
 
             BuildProgressMessage(LocalizedText.StringTable.GetString(3434), anStatus.ToString(), "", aStatus.Progress);
 
-            DliItem Item;
-            DliItem FormatItem;
+            DliItem taskItem;
+            DliItem videoItem;
             ITask task;
-            if (!TryFindItemsById(aTaskIndex, aTaskObjIndex, out Item, out FormatItem))
+            if (!TryFindItemsById(aTaskIndex, aTaskObjIndex, out taskItem, out videoItem))
             {
                 return;
             }
@@ -122,12 +122,12 @@ namespace FreeAllDownload
                         {
                             return;
                         }
-                        FormatItem.State = DliItem.ItemState.Converting;
-                        ChangedProgress(FormatItem, 1f, true);
-                        RefreshTaskItem(Item);
+                        videoItem.State = DliItem.ItemState.Converting;
+                        ChangedProgress(videoItem, 1f, true);
+                        RefreshTaskItem(taskItem);
                         UpdateProgress(false);
                         task = downloadEngine.Tasks.GetTaskById(aTaskIndex);
-                        ConversionItem convItem = (FormatItem.UserData as DliItemInfo).ConvItem;
+                        ConversionItem convItem = (videoItem.UserData as DliItemInfo).ConvItem;
                         if (task != null && !task.SettingsGetter.ContainsKey(PropertyType.SaveArtwork) && convItem != null)
                         {
                             task.SettingsSetter.SetProperty(PropertyType.SaveArtwork, (convItem.Info as ConversionInfo).AttachPicture);
@@ -135,13 +135,13 @@ namespace FreeAllDownload
                     }
                     return;
                 case OperationStatusType.Completed:
-                    (FormatItem.UserData as DliItemInfo).ItemFiles = null;
-                    FormatItem.State = DliItem.ItemState.Completed;
-                    SetStatusToNow(FormatItem);
+                    (videoItem.UserData as DliItemInfo).ItemFiles = null;
+                    videoItem.State = DliItem.ItemState.Completed;
+                    SetStatusToNow(videoItem);
                     if (playlistForm != null)
                     {
                         playlistForm.DisableFormats(aTaskIndex, aTaskObjIndex);
-                        playlistForm.DisableVideoItem(FormatItem);
+                        playlistForm.DisableVideoItem(videoItem);
                         playlistForm.UpdateFreeSpaceInfo();
                     }
                     convertedCount++;
@@ -150,11 +150,11 @@ namespace FreeAllDownload
                 case OperationStatusType.Failed:
                     {
                         LogDownloadError(aStatus.OccurredException);
-                        FormatItem.Progress = 0f;
-                        FormatItem.Status = StringResources.ConversionError;
-                        FormatItem.State = DliItem.ItemState.Failed;
+                        videoItem.Progress = 0f;
+                        videoItem.Status = StringResources.ConversionError;
+                        videoItem.State = DliItem.ItemState.Failed;
                         DliItemInfo dliItemInfo;
-                        if (DownloadItemHelper.TryGetItemInfo(FormatItem, out dliItemInfo))
+                        if (DownloadItemHelper.TryGetItemInfo(videoItem, out dliItemInfo))
                         {
                             dliItemInfo.LastError = aStatus.OccurredException.CustomError;
                             dliItemInfo.LastErrorMessage = string.IsNullOrEmpty(aStatus.OccurredException.ExtendedErrorMessage)
@@ -164,8 +164,8 @@ namespace FreeAllDownload
                         if (playlistForm != null)
                         {
                             playlistForm.DisableFormats(aTaskIndex, aTaskObjIndex);
-                            playlistForm.DisableVideoItem(FormatItem);
-                            playlistForm.ChangeItemStateToFailed(FormatItem);
+                            playlistForm.DisableVideoItem(videoItem);
+                            playlistForm.ChangeItemStateToFailed(videoItem);
                         }
                     }
                     return;
@@ -185,9 +185,9 @@ namespace FreeAllDownload
 
             BuildProgressMessage(LocalizedText.StringTable.GetString(3496), anStatus.ToString(), "", aStatus.Progress);
 
-            DliItem TaskItem;
-            DliItem FormatItem;
-            if (!TryFindItemsById(aTaskIndex, aTaskObjIndex, out TaskItem, out FormatItem))
+            DliItem taskItem;
+            DliItem videoItem;
+            if (!TryFindItemsById(aTaskIndex, aTaskObjIndex, out taskItem, out videoItem))
             {
                 return;
             }
@@ -195,35 +195,35 @@ namespace FreeAllDownload
             switch (anStatus)
             {
                 case OperationStatusType.Execution:
-                    ChangedProgress(FormatItem, aStatus.Progress, true);
-                    RefreshTaskItem(TaskItem);
+                    ChangedProgress(videoItem, aStatus.Progress, true);
+                    RefreshTaskItem(taskItem);
                     UpdateProgress(false);
                     return;
                 case OperationStatusType.Completed:
                     {
-                        var formatIndex = (FormatItem.UserData as DliItemInfo).EnumeratedIndex;
+                        var formatIndex = (videoItem.UserData as DliItemInfo).EnumeratedIndex;
 
                         var enumIndex = -1;
-                        if (TaskItem.IsMultiItem)
-                            enumIndex = (TaskItem.UserData as DliItemInfo).EnumeratedIndex;
+                        if (taskItem.IsMultiItem)
+                            enumIndex = (taskItem.UserData as DliItemInfo).EnumeratedIndex;
 
                         var tmpOutputFileName = GetOutputFileName(formatIndex, enumIndex, aStatus.OutputFileName);
-                        SetOutputFileName(FormatItem, tmpOutputFileName);
-                        ApplyArtworkAndSave(FormatItem, aStatus.InputFileName, aStatus.ArtWorkFileName);
+                        SetOutputFileName(videoItem, tmpOutputFileName);
+                        ApplyArtworkAndSave(videoItem, aStatus.InputFileName, aStatus.ArtWorkFileName);
                     }
                     return;
                 case OperationStatusType.Aborted:
                 case OperationStatusType.Failed:
                     {
-                        queuedItems.Remove(FormatItem);
-                        queuedItems.Remove(TaskItem);
+                        queuedItems.Remove(videoItem);
+                        queuedItems.Remove(taskItem);
                         LogDownloadError(aStatus.OccurredException);
-                        FormatItem.Progress = 0f;
-                        FormatItem.Status = StringResources.ConversionError;
-                        FormatItem.State = DliItem.ItemState.Failed;
+                        videoItem.Progress = 0f;
+                        videoItem.Status = StringResources.ConversionError;
+                        videoItem.State = DliItem.ItemState.Failed;
 
                         DliItemInfo dliItemInfo;
-                        if (DownloadItemHelper.TryGetItemInfo(FormatItem, out dliItemInfo))
+                        if (DownloadItemHelper.TryGetItemInfo(videoItem, out dliItemInfo))
                         {
                             dliItemInfo.LastError = aStatus.OccurredException.CustomError;
                             dliItemInfo.LastErrorMessage = string.IsNullOrEmpty(aStatus.OccurredException.ExtendedErrorMessage)

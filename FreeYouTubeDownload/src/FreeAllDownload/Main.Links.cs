@@ -52,7 +52,7 @@ namespace FreeAllDownload
 			lock (this.addUrlsLock)
 			{
 				this.itemView.RefreshUpdateOnItemCountChanged = false;
-				DliItem dliItem2 = null;
+				DliItem lastItem = null;
 				foreach (string sUrl in list)
 				{
 					Log.Info(this.GetFileName(sUrl));
@@ -72,7 +72,7 @@ namespace FreeAllDownload
 					try
 					{
 						dliItem = this.CreateListItem(sUrl);
-						dliItem2 = dliItem;
+						lastItem = dliItem;
 					}
 					catch (Exception ex)
 					{
@@ -85,9 +85,9 @@ namespace FreeAllDownload
 				this.itemView.RefreshUpdateOnItemCountChanged = true;
 				this.itemView.Position = 0f;
 				this.itemView.Refresh(true);
-				if (dliItem2 != null)
+				if (lastItem != null)
 				{
-					this.itemView.SelectItem(dliItem2);
+					this.itemView.SelectItem(lastItem);
 				}
 			}
 			if (Log.IsDebugEnabled)

@@ -117,8 +117,8 @@ namespace FreeAllDownload
 			BuildProgressMessage(LocalizedText.StringTable.GetString(3210), status.ToString(), eventType.ToString(), moreInfo.Progress);
 
 			DliItem dliItem;
-			DliItem dliItem2;
-			if (!TryFindItemsById(taskId, playlistItemId, out dliItem, out dliItem2))
+			DliItem videoItem;
+			if (!TryFindItemsById(taskId, playlistItemId, out dliItem, out videoItem))
 			{
 				return;
 			}
@@ -129,24 +129,24 @@ namespace FreeAllDownload
 				case OperationStatusType.Failed:
 					LogDownloadError(moreInfo.OccurredException);
 					DliItemInfo itemInfo;
-					if (DownloadItemHelper.TryGetItemInfo(dliItem2, out itemInfo))
+					if (DownloadItemHelper.TryGetItemInfo(videoItem, out itemInfo))
 					{
 						itemInfo.InfoDetectedSuccessfully = false;
 						itemInfo.LastError = moreInfo.OccurredException.CustomError;
-						string a = DownloadItemHelper.GetErrorMessage(itemInfo.LastError);
-						if (string.IsNullOrEmpty(a))
+						string errorMessage = DownloadItemHelper.GetErrorMessage(itemInfo.LastError);
+						if (string.IsNullOrEmpty(errorMessage))
 						{
-							a = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DetectionError : moreInfo.OccurredException.ExtendedErrorMessage;
+							errorMessage = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DetectionError : moreInfo.OccurredException.ExtendedErrorMessage;
 						}
-						itemInfo.LastErrorMessage = a;
-						dliItem2.Checked = false;
+						itemInfo.LastErrorMessage = errorMessage;
+						videoItem.Checked = false;
 						if (playlistForm != null)
 						{
-							playlistForm.ChangeItemStateToFailed(dliItem2);
+							playlistForm.ChangeItemStateToFailed(videoItem);
 						}
 					}
-					DownloadItemHelper.SetErrorStatus(dliItem2, itemInfo.LastError, StringResources.DetectionError);
-					dliItem2.State = DliItem.ItemState.Failed;
+					DownloadItemHelper.SetErrorStatus(videoItem, itemInfo.LastError, StringResources.DetectionError);
+					videoItem.State = DliItem.ItemState.Failed;
 					processedItemCount++;
 					break;
 
@@ -162,7 +162,7 @@ namespace FreeAllDownload
 								break;
 							}
 						}
-						UpdateItemFromPlaylistItem(dliItem2, dliItem, playlistItem);
+						UpdateItemFromPlaylistItem(videoItem, dliItem, playlistItem);
 						RefreshSelectionState();
 						ConfigureFileDownload(dliItem, playlistItemId);
 						if (!(appExtender is DummyExtender))
@@ -213,8 +213,8 @@ namespace FreeAllDownload
 			BuildProgressMessage(LocalizedText.StringTable.GetString(3272), status.ToString(), "", moreInfo.Progress);
 
 			DliItem dliItem;
-			DliItem dliItem2;
-			if (!TryFindItemsById(taskId, playlistItemId, out dliItem, out dliItem2))
+			DliItem videoItem;
+			if (!TryFindItemsById(taskId, playlistItemId, out dliItem, out videoItem))
 			{
 				return;
 			}
@@ -222,7 +222,7 @@ namespace FreeAllDownload
 			switch (status)
 			{
 				case OperationStatusType.Paused:
-					dliItem2.State = DliItem.ItemState.Paused;
+					videoItem.State = DliItem.ItemState.Paused;
 					break;
 
 				case OperationStatusType.Execution:
@@ -230,8 +230,8 @@ namespace FreeAllDownload
 					{
 						dliItem.State = DliItem.ItemState.Processing;
 					}
-					dliItem2.State = DliItem.ItemState.Downloading;
-					ChangedProgress(dliItem2, 1f, true);
+					videoItem.State = DliItem.ItemState.Downloading;
+					ChangedProgress(videoItem, 1f, true);
 					RefreshTaskItem(dliItem);
 					UpdateProgress(false);
 					break;
@@ -239,27 +239,27 @@ namespace FreeAllDownload
 				case OperationStatusType.Aborted:
 				case OperationStatusType.Failed:
 					LogDownloadError(moreInfo.OccurredException);
-					dliItem2.Progress = 0f;
-					dliItem2.Status = StringResources.DownloadingError;
-					dliItem2.State = DliItem.ItemState.Failed;
+					videoItem.Progress = 0f;
+					videoItem.Status = StringResources.DownloadingError;
+					videoItem.State = DliItem.ItemState.Failed;
 					DliItemInfo dliItemInfo;
-					if (DownloadItemHelper.TryGetItemInfo(dliItem2, out dliItemInfo))
+					if (DownloadItemHelper.TryGetItemInfo(videoItem, out dliItemInfo))
 					{
 						dliItemInfo.LastError = moreInfo.OccurredException.CustomError;
-						string a = DownloadItemHelper.GetErrorMessage(dliItemInfo.LastError);
-						if (string.IsNullOrEmpty(a))
+						string errorMessage = DownloadItemHelper.GetErrorMessage(dliItemInfo.LastError);
+						if (string.IsNullOrEmpty(errorMessage))
 						{
-							a = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DownloadingError : moreInfo.OccurredException.ExtendedErrorMessage;
+							errorMessage = string.IsNullOrEmpty(moreInfo.OccurredException.ExtendedErrorMessage) ? StringResources.DownloadingError : moreInfo.OccurredException.ExtendedErrorMessage;
 						}
-						dliItemInfo.LastErrorMessage = a;
+						dliItemInfo.LastErrorMessage = errorMessage;
 					}
 					if (playlistForm != null)
 					{
 						playlistForm.DisableFormats(taskId, playlistItemId);
-						playlistForm.DisableVideoItem(dliItem2);
-						playlistForm.ChangeItemStateToFailed(dliItem2);
+						playlistForm.DisableVideoItem(videoItem);
+						playlistForm.ChangeItemStateToFailed(videoItem);
 					}
-					DownloadItemHelper.SetErrorStatus(dliItem2, dliItemInfo.LastError, StringResources.DownloadingError);
+					DownloadItemHelper.SetErrorStatus(videoItem, dliItemInfo.LastError, StringResources.DownloadingError);
 					break;
 
 				case OperationStatusType.Stoped:

@@ -16,7 +16,7 @@ namespace FreeAllDownload
 {
   public partial class PlaylistForm : LocalizableForm
   {
-    private void OnFormatChanged(object e, EventArgs m)
+    private void OnFormatChanged(object sender, EventArgs e)
     {
       Preset sel = PlaylistFormatsArr[formatBox.SelectedIndex];
       if (SelectedInfo.ItemsReadyToDownload)
@@ -51,66 +51,66 @@ namespace FreeAllDownload
     }
 
 
-    private void OnBottomPanelClick(object e, EventArgs m)
+    private void OnBottomPanelClick(object sender, EventArgs e)
     {
     }
 
-    private void OnCheckAllButtonClick(object e, EventArgs m)
+    private void OnCheckAllButtonClick(object sender, EventArgs e)
     {
       SetItemsChecked(true, false);
     }
 
-    private void OnUncheckAllButtonClick(object e, EventArgs m)
+    private void OnUncheckAllButtonClick(object sender, EventArgs e)
     {
       SetItemsChecked(false, false);
     }
 
-    private void OnSearchTextChanged(object e, EventArgs m)
+    private void OnSearchTextChanged(object sender, EventArgs e)
     {
       UpdateSearchResults();
       UpdateSearchHint(searchTextBox);
     }
 
-    private void OnSearchKeyPress(object e, KeyPressEventArgs m)
+    private void OnSearchKeyPress(object sender, KeyPressEventArgs e)
     {
-      if ((int)m.KeyChar == (int)Keys.Back)
+      if (e.KeyChar == (char)Keys.Back)
         UpdateSearchHint(searchTextBox);
     }
-    private void OnSortByOrder(object e, EventArgs m)
+    private void OnSortByOrder(object sender, EventArgs e)
     {
       SortItems(0);
     }
 
-    private void OnSortByTitle(object e, EventArgs m)
+    private void OnSortByTitle(object sender, EventArgs e)
     {
       SortItems(1);
     }
 
-    private void OnSortByDuration(object e, EventArgs m)
+    private void OnSortByDuration(object sender, EventArgs e)
     {
       SortItems(2);
     }
 
-    private void OnSortBySize(object e, EventArgs m)
+    private void OnSortBySize(object sender, EventArgs e)
     {
       SortItems(3);
     }
-    private void OnSortByUploadDate(object e, EventArgs m)
+    private void OnSortByUploadDate(object sender, EventArgs e)
     {
       SortItems(4);
     }
 
-    private void OnCheckSelectedClick(object e, EventArgs m)
+    private void OnCheckSelectedClick(object sender, EventArgs e)
     {
       SetItemsChecked(true, true);
     }
 
-    private void OnUncheckSelectedClick(object e, EventArgs m)
+    private void OnUncheckSelectedClick(object sender, EventArgs e)
     {
       SetItemsChecked(false, true);
     }
 
-    private void OnContextMenuOpening(object e, CancelEventArgs m)
+    private void OnContextMenuOpening(object sender, CancelEventArgs e)
     {
       itemView.SelectItemAtPoint(WinApi.GetCursorPos());
       int selectedCount = itemView.SelectedItems.Count;
@@ -155,7 +155,7 @@ namespace FreeAllDownload
       return itemView.SelectedItems[0].State == DliItem.ItemState.Completed;
     }
 
-    private void OnCopyUrlsClick(object e, EventArgs m)
+    private void OnCopyUrlsClick(object sender, EventArgs e)
     {
       if (itemView.SelectedItems.Count == 0)
         return;
@@ -176,7 +176,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnCopyTitlesClick(object e, EventArgs m)
+    private void OnCopyTitlesClick(object sender, EventArgs e)
     {
       if (itemView.SelectedItems.Count == 0)
         return;
@@ -197,7 +197,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnOpenUrlsClick(object e, EventArgs m)
+    private void OnOpenUrlsClick(object sender, EventArgs e)
     {
       if (itemView.SelectedItems.Count != 0)
       {
@@ -214,7 +214,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnAddToMainListClick(object e, EventArgs m)
+    private void OnAddToMainListClick(object sender, EventArgs e)
     {
       foreach (DliItem item in itemView.SelectedItems)
       {
@@ -223,7 +223,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnRemoveSelectedClick(object e, EventArgs m)
+    private void OnRemoveSelectedClick(object sender, EventArgs e)
     {
       if (itemView.SelectedItems.Count > 0)
       {
@@ -246,7 +246,7 @@ namespace FreeAllDownload
       SetDownloadButtonsEnabled(itemView.Items.Count > 0);
     }
 
-    private void OnClearListClick(object e, EventArgs m)
+    private void OnClearListClick(object sender, EventArgs e)
     {
       if (itemView.Items.Count > 0) 
       {
@@ -257,7 +257,7 @@ namespace FreeAllDownload
       }
     }
 
-    private void OnShowInFolderClick(object e, EventArgs m)
+    private void OnShowInFolderClick(object sender, EventArgs e)
     {
       if (itemView.SelectedItems.Count != 0)
         OpenItemFolder(itemView.SelectedItems[0]);
