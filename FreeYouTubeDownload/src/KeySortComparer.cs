@@ -39,12 +39,12 @@ internal partial class KeySortComparer : IComparer<SortableItem>
 
 	internal static void ResetState()
 	{
-		Diagnostics.Instance.AYWOUc8zrfT0o();
+		Diagnostics.Instance.Reset();
 	}
 
 	internal static uint GetSortKey(object item)
 	{
-		return ((SortableItem)item).gxml5HGpd();
+		return ((SortableItem)item).GetKey();
 	}
 
 	private SortOrder sortOrder;

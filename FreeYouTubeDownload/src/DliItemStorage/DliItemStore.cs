@@ -501,7 +501,7 @@ namespace DliItemStorage
 		private void WriteSubItems(XmlTextWriter writer, DliItem item)
 		{
 			DliItemInfo itemInfo;
-			if (!otndgALIC5kcG3DH8f.jJC9DAqW2ln1bLo7xd.tRWvhAOvXY(item, out itemInfo))
+			if (!App.Presets.DownloadItemHelper.TryGetItemInfo(item, out itemInfo))
 			{
 				return;
 			}
@@ -526,7 +526,7 @@ namespace DliItemStorage
 					writer.WriteAttributeString((string)DliItemStore.OutputFullFileAttributeName, string.Empty);
 					writer.WriteEndElement();
 				}
-				else if (otndgALIC5kcG3DH8f.jJC9DAqW2ln1bLo7xd.tRWvhAOvXY(subItem, out subItemInfo))
+				else if (App.Presets.DownloadItemHelper.TryGetItemInfo(subItem, out subItemInfo))
 				{
 					writer.WriteStartElement((string)DliItemStore.ItemElementName);
 					writer.WriteAttributeString((string)DliItemStore.StateAttributeName, subItem.State.ToString());
@@ -578,7 +578,7 @@ namespace DliItemStorage
 				return true;
 			}
 			DliItemInfo itemInfo;
-			if (!otndgALIC5kcG3DH8f.jJC9DAqW2ln1bLo7xd.tRWvhAOvXY(item, out itemInfo))
+			if (!App.Presets.DownloadItemHelper.TryGetItemInfo(item, out itemInfo))
 			{
 				return false;
 			}

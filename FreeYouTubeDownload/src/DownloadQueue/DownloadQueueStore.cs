@@ -268,8 +268,8 @@ namespace DownloadQueue
             }
 
             AdditionalInfo info = new AdditionalInfo();
-            info.yRws5aAlk(false);
-            info.PNCA3JPpf(localPath);
+            info.SetIsGroup(false);
+            info.SetLocalPath(localPath);
 
             if (isSubItem)
             {
@@ -281,8 +281,8 @@ namespace DownloadQueue
 
             item.Status = status;
 
-            info.rutLUOdTr(bytes);
-            info.nNpedQMWg(error);
+            info.SetBytes(bytes);
+            info.SetError(error);
 
             item.UserData = info;
         }
@@ -361,13 +361,13 @@ namespace DownloadQueue
             group.Status = status;
 
             AdditionalInfo info = new AdditionalInfo();
-            info.yRws5aAlk(true);
+            info.SetIsGroup(true);
             info.saDgPlWKZ(true);
             info.js(localPath);
-            info.PNCA3JPpf(localPath);
-            info.nNpedQMWg(error);
-            info.rutLUOdTr(bytes);
-            info.aALhZy0qh(audioCount);
+            info.SetLocalPath(localPath);
+            info.SetError(error);
+            info.SetBytes(bytes);
+            info.SetAudioCount(audioCount);
 
             group.UserData = info;
 
@@ -520,13 +520,13 @@ namespace DownloadQueue
         {
             AdditionalInfo info;
 
-            if (!ItemLookup.Default.EpVHnIgWV(group, out info))
+            if (!ItemLookup.Default.TryGetInfo(group, out info))
                 return;
 
-            if (!info.fRTT7Dym6() || info.xj1JhWfs8() == null)
+            if (!info.IsGroup() || info.GetSubItems() == null)
                 return;
 
-            foreach (DliItem subItem in info.xj1JhWfs8())
+            foreach (DliItem subItem in info.GetSubItems())
             {
                 if (subItem.State == DliItem.ItemState.Opening)
                 {
@@ -546,7 +546,7 @@ namespace DownloadQueue
                 {
                     AdditionalInfo subInfo;
 
-                    if (ItemLookup.Default.EpVHnIgWV(subItem, out subInfo))
+                    if (ItemLookup.Default.TryGetInfo(subItem, out subInfo))
                     {
                         writer.WriteStartElement((string)ItemElement);
                         writer.WriteAttributeString((string)StateAttribute, subItem.State.ToString());
@@ -572,13 +572,13 @@ namespace DownloadQueue
 
                         writer.WriteAttributeString((string)CheckedAttribute, subItem.Checked ? StringTable.Decoder.kt(30898) : StringTable.Decoder.kt(30892));
                         writer.WriteAttributeString((string)StatusAttribute, subItem.Status);
-                        writer.WriteAttributeString((string)LocalPathAttribute, subInfo.nRLU9LlTq());
+                        writer.WriteAttributeString((string)LocalPathAttribute, subInfo.GetLocalPath());
 
                         // Add error description for failed item
                         if (subItem.State == DliItem.ItemState.Failed)
                         {
-                            writer.WriteAttributeString((string)BytesAttribute, subInfo.Ec2r1aZuR().ToString());
-                            writer.WriteAttributeString((string)ErrorAttribute, subInfo.j7l0UnkVH());
+                            writer.WriteAttributeString((string)BytesAttribute, subInfo.GetBytes().ToString());
+                            writer.WriteAttributeString((string)ErrorAttribute, subInfo.GetError());
                         }
 
                         writer.WriteEndElement();
@@ -610,22 +610,22 @@ namespace DownloadQueue
                 return true;
             }
 
-            if (!ItemLookup.Default.EpVHnIgWV(item, out info))
+            if (!ItemLookup.Default.TryGetInfo(item, out info))
                 return false;
 
-            writer.WriteStartElement(info.fRTT7Dym6() ? (string)GroupElement : (string)ItemElement); // Start the item element
-            writer.WriteAttributeString((string)KindAttribute, info.fRTT7Dym6() ? StringTable.Decoder.kt(30916) : StringTable.Decoder.kt(30910));
+            writer.WriteStartElement(info.IsGroup() ? (string)GroupElement : (string)ItemElement); // Start the item element
+            writer.WriteAttributeString((string)KindAttribute, info.IsGroup() ? StringTable.Decoder.kt(30916) : StringTable.Decoder.kt(30910));
             writer.WriteAttributeString((string)StateAttribute, item.State.ToString());
             writer.WriteAttributeString((string)UrlAttribute, item.Url);
             writer.WriteAttributeString((string)TitleAttribute, item.Title);
             writer.WriteAttributeString((string)EstimatedSizeAttribute, item.EstimatedSize);
 
-            if (info.fRTT7Dym6())
+            if (info.IsGroup())
             {
                 writer.WriteAttributeString((string)VideoCountAttribute, item.VideoCount.ToString());
-                writer.WriteAttributeString((string)CheckedVideoCountAttribute, info.Hjtwk58s6().Count.ToString());
+                writer.WriteAttributeString((string)CheckedVideoCountAttribute, info.GetCheckedSubItems().Count.ToString());
                 writer.WriteAttributeString((string)DurationAttribute, item.Duration);
-                writer.WriteAttributeString((string)AudioCountAttribute, info.IPOaDCgYU().ToString());
+                writer.WriteAttributeString((string)AudioCountAttribute, info.GetAudioCount().ToString());
             }
             else
             {
@@ -649,12 +649,12 @@ namespace DownloadQueue
             }
 
             writer.WriteAttributeString((string)StatusAttribute, item.Status);
-            writer.WriteAttributeString((string)LocalPathAttribute, info.nRLU9LlTq());
+            writer.WriteAttributeString((string)LocalPathAttribute, info.GetLocalPath());
 
             if (item.State == DliItem.ItemState.Failed)
             {
-                writer.WriteAttributeString((string)BytesAttribute, info.Ec2r1aZuR().ToString());
-                writer.WriteAttributeString((string)ErrorAttribute, info.j7l0UnkVH());
+                writer.WriteAttributeString((string)BytesAttribute, info.GetBytes().ToString());
+                writer.WriteAttributeString((string)ErrorAttribute, info.GetError());
             }
 
             return true;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using AlnoZa.Utils;
-using EXPhjl0jJPj1EiXbvd;
+using App.Presets;
 
 namespace ListSorting
 {
@@ -75,8 +75,8 @@ namespace ListSorting
 					} catch(Exception) { result = 0; }
 					break;
 				case ResolutionColumn:
-					if(ItemInfoLookup.fliO5jyM2A(x, out xInfo)) {
-						if(ItemInfoLookup.fliO5jyM2A(y, out yInfo)) {
+					if(DownloadItemHelper.TryGetItemInfo(x, out xInfo)) {
+						if(DownloadItemHelper.TryGetItemInfo(y, out yInfo)) {
 							try { result = xInfo.Id.CompareTo(yInfo.Id); } catch(Exception) { result = 0; }
 						} else
 							result = 0;
@@ -84,8 +84,8 @@ namespace ListSorting
 						result = 0;
 					break;
 				case FormatColumn:
-					if(ItemInfoLookup.fliO5jyM2A(x, out xInfo)) {
-						if(ItemInfoLookup.fliO5jyM2A(y, out yInfo)) {
+					if(DownloadItemHelper.TryGetItemInfo(x, out xInfo)) {
+						if(DownloadItemHelper.TryGetItemInfo(y, out yInfo)) {
 							try {
 								UInt64 fileSize = xInfo.GetSelectedFormat().Size;
 								UInt64 prevSize = yInfo.GetSelectedFormat().Size;
@@ -102,8 +102,8 @@ namespace ListSorting
 						result = 0;
 					break;
 				case PublishedColumn:
-					if(ItemInfoLookup.fliO5jyM2A(x, out xInfo)) {
-						if(ItemInfoLookup.fliO5jyM2A(y, out yInfo)) {
+					if(DownloadItemHelper.TryGetItemInfo(x, out xInfo)) {
+						if(DownloadItemHelper.TryGetItemInfo(y, out yInfo)) {
 							try {
 								result = xInfo.UploadDate.CompareTo(yInfo.UploadDate);
 							} catch(Exception) { result = 0; }
