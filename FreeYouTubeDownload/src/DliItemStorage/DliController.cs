@@ -58,17 +58,17 @@ namespace DliItemStorage
     public DliController(DliView.DliItemCollection viewItems, string baseFolder)
     {
       if (log == null)
-        log = (ILogWriter) AlnoZa.AppFx.Logger.GetLogger(typeof (DliController).Name);
+        log = AlnoZa.AppFx.Logger.GetLogger(typeof (DliController).Name);
       this.viewItems = viewItems;
       this.dataFolder = Path.Combine(baseFolder, (string) DataFolderName);
       this.dataFile = Path.Combine(this.dataFolder, (string) DataFolderName + LocalizedText.StringTable.GetString(30842));
     }
 
-    public IList<string> GetItemUrls() => (IList<string>) this.itemUrls.AsReadOnly();
+    public IList<string> GetItemUrls() => this.itemUrls.AsReadOnly();
 
     public string JoinItemUrls()
     {
-      string str = (string) null;
+      string str = null;
       foreach (string url in this.itemUrls)
       {
         if (!string.IsNullOrEmpty(str))
@@ -81,14 +81,14 @@ namespace DliItemStorage
     public void ClearItems()
     {
       this.Items.Clear();
-      this.SetCurrentItem((DliItem) null);
+      this.SetCurrentItem(null);
     }
 
-    public void EmptyOutputFolder()
+    public void EmptyDataFolder()
     {
       if (log.IsInfoEnabled)
         log.Info(LocalizedText.StringTable.GetString(30862));
-      FileUtils.EmptyDirectory(this.dataFolder, (IList<string>) null);
+      FileUtils.EmptyDirectory(this.dataFolder, null);
     }
 
     public void LoadWithLogging()
@@ -387,7 +387,7 @@ namespace DliItemStorage
     {
       if (log.IsInfoEnabled)
         log.Info(LocalizedText.StringTable.GetString(32114));
-      FileUtils.EmptyDirectory(this.dataFolder, (IList<string>) null);
+      FileUtils.EmptyDirectory(this.dataFolder, null);
       try
       {
         Directory.CreateDirectory(this.dataFolder);

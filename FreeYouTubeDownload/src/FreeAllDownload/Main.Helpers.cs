@@ -508,7 +508,7 @@ namespace FreeAllDownload
 			}
 			else
 			{
-				itemList.EmptyOutputFolder();
+				itemList.EmptyDataFolder();
 			}
 		}
 
