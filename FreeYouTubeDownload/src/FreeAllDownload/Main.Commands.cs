@@ -37,7 +37,7 @@ namespace FreeAllDownload
 				itemView.Items.Remove(item, false);
 				if (queuedItems.IndexOf(item) >= 0)
 					queuedItems.Remove(item);
-				itemList.Items.Remove(item);
+				history.Items.Remove(item);
 				downloadEngine.Tasks.Remove((item.UserData as DliItemInfo).Id);
 			}
 			UpdateHintAndUrlState();

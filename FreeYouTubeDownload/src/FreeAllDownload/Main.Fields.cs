@@ -27,7 +27,7 @@ namespace FreeAllDownload
 		private const WebMediaFormatType downloadMode = WebMediaFormatType.MEDIA_FORMAT_TYPE_MP4;
 
 		private DownloadEngine downloadEngine;
-		private DliController itemList;
+		private DliController history;
 		private PresetCollection presetCollection;
 		private PlaylistForm playlistForm;
 		private FormatsForm formatsForm;

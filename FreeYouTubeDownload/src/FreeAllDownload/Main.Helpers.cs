@@ -433,12 +433,12 @@ namespace FreeAllDownload
 		/// </summary>
 		private void ShowHistoryItems()
 		{
-			foreach (DliItem item in itemList.Items)
+			foreach (DliItem item in history.Items)
 			{
 				itemView.Items.Insert(item);
 			}
 			UpdateHintAndUrlState();
-			itemList.SetCurrentItem(itemList.Items.Count == 0 ? null : itemList.Items[itemList.Items.Count - 1]);
+			history.SetCurrentItem(history.Items.Count == 0 ? null : history.Items[history.Items.Count - 1]);
 		}
 
 		/// <summary>
@@ -504,11 +504,11 @@ namespace FreeAllDownload
 		{
 			if (GetProvider().GetBool(PN.SaveHistory.ToString()))
 			{
-				itemList.SaveToXml();
+				history.SaveToXml();
 			}
 			else
 			{
-				itemList.EmptyDataFolder();
+				history.EmptyDataFolder();
 			}
 		}
 

@@ -21,19 +21,19 @@ namespace FreeAllDownload
         /// <summary>
         /// Apply changed download state of the sub items to a list item.
         /// </summary>
-        /// <param name="e">Item to associate with.</param>
+        /// <param name="listItem">Item to associate with.</param>
         //===================================================================
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private void ApplyChangedItemState( DliItem e )
+        private void ApplyChangedItemState( DliItem listItem )
         {
-            DliItemInfo ii;
+            DliItemInfo info;
 
             if ( Log.IsDebugEnabled )
             {
                 Log.Debug( LocalizedText.StringTable.GetString(6944) );
             }
 
-            if ( !DownloadItemHelper.TryGetItemInfo( e, out ii ) )
+            if ( !DownloadItemHelper.TryGetItemInfo( listItem, out info ) )
             {
                 return;
             }
@@ -41,17 +41,17 @@ namespace FreeAllDownload
             // reset the current changes
             if ( formatsForm != null && IsFormAvailable( formatsForm ) )
             {
-                formatsForm.DisableRadioButtons( ii.Id );
+                formatsForm.DisableRadioButtons( info.Id );
             }
 
-            if ( e.IsMultiItem )
+            if ( listItem.IsMultiItem )
             {
                 bool anyCompleted = false;
 
-                string st = string.Empty;
+                string status = string.Empty;
 
                 // update state of all items
-                foreach ( DliItem item in ii.SubItems )
+                foreach ( DliItem item in info.SubItems )
                 {
                     if ( item.State == DliItem.ItemState.Completed )
                     {
@@ -74,23 +74,23 @@ namespace FreeAllDownload
 
                     if ( item.State == DliItem.ItemState.Failed )
                     {
-                        ii.LastError = (item.UserData as DliItemInfo).LastError;
-                        ii.LastErrorMessage = (item.UserData as DliItemInfo).LastErrorMessage;
-                        st = item.Status;
+                        info.LastError = (item.UserData as DliItemInfo).LastError;
+                        info.LastErrorMessage = (item.UserData as DliItemInfo).LastErrorMessage;
+                        status = item.Status;
                     }
                 }
 
                 if ( !anyCompleted )
                 {
-                    e.Status = st;
+                    listItem.Status = status;
                 }
 
                 // set the multi-item state
-                e.State = ( anyCompleted ) ? DliItem.ItemState.Completed : DliItem.ItemState.Failed;
+                listItem.State = ( anyCompleted ) ? DliItem.ItemState.Completed : DliItem.ItemState.Failed;
 
                 if ( anyCompleted )
                 {
-                    SetStatusToNow( e );
+                    SetStatusToNow( listItem );
                 }
             }
 
@@ -105,21 +105,21 @@ namespace FreeAllDownload
         /// Notify of progress change.
         /// Updates the item progress indicator.
         /// </summary>
-        /// <param name="e">Download item in question.</param>
-        /// <param name="m">Current progress.</param>
+        /// <param name="item">Download item in question.</param>
+        /// <param name="progress">Current progress.</param>
         //===================================================================
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private void ChangedProgress( DliItem e, float m, bool o = false )
+        private void ChangedProgress( DliItem item, float progress, bool force = false )
         {
-            if ( e.State != DliItem.ItemState.Downloading &&
-                e.State != DliItem.ItemState.Converting &&
-                e.State != DliItem.ItemState.Processing &&
-                ( e.State != DliItem.ItemState.Opening ||
-                    e.IsMultiItem == false ||
-                    o == true ) )
+            if ( item.State != DliItem.ItemState.Downloading &&
+                item.State != DliItem.ItemState.Converting &&
+                item.State != DliItem.ItemState.Processing &&
+                ( item.State != DliItem.ItemState.Opening ||
+                    item.IsMultiItem == false ||
+                    force == true ) )
             return;
 
-            e.Progress = ( m > 1f ) ? m : 1f;
+            item.Progress = ( progress > 1f ) ? progress : 1f;
         }
 
         //===================================================================
@@ -127,20 +127,20 @@ namespace FreeAllDownload
         /// Notify of progress change.
         /// Updates the item status variable and indicator.
         /// </summary>
-        /// <param name="e">Download item in question.</param>
+        /// <param name="item">Download item in question.</param>
         //===================================================================
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private void ChangedProgress( DliItem e )
+        private void ChangedProgress( DliItem item )
         {
-            if ( e.IsMultiItem == false )
+            if ( item.IsMultiItem == false )
             {
                 return;
             }
 
-            float m = DownloadItemHelper.GetWeightedProgress( e, IsSupportedProgram() );
+            float progress = DownloadItemHelper.GetWeightedProgress( item, IsSupportedProgram() );
 
-            e.Progress = ( m > 0f ) ? m : 0f;
-            e.Status = string.Format( LocalizedText.StringTable.GetString(7064), m );
+            item.Progress = ( progress > 0f ) ? progress : 0f;
+            item.Status = string.Format( LocalizedText.StringTable.GetString(7064), progress );
         }
 
 
@@ -150,32 +150,32 @@ namespace FreeAllDownload
         /// </summary>
         //===================================================================
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private bool SelectionHasPresetFile( Preset e )
+        private bool SelectionHasPresetFile( Preset preset )
         {
-            foreach ( DliItem ai in itemView.SelectedItems )
+            foreach ( DliItem item in itemView.SelectedItems )
             {
-                if ( itemList.Items.Contains( ai ) )
+                if ( history.Items.Contains( item ) )
                     continue;
 
-                DliItemInfo bv;
-                if ( DownloadItemHelper.TryGetItemInfo( ai, out bv ) == false )
+                DliItemInfo info;
+                if ( DownloadItemHelper.TryGetItemInfo( item, out info ) == false )
                     return false;
 
-                if ( ai.IsMultiItem &&
-                    bv.SubItems != null )
+                if ( item.IsMultiItem &&
+                    info.SubItems != null )
                 {
-                    foreach ( DliItem ba in bv.SubItems )
+                    foreach ( DliItem subItem in info.SubItems )
                     {
                         DliItemInfo subInfo;
-                        if ( DownloadItemHelper.TryGetItemInfo( ba, out subInfo ) &&
-                            true == HasMatchingVideoFile(e, subInfo))
+                        if ( DownloadItemHelper.TryGetItemInfo( subItem, out subInfo ) &&
+                            true == HasMatchingVideoFile(preset, subInfo))
                         {
                             return true;
                         }
                     }
                     continue;
                 }
-                if ( true == HasMatchingVideoFile(e, bv))
+                if ( true == HasMatchingVideoFile(preset, info))
                 {
                     return true;
                 }
@@ -217,7 +217,7 @@ namespace FreeAllDownload
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool CanChangePreset()
         {
-            bool m = false;
+            bool canChange = false;
 
             foreach ( DliItem item in itemView.SelectedItems )
             {
@@ -226,15 +226,15 @@ namespace FreeAllDownload
                     return false;
                 }
 
-                if ( itemList.Items.Contains( item ) )
+                if ( history.Items.Contains( item ) )
                 {
                     continue;
                 }
 
-                m = true;
+                canChange = true;
             }
 
-            return ( m );
+            return ( canChange );
         }
         
         //===================================================================
@@ -246,16 +246,16 @@ namespace FreeAllDownload
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool CanClearAll()
         {
-            bool m = true;
+            bool canClear = true;
 
             foreach ( DliItem item in itemView.Items )
             {
-                m &= item.State != DliItem.ItemState.Downloading &&
+                canClear &= item.State != DliItem.ItemState.Downloading &&
                     item.State != DliItem.ItemState.Converting &&
                     item.State != DliItem.ItemState.Paused &&
                     item.State != DliItem.ItemState.Processing;
             }
-            return m;
+            return canClear;
         }
 
         #endregion
@@ -273,28 +273,28 @@ namespace FreeAllDownload
         {
             ClearToolStripItems( GetDropDownItems( menuPresets ) );
 
-            List<Preset> rootPreset = new List<Preset>();
+            List<Preset> addedPresets = new List<Preset>();
 
-            foreach ( Preset item in presetCollection.Presets )
+            foreach ( Preset preset in presetCollection.Presets )
             {
-                if ( !SelectionHasPresetFile( item ) )
+                if ( !SelectionHasPresetFile( preset ) )
                     continue;
 
-                if ( rootPreset.IndexOf( item ) >= 0 )
+                if ( addedPresets.IndexOf( preset ) >= 0 )
                     continue;
 
-                rootPreset.Add( item );
+                addedPresets.Add( preset );
 
-                string key = GetPresetMenuText( item );
+                string text = GetPresetMenuText( preset );
 
-                ToolStripMenuItem ma;
-                CreatePresetMenuItem( key, out ma );
+                ToolStripMenuItem menuItem;
+                CreatePresetMenuItem( text, out menuItem );
 
-                SetToolStripTag( ma, item );
+                SetToolStripTag( menuItem, preset );
 
-                AddToolStripClick( ma, new EventHandler( OnPresetMenuItemClick ) );
+                AddToolStripClick( menuItem, new EventHandler( OnPresetMenuItemClick ) );
 
-                AddToolStripItem( GetDropDownItems( menuPresets ), ma );
+                AddToolStripItem( GetDropDownItems( menuPresets ), menuItem );
             }
 
             if ( GetArrangedCount( GetDropDownItems( menuPresets ) ) == 0 )
@@ -311,20 +311,20 @@ namespace FreeAllDownload
         /// <summary>
         /// Builds the menu text of a preset.
         /// </summary>
-        /// <param name="e">The preset.</param>
+        /// <param name="preset">The preset.</param>
         /// <returns>Menu text.</returns>
         //===================================================================
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetPresetMenuText(object e)
+        private static string GetPresetMenuText(object preset)
         {
-            string m = ( e as Preset ).Name;
+            string text = ( preset as Preset ).Name;
 
-            if ( ContainsText( ToLowerText(( e as Preset ).Extension), LocalizedText.StringTable.GetString(7082)) )
+            if ( ContainsText( ToLowerText(( preset as Preset ).Extension), LocalizedText.StringTable.GetString(7082)) )
             {
-                m += LocalizedText.StringTable.GetString(7092);
+                text += LocalizedText.StringTable.GetString(7092);
             }
 
-            return (string) FormatText( LocalizedText.StringTable.GetString(7100), m, ((Preset) e).Description );
+            return (string) FormatText( LocalizedText.StringTable.GetString(7100), text, ((Preset) preset).Description );
         }
 
         //===================================================================
@@ -344,7 +344,7 @@ namespace FreeAllDownload
             SetToolStripEnabled( menuRemoveAll,
                 HasPendingItems() );
             SetToolStripEnabled( menuRemoveHistory,
-                (GetItemCount(itemList.Items) > 0) );
+                (GetItemCount(history.Items) > 0) );
             SetToolStripEnabled( menuRemove,
                 selectedCount > 0);
             SetToolStripEnabled( menuAddAgain,

@@ -147,7 +147,7 @@ namespace FreeAllDownload
 				{
 					continue;
 				}
-				if (this.itemList.Items.IndexOf(dliItem) >= 0)
+				if (this.history.Items.IndexOf(dliItem) >= 0)
 				{
 					continue;
 				}

@@ -119,11 +119,11 @@ namespace FreeAllDownload
 			}
 			this.statusLabel.Visible = true;
 			RefreshDownloads();
-			this.itemList.LoadWithLogging();
+			this.history.LoadWithLogging();
 			this.statusLabel.Visible = false;
 			this.itemView.RefreshUpdateOnItemCountChanged = false;
 			ShowHistoryItems();
-			AddUrls(this.itemList.JoinItemUrls(), true, false, true);
+			AddUrls(this.history.JoinItemUrls(), true, false, true);
 			this.itemView.RefreshUpdateOnItemCountChanged = true;
 			this.itemView.Refresh(true);
 			if (Log.IsInfoEnabled)
@@ -141,7 +141,7 @@ namespace FreeAllDownload
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RemoveHistoryItems()
 		{
-			foreach (DliItem current in this.itemList.Items)
+			foreach (DliItem current in this.history.Items)
 			{
 				if (this.itemView.Items.IndexOf(current) >= 0)
 				{
@@ -150,7 +150,7 @@ namespace FreeAllDownload
 				this.downloadEngine.Tasks.Remove((current.UserData as DliItemInfo).Id);
 			}
 			this.itemView.Refresh();
-			this.itemList.ClearItems();
+			this.history.ClearItems();
 			UpdateHintAndUrlState();
 		}
 

@@ -225,7 +225,7 @@ namespace FreeAllDownload
                 Log.Trace(LocalizedText.StringTable.GetString(2092));
             }
             this.hintPanel.Visible = (this.itemView.Items.Count == 0) && this.Visible;
-            this.searchTextBox.Enabled = this.itemView.InScrollMode && ((this.itemList.Items != null) && (this.itemList.Items.Count > 0));
+            this.searchTextBox.Enabled = this.itemView.InScrollMode && ((this.history.Items != null) && (this.history.Items.Count > 0));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

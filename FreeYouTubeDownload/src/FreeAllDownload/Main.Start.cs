@@ -40,7 +40,7 @@ namespace FreeAllDownload
 			downloadEngine.CompleteTaskEvent += OnTaskComplete;
 			downloadEngine.FullCompleteEvent += OnAllDownloadsComplete;
 
-			itemList = new DliController(itemView.Items, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Id));
+			history = new DliController(itemView.Items, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Id));
 			itemView.Blind = GetProvider().GetBool(PN.NonVisualAccessSupport.ToString());
 
 			FillCategoryComboBox();

@@ -60,7 +60,7 @@ namespace FreeAllDownload {
 				LogItemInfo(LocalizedText.StringTable.GetString(5630), null);
 				itemsToRemove = new List<DliItem>();
 				foreach (DliItem dliItem in itemView.Items) {
-					if (!itemList.Items.Contains(dliItem)) {
+					if (!history.Items.Contains(dliItem)) {
 						itemsToRemove.Add(dliItem);
 					}
 				}
@@ -73,7 +73,7 @@ namespace FreeAllDownload {
 			foreach (DliItem dliItem in itemsToRemove) {
 				LogItemInfo(LocalizedText.StringTable.GetString(5646), dliItem);
 				itemView.Items.Remove(dliItem, true);
-				itemList.Items.Remove(dliItem);
+				history.Items.Remove(dliItem);
 				queuedItems.Remove(dliItem);
 				completedItems.Remove(dliItem);
 				if (DownloadItemHelper.TryGetItemInfo(dliItem, out DliItemInfo meta)) {
@@ -91,7 +91,7 @@ namespace FreeAllDownload {
 				itemView.SelectItem(itemView.Items[index]);
 			}
 			RefreshSelectionState();
-			itemList.SetCurrentItem((itemList.Items.Count == 0) ? null : itemList.Items[itemList.Items.Count - 1]);
+			history.SetCurrentItem((history.Items.Count == 0) ? null : history.Items[history.Items.Count - 1]);
 			ApplyDownloadState();
 			isDownloadRunning = stopButton.Visible;
 			UpdateHintAndUrlState();
